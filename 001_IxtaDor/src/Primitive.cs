@@ -8,7 +8,7 @@ using System.Security;
 using System.Windows.Forms;
 
 using IxtaDor;
-using GU = IxtaDor.GameUtil;
+
 
 namespace IxtaDor{
 //# ====================

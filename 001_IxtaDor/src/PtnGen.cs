@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 
-using GU = IxtaDor.GameUtil;
+
 
 namespace IxtaDor{
 //# ########################################

@@ -3,8 +3,9 @@ using System.IO;
 using System.Drawing;
 using MELVOTRO;
 using IxtaDor;
+using TUMML = IxtaDor.TUMML; using TUWaveOut = IxtaDor.TUWaveOut;
 
-class Program
+partial class Program
 {
 	static void PutHelp()
 	{

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using IxtaDor;
 using static IxtaDor.GU;
 using static IxtaDor.GX;
+using FontStyle = System.Drawing.FontStyle; using Label = System.Windows.Forms.Label; using TextBox = System.Windows.Forms.TextBox; using Button = System.Windows.Forms.Button;
 
 #pragma warning disable 0414
 

@@ -7,7 +7,7 @@ using MELVOTRO;
 /// Helpers for splitting byte text into lines, decoding UTF-8 by hand, and keeping a side index
 /// file of line end offsets.
 /// </summary>
-class UT
+namespace IxtaDor { public partial class UT
 {
 	public static List<byte[]> SplitLine(byte[] data)
 	{
@@ -194,4 +194,5 @@ class UT
 		File.WriteAllLines(path, str);
 		TextIndex_Create(path);
 	}
+}
 }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using MELVOTRO;
 using IxtaDor;
+using BG = MELVOTRO.BG; using Texture = MELVOTRO.Texture; using TUWaveOut = MELVOTRO.TUWaveOut; using TUJoy = MELVOTRO.TUJoy; using Primitive = MELVOTRO.Primitive; using GL = MELVOTRO.GL; using TUMML = IxtaDor.TUMML;
 
 internal partial class Program : Form
 {

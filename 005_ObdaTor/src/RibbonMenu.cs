@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using tugl;
 
 namespace ObdaTor {
 	public class RibbonMenu {

@@ -8,7 +8,7 @@ namespace ObdaTor
 {
 
 #region UT: ユーティリティークラス
-public class UT
+public partial class UT
 {
 /// <summary>
 /// 配列にaddの内容を付加する

@@ -1,0 +1,8 @@
+using IxtaDor;
+
+/// <summary>
+/// TU-Paint palette button.
+/// </summary>
+class BtnP
+{
+}
