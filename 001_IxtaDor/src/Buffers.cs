@@ -1,5 +1,5 @@
 namespace IxtaDor {
-	public class Buffers {
+	public partial class Buffers {
 
 		/// <summary>
 		/// The values index mBufData. INDICES must stay last before MAX, because drawing sets up

@@ -2117,7 +2117,7 @@ namespace IxtaDor
 							continue;
 						}
 						if (mod == 4)
-						{	JalviZa.SwapBuffers();//        Swap Buffers
+						{	IxtaDor.GL.SwapBuffers();//        Swap Buffers
 							continue;
 						}
 						if (mod == 1)

@@ -7,7 +7,7 @@ namespace IxtaDor
     /// Base drawable control. It holds an optional primitive (mPri) that is drawn only while
     /// Visible is true and mPri is non-null.
     /// </summary>
-    public class Control : ControlBase
+    public partial class Control : ControlBase
     {
         protected uint mBackColor;
         protected Primitive mPri;

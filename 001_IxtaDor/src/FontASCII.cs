@@ -79,14 +79,14 @@ namespace IxtaDor
 			// do not rebuild them.
 			if (mPosition == null)
 			{
-				mPosition = new BufData(GL.GL_ARRAY_BUFFER,
-					GL.GL_STATIC_DRAW, GL.GL_FLOAT, 3, 0);
+				mPosition = new BufData(GL.ARRAY_BUFFER,
+					GL.STATIC_DRAW, GL.FLOAT, 3, 0);
 				mPosition.setData(new float[sMaxLength * 4 * 3]);
-				mTexCoord = new BufData(GL.GL_ARRAY_BUFFER,
-					GL.GL_STATIC_DRAW, GL.GL_FLOAT, 2, 1);
+				mTexCoord = new BufData(GL.ARRAY_BUFFER,
+					GL.STATIC_DRAW, GL.FLOAT, 2, 1);
 				mTexCoord.setData(new float[sMaxLength * 4 * 2]);
-				mIndices = new BufData(GL.GL_ELEMENT_ARRAY_BUFFER,
-					GL.GL_STATIC_DRAW, GL.GL_UNSIGNED_SHORT);
+				mIndices = new BufData(GL.ELEMENT_ARRAY_BUFFER,
+					GL.STATIC_DRAW, GL.UNSIGNED_SHORT);
 				// Each character uses four vertices and six indices forming two triangles, 0-1-2
 				// and 2-1-3. Ushort indices limit sMaxLength to 16384 quads.
 				ushort[] indices = new ushort[sMaxLength * 6];
@@ -113,10 +113,10 @@ namespace IxtaDor
 
 				mTexture = GU.CreateTexture();
                 GL.BindTexture(mTexture);
-				GU.TexParameterFilter(GL.GL_NEAREST);
-				GL.TexImage2D(GL.GL_ALPHA,
-					mWidth, mHeight, GL.GL_ALPHA,
-					GL.GL_UNSIGNED_BYTE);
+				GU.TexParameterFilter(GL.NEAREST);
+				GL.TexImage2D(GL.ALPHA,
+					mWidth, mHeight, GL.ALPHA,
+					GL.UNSIGNED_BYTE);
 
 				Data2 bm = new Data2(bmWidth, bmHeight, 8);
 				for (int i = 0; i < (int)'~' - ' ' + 1; ++i)
@@ -131,8 +131,8 @@ namespace IxtaDor
 				}
 				GL.TexSubImage2D<byte>(
 					0, 0, bmWidth, bmHeight,
-					GL.GL_ALPHA,
-					GL.GL_UNSIGNED_BYTE, bm.Buf);
+					GL.ALPHA,
+					GL.UNSIGNED_BYTE, bm.Buf);
 			    GU.CheckGLError();
 			}
 
@@ -215,7 +215,7 @@ namespace IxtaDor
 			mIndices.bufferData();
 			// Only len quads are drawn; stale vertices left from longer strings sit beyond that
 			// count and are ignored.
-			mIndices.drawElements(GL.GL_TRIANGLES, len * 6);
+			mIndices.drawElements(GL.TRIANGLES, len * 6);
 
 			GU.sColor = curColor;
 		}

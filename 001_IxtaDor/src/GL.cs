@@ -16,7 +16,7 @@ namespace IxtaDor {
 		/// </summary>
 		private unsafe static HGLRC__* sHGLRC;
 
-		public static uint ALPHA;
+		public const int ALPHA = 6406;
 
 		public static uint ALPHA_TEST;
 
@@ -86,7 +86,7 @@ namespace IxtaDor {
 
 		public static int REPEAT;
 
-		public static uint RGBA;
+		public const int RGBA = 6408;
 
 		public static uint SHORT;
 
@@ -169,12 +169,10 @@ namespace IxtaDor {
 			GL.COLOR_BUFFER_BIT = 16384u;
 			GL.DEPTH_BUFFER_BIT = 256u;
 			GL.PROJECTION = 5889u;
-			GL.RGBA = 6408u;
 			GL.LINEAR = 9729u;
 			GL.NEAREST = 9728;
 			GL.GEQUAL = 518u;
 			GL.GREATER = 516u;
-			GL.ALPHA = 6406u;
 			GL.UNSIGNED_SHORT_4_4_4_4_REV = 33637u;
 			GL.UNSIGNED_SHORT_4_4_4_4 = 32819u;
 			GL.UNSIGNED_BYTE = 5121u;

@@ -211,11 +211,11 @@ namespace IxtaDor
 			bufs = new Buffers ();
 			bufs.mBufData [Buffers.B_VERTEX] =
 				new BufData (
-					BIND_BUF, STATIC_DRAW, FLOAT, 3, 0
+					ARRAY_BUFFER, STATIC_DRAW, FLOAT, 3, 0
 				);
 			bufs.mBufData [Buffers.B_VERTEX].setData<float>(pos);
 			bufs.mBufData [Buffers.B_INDEX] =
-				new BufData (BIND_ELEM, STATIC_DRAW, UNSIGNED_SHORT);
+				new BufData (ELEMENT_ARRAY_BUFFER, STATIC_DRAW, UNSIGNED_SHORT);
 			ind = new ushort[4];
 			ind [0] = 0;
 			ind [1] = 1;
@@ -230,13 +230,13 @@ namespace IxtaDor
 			ushort[] ind = null;
 			bufs = new Buffers ();
 			bufs.mBufData [Buffers.B_VERTEX] =
-				new BufData (BIND_BUF, STATIC_DRAW, FLOAT, 3, 0);
+				new BufData (ARRAY_BUFFER, STATIC_DRAW, FLOAT, 3, 0);
 			bufs.mBufData [Buffers.B_VERTEX].setData<float>(pos);
 			bufs.mBufData [Buffers.B_NORMAL] =
-				new BufData (BIND_BUF, STATIC_DRAW, FLOAT, 3, 0);
+				new BufData (ARRAY_BUFFER, STATIC_DRAW, FLOAT, 3, 0);
 			bufs.mBufData [Buffers.B_NORMAL].setData<float> (nor);
 			bufs.mBufData [Buffers.B_INDEX] =
-				new BufData (BIND_ELEM, STATIC_DRAW, UNSIGNED_SHORT);
+				new BufData (ELEMENT_ARRAY_BUFFER, STATIC_DRAW, UNSIGNED_SHORT);
 			ind = new ushort[4];
 			ind [0] = 0;
 			ind [1] = 1;
@@ -557,11 +557,11 @@ namespace IxtaDor
 			);
 
 			if(texture == false)
-				glDisable(TEXTURE_2D);
+				Module1.glDisable(TEXTURE_2D);
 			if(text1 == false)
-				glDisableClientState(VERTEX_ARRAY);
+				Module1.glDisableClientState(VERTEX_ARRAY);
 			if(text2 == false)
-				glDisableClientState(TEXTURE_COORD_ARRAY);
+				Module1.glDisableClientState(TEXTURE_COORD_ARRAY);
 		}
 		public static void DrawTexture (
 			uint texture, float x, float y, float z,
@@ -569,7 +569,7 @@ namespace IxtaDor
 		    float uwidth, float vheight
 		)
 		{
-			glBindTexture (TEXTURE_2D, texture);
+			Module1.glBindTexture (TEXTURE_2D, texture);
 			DrawTexCoord (x, y, z, width, height, u, v, uwidth, vheight);
 		}
 		public static void DrawTexture(
@@ -608,7 +608,7 @@ namespace IxtaDor
 		    float width, float height, float u, float v, float uwidth, float vheight
 		)
 		{
-			glBindTexture (TEXTURE_2D, texture);
+			Module1.glBindTexture (TEXTURE_2D, texture);
 			DrawTexCoordMain (x, y, z, width, height, u, v, uwidth, vheight);
 		}
 		public static void DisableClientState(byte kind)
@@ -780,7 +780,7 @@ namespace IxtaDor
 		/// The pixel format must be set up before GL.Init creates the context, and the programs can
 		/// only be built once that context exists.
 		/// </summary>
-		public static nint[] Init(Control control)
+		public static nint[] Init(System.Windows.Forms.Control control)
 		{
 			nint[] p = null;
 			PF.Init (control);
@@ -874,13 +874,13 @@ namespace IxtaDor
 		}
 		public static void TexParameterFilter(int param)
 		{
-			glTexParameteri (TEXTURE_2D, TEXTURE_MIN_FILTER, param);
-			glTexParameteri (TEXTURE_2D, TEXTURE_MAG_FILTER, param);
+			Module1.glTexParameteri (TEXTURE_2D, TEXTURE_MIN_FILTER, param);
+			Module1.glTexParameteri (TEXTURE_2D, TEXTURE_MAG_FILTER, param);
 		}
 		public static void TexParameterWrap(int param)
 		{
-			glTexParameteri (TEXTURE_2D, TEXTURE_WRAP_S, param);
-			glTexParameteri (TEXTURE_2D, TEXTURE_WRAP_T, param);
+			Module1.glTexParameteri (TEXTURE_2D, TEXTURE_WRAP_S, param);
+			Module1.glTexParameteri (TEXTURE_2D, TEXTURE_WRAP_T, param);
 		}
 		public static void U_ColorABGR(uint abgr)
 		{

@@ -29,7 +29,7 @@ namespace IxtaDor
                 float[] position = null;
                 mText = value;
                 mTUFont.setBufData(mPri, value, mX, mY, mZ, 1, 1, 0);
-                position = mPri.getDataPosition();
+                position = (float[])mPri.getDataPosition();
                 mWidth = position[6];
                 mHeight = position[7];
             }

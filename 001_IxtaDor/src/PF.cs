@@ -11,7 +11,7 @@ using System.Diagnostics;
 
 namespace IxtaDor
 {
-    public class PF
+    public partial class PF
     {
         /// <summary>
         /// Per-key frame counter: positive means held for that many updates, negative means
@@ -20,7 +20,7 @@ namespace IxtaDor
         static Dictionary<Keys, int> sKey = new Dictionary<Keys, int>();
 
         static int sCount;
-        static Control sControl;
+        static System.Windows.Forms.Control sControl;
         static Dictionary<int, Font> sDFont = new Dictionary<int, Font>();
         static int sFPS;
         static Graphics sGraphics;
@@ -87,7 +87,7 @@ namespace IxtaDor
             return sGraphics;
         }
 
-        public static Control Control
+        public static System.Windows.Forms.Control Control
         {
             get
             {
@@ -429,7 +429,7 @@ namespace IxtaDor
             return sStopwatch.ElapsedTicks;
         }
 
-        public static void Init(Control control)
+        public static void Init(System.Windows.Forms.Control control)
         {
             sControl = control;
             control.KeyDown += new KeyEventHandler(EvKeyDown);

@@ -96,7 +96,7 @@ public class ChrPtn: Texture{
 		ChrPtn inst = null;
 		int w = (1 << UT.Digit2(bm.Width));
 		int h = (1 << UT.Digit2(bm.Height));
-		inst = Create(GL.RGBA, w, h, GL.BGRA, GL.UNSIGNED_BYTE);
+		inst = Create(GL.RGBA, w, h, GL.BGRA_EXT, GL.UNSIGNED_BYTE);
 		inst.mMarginWidth = (w - bm.Width);
 		inst.mMarginHeight = (h - bm.Height);
 		inst.setChrWH(chrwidth, chrheight);

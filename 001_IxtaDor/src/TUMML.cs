@@ -9,7 +9,7 @@ namespace IxtaDor {
 /// Converts music notation text, one string per voice, into a mono PCM WAV image held in mBuf.
 /// Write saves that image.
 /// </summary>
-public class TUMML {
+public partial class TUMML {
 
     /* 音楽プログラム */
 

@@ -24,7 +24,7 @@ namespace IxtaDor {
 		private TUBlockData mColor;
 		private TUBlockData mPixel;
 		private BitArray mIndex;
-		private byte[] mIndexColor;
+		private ushort[] mIndexColor;
 		private static uint GetPixel(int width, BitArray pixels, int x, int y) {
 			uint ret;
 			// Pixels outside the image read as 0, so partial edge blocks are padded with zeros.
@@ -81,9 +81,9 @@ namespace IxtaDor {
 		private void createIndexColor() {
 			// A reverse map from a 12-bit color to its slot in the index; if a color appears
 			// twice, the last slot wins.
-			mIndexColor = new byte[4096];
+			mIndexColor = new ushort[4096];
 			for (int i = 0; i < mIndex.Count; i ++) {
-				mIndexColor[(int)mIndex[i]] = (byte)i;
+				mIndexColor[(int)mIndex[i]] = (ushort)i;
 			}
 		}
 		private void createPixel(byte[] buf,
@@ -193,10 +193,9 @@ namespace IxtaDor {
 				return ret;
 			}
 		}
-		public byte CountIndex {
+		public ushort CountIndex {
 			get {
-				// Truncated to a byte, so 256 or more index entries wrap around.
-				byte ret = (byte)mIndex.Count;
+				ushort ret = (ushort)mIndex.Count;
 				return ret;
 			}
 		}
@@ -525,6 +524,7 @@ namespace IxtaDor {
 				ushort max) {
 			bool[] flag = null;
 			if (max == 0) {
+				mIndex = new BitArray(0, 12);
 				return;
 			}
 			flag = new bool[4096];
@@ -546,7 +546,7 @@ namespace IxtaDor {
 			}
 			{
 				int len = 0;
-				for (int i = 0; i < 4096; i ++) {
+				for (int i = 0; i < 4096 && len < mIndex.Count; i ++) {
 					if (flag[i]) {
 						mIndex[len] = (uint)i;
 						len ++;

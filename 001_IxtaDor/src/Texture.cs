@@ -10,14 +10,9 @@ namespace IxtaDor
 		protected int mWidth;
 		protected int mHeight;
 
-		protected int mInternalformat = GL.GL_RGBA;
-		protected uint mFormat = GL.GL_RGBA;
-		protected uint mType = GL.GL_UNSIGNED_BYTE;
-
-		[DllImport("opengl32.dll")]
-		private static extern unsafe void glTexSubImage2D(uint target, int level,
-			int xoffset, int yoffset, int width, int height,
-			uint format, uint type, void* pixels);
+		protected int mInternalformat = GL.RGBA;
+		protected uint mFormat = GL.RGBA;
+		protected uint mType = GL.UNSIGNED_BYTE;
 
 		public Texture(int internalformat, uint format, uint type)
 			: this()
@@ -100,11 +95,11 @@ namespace IxtaDor
 		public static Texture Create2p(Bitmap bm)
 		{
 			Texture texture = null;
-			texture = Create(GL.GL_RGBA,
+			texture = Create(GL.RGBA,
 					(int)(1 << UT.Digit2(bm.Width)),
 					(int)(1 << UT.Digit2(bm.Height)),
-					GL.GL_BGRA,
-					GL.GL_UNSIGNED_BYTE);
+					GL.BGRA_EXT,
+					GL.UNSIGNED_BYTE);
 			bm.RotateFlip(RotateFlipType.RotateNoneFlipY);
 			texture.texSubImage2D(bm);
 			return texture;
@@ -171,7 +166,7 @@ namespace IxtaDor
         public unsafe void texSubImage2D(int x, int y, int width, int height,
         	ArrayBuffer pixels)
         {
-			glTexSubImage2D(GL.GL_TEXTURE_2D, 0, x, y,
+			Module1.glTexSubImage2D(GL.TEXTURE_2D, 0, x, y,
 				width, height, mFormat, mType, pixels.ptr());
         }
 
@@ -227,6 +222,6 @@ namespace IxtaDor
 		}
 		#endregion
 
-		public static int sTexParameterFilter = GL.GL_NEAREST;
+		public static int sTexParameterFilter = GL.NEAREST;
 	}
 }

@@ -1,8 +1,18 @@
 using IxtaDor;
 
 /// <summary>
-/// TU-Paint palette button.
+/// TU-Paint のカラーボタン
 /// </summary>
-class BtnP
-{
+class BtnP{
+	public Primitive Pri;
+	public uint ABGR;
+
+	public BtnP(uint abgr){
+		ABGR = abgr;
+		Pri = TUPaint.CreateBtnP(abgr);
+	}
+
+	public void draw(){
+		Pri.drawABGR(ABGR);
+	}
 }

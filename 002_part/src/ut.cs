@@ -133,15 +133,15 @@ namespace IxtaDor { public partial class UT
 		byte[] data = File.ReadAllBytes(path);
 		List<uint> list = new List<uint>();
 		// Each entry is the offset just past a line's terminator. For "ab\r\ncd" the entries are 4
-		// and 7, and the last one runs one past the file length when there is no trailing newline.
+		// and 7; the last one is the file length when there is no trailing newline.
 		for (uint q=0; q < data.Length; q++)
 		{
 			while(q < data.Length && data[q] != 0x0d && data[q] != 0x0a)
 				q++;
 			// For CR LF this steps onto the LF, so the line's end is recorded after both bytes.
-			if (q < data.Length && data[q] != 0x0a)
+			if (q+1 < data.Length && data[q] == 0x0d && data[q+1] == 0x0a)
 				q++;
-			list.Add(q+1);
+			list.Add(Math.Min(q+1, (uint)data.Length));
 		}
 		string path_dst = Path.GetFileNameWithoutExtension(path)+".bin";
 		byte[] dst = new byte[list.Count<<2];

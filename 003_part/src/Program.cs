@@ -753,7 +753,7 @@ internal partial class Program : Form
 		array[1] = 1f;
 		array[2] = 1f;
 		array[3] = 1f;
-		GLL.uniform4fv("gColor", 1, array);
+		GLL.uniformLocation4fv("gColor", 1, array);
 		Primitive.EnableAtrPos("position");
 		Primitive.EnableAtrTex("texcoord");
 		// Maps the 264x160 logical screen with y pointing down, so primitives use pixel

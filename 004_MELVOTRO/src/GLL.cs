@@ -4,7 +4,7 @@ using System.Numerics;
 
 namespace MELVOTRO
 {
-	public class GLL
+	public partial class GLL
 	{
 		/// <summary>
 		/// The most recently created or selected program; uniform and attribute lookups use it

@@ -4,7 +4,7 @@
 
 namespace MELVOTRO
 {
-    public class PriUshortZ : MELVOTRO.PrimitiveEx
+    public partial class PriUshortZ : MELVOTRO.PrimitiveEx
     {
         public PriUshortZ(float x, float y, float width, float height, uint fc, uint bc) : this(x,y,3,width,height, fc, bc, true){}
 

@@ -3,7 +3,7 @@ namespace MELVOTRO
     using System.Windows.Forms;
     using System.Numerics;
 
-    public class TUJoy
+    public partial class TUJoy
     {
         public TUJoy()
         {

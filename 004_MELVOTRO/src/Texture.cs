@@ -2,7 +2,7 @@ using System.Drawing;
 
 namespace MELVOTRO
 {
-	public class Texture
+	public partial class Texture
 	{
 
 		/// <summary>

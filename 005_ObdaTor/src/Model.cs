@@ -350,7 +350,7 @@ namespace ObdaTor {
 			);
 			
 			String texname = path + ini.getString("BASIC","TEXTURE");
-			bin.Add((byte)texname.Length);
+			bin.Add((byte)Encoding.UTF8.GetByteCount(texname));
 			bin.AddRange(Encoding.UTF8.GetBytes(texname));
 			
 			bin.Add((byte)ini.getInt8("BASIC","SCALE"));
