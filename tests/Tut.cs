@@ -16,9 +16,12 @@ namespace Tests
 
 		public string PathOf(string name) => Path.Combine(Dir, name);
 
-		public string Run(params string[] args)
+		public string Run(params string[] args) => RunExe(Exe, args);
+
+		/// <summary>Runs an exe under mono in the temp folder and returns its stdout.</summary>
+		public string RunExe(string exe, params string[] args)
 		{
-			var psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
+			var psi = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", Array.ConvertAll(args, a => "\"" + a + "\"")))
 			{
 				WorkingDirectory = Dir, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true,
 				StandardOutputEncoding = System.Text.Encoding.UTF8,
@@ -27,11 +30,11 @@ namespace Tests
 			using (var p = Process.Start(psi))
 			{
 				var err = p.StandardError.ReadToEndAsync();
-				string o = p.StandardOutput.ReadToEnd();
+				var o = p.StandardOutput.ReadToEndAsync();
 				if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(string.Join(" ", args)); }
 				ExitCode = p.ExitCode;
 				Stderr = err.Result;
-				return o;
+				return o.Result;
 			}
 		}
 

@@ -312,7 +312,7 @@ public partial class TUMML {
 
                 if( len[i] == 0 ) {
                     int lenChar = pa[i][ptr[i]]>>8;
-                    while( lenChar==0xff) ptr[i]++;
+                    while( lenChar==0xff) { len[i] += lenChar; ptr[i]++; lenChar = pa[i][ptr[i]]>>8; }
                     len[i] = len[i] + lenChar;
 
                     // Converts length units (192 per whole note) into samples. At 44100 Hz and
@@ -743,8 +743,8 @@ public partial class TUMML {
         for(i=0;i<len;i++){
             tempoLen = src[p];p++; tempoLen += (ushort)(src[p]<<8);p++;
             for(j=0;j<tempoLen;j+=2){
-                if(src[p+j]<0x80 || src[p+j]==0xff){
-					// Note lengths (codes below 0x80) and rest lengths are rescaled by
+                if(src[p+j]<MC_DT || src[p+j]==MC_R){
+					// Note lengths (codes below the macros) and rest lengths are rescaled by
 					// tempo/start. This keeps their duration at the new tempo. The result is
 					// truncated to a byte.
 					src[p+j+1] = (byte)(src[p+j+1] * tempo/start);

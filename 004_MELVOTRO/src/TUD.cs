@@ -1225,7 +1225,7 @@ namespace MELVOTRO
 			int i, j, k;
 			int num = src[6] | src[7] << 8;
 			int num2 = src[8] | src[9] << 8;
-			int num3 = num * num2 / 4;
+			int num3 = ((num + 1) / 2) * ((num2 + 1) / 2);
 			byte[] array = new byte[256];
 			byte[] array2 = new byte[256];
 			byte[] array3 = new byte[num3];
@@ -1259,7 +1259,7 @@ namespace MELVOTRO
 					num5++;
 				}
 			}
-			Console.WriteLine("パターン数:" + num4);
+			Info("パターン数:" + num4);
 			// Output is the header, count-1, the patterns, the colours, then the map.
 			byte[] array4 = new byte[num4 * 2 + 11 + num3];
 			setHeader(array4 , 3 , (ushort)num , (ushort)num2);
@@ -1280,12 +1280,13 @@ namespace MELVOTRO
 			byte[] array = null;
 			int num = src[6] | src[7] << 8;
 			int num2 = src[8] | src[9] << 8;
-			byte b = (byte)(src[10] + 1);
+			int b = src[10] + 1;
 			int num3 = b * 2 + 11;
 			int num4 = (num + 1) / 2;
 			int num5 = (num2 + 1) / 2;
 			int num6 = (num4 + 1) / 2;
 			int num7 = (num5 + 1) / 2;
+			Array.Resize(ref src , src.Length + num4 + 1);
 			array = new byte[1024];
 			byte[] array3 = new byte[num6 * num7];
 			int num8 = 0;
@@ -1324,7 +1325,7 @@ namespace MELVOTRO
 					num9++;
 				}
 			}
-			Console.WriteLine("ブロック数:" + num8);
+			Info("ブロック数:" + num8);
 			byte[] array4 = new byte[b * 2 + 12 + num8 * 4 + num6 * num7];
 			TUD.setHeader(array4 , 4 , (ushort)num , (ushort)num2);
 			array4[(10)] = (byte)(b - 1);
@@ -1345,7 +1346,7 @@ namespace MELVOTRO
 			byte[] array = null;
 			int num = src[6] | src[7] << 8;
 			int num2 = src[8] | src[9] << 8;
-			byte b = (byte)(src[10] + 1);
+			int b = src[10] + 1;
 			int num3 = src[b * 2 + 11] + 1;
 			int num5 = b * 2 + 12 + num3 * 4;
 			int num6 = (num + 1) / 2;
@@ -1354,6 +1355,7 @@ namespace MELVOTRO
 			int num9 = (num7 + 1) / 2;
 			int num10 = (num8 + 1) / 2;
 			int num11 = (num9 + 1) / 2;
+			Array.Resize(ref src , src.Length + num8 + 1);
 			array = new byte[1024];
 			byte[] array3 = new byte[num10 * num11];
 			int num12 = 0;
@@ -1392,7 +1394,7 @@ namespace MELVOTRO
 					num13++;
 				}
 			}
-			Console.WriteLine("エリア数:" + num12);
+			Info("エリア数:" + num12);
 			byte[] array4 = new byte[b * 2 + 12 + num3 * 4 + 1 + num12 * 4 + num10 * num11];
 			setHeader(array4 , 5 , (ushort)num , (ushort)num2);
 			int destinationOffset = 10;
