@@ -73,6 +73,9 @@ namespace IxtaDor {
 		/// <param name="ab">接続する配列</param>
 		public void add(ArrayBuffer ab) {
 			mAB.add(ab);
+			// The data has grown past the buffer storage on the GPU, so the next upload is a full one.
+			mIsBufData = false;
+			mIsSubData = false;
 		}
 
 		public void addUShort(ushort val, int off, int len) {

@@ -2160,7 +2160,7 @@ namespace IxtaDor
 						}
 						pric = (PriChars)mObj[mBX];
 						if (mod == 0)
-						{	pric.clearBackColor((uint)(mAX & 0xFFu));
+						{	pric.clearBackColorABGR2222(mod2);
 						}
 						if (mod == 1)
 						{	pric.createFABGR(mCX);
@@ -2420,6 +2420,16 @@ namespace IxtaDor
 				{	s16i = list[i];++i;
 					s16i = (short)(s16i | (list[i] << 8));++i;
 					i += s16i;
+				}
+				else if (cmd == JNC)
+				{	s16i = list[i];++i;
+					s16i = (short)(s16i | (list[i] << 8));++i;
+					if (!mCF) i += s16i;
+				}
+				else if (cmd == JC)
+				{	s16i = list[i];++i;
+					s16i = (short)(s16i | (list[i] << 8));++i;
+					if (mCF) i += s16i;
 				}
 				else if (cmd == JMP_CX)
 				{	i += (short)mCX;

@@ -239,7 +239,7 @@ namespace IxtaDor
             {
                 sWidth = (float)((Single)PF.ClientWidth / sMag);
                 sHeight = (float)((Single)PF.ClientHeight / sMag);
-                GL.LoadIdentity();
+                U_LoadIdentity();
                 U_Ortho(0, sWidth, sHeight, 0, -128, 127);
             }
             var width = (int)Math.Ceiling(sWidth * sMag);

@@ -44,9 +44,19 @@ namespace IxtaDor
             return (void*)Marshal.UnsafeAddrOfPinnedArrayElement(array, offset);
         }
 
-        public static void EnableVirtualTerminalProcessing()
+        const int STD_OUTPUT_HANDLE = -11;
+        const uint ENABLE_VIRTUAL_TERMINAL_PROCESSING = 0x0004;
+
+        /// <summary>
+        /// Lets the console take ANSI escape sequences: adds ENABLE_VIRTUAL_TERMINAL_PROCESSING
+        /// to the standard output's console mode. Failures are ignored (the output then stays plain).
+        /// </summary>
+        public static unsafe void EnableVirtualTerminalProcessing()
         {
-            throw new NotImplementedException();
+            void* hOut = Module1.GetStdHandle(STD_OUTPUT_HANDLE);
+            uint mode;
+            if (Module1.GetConsoleMode(hOut, &mode) == 0) return;
+            Module1.SetConsoleMode(hOut, mode | ENABLE_VIRTUAL_TERMINAL_PROCESSING);
         }
     }
 }

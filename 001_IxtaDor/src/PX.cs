@@ -15,7 +15,7 @@ namespace IxtaDor {
             GX.UseDepth();
 
             // 行列初期化
-            GL.LoadIdentity();
+            GU.U_LoadIdentity();
 
             // 直行投影
             GU.U_Ortho(-width / 2, width / 2, -height / 2, height / 2, -128, 127);

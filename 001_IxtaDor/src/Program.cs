@@ -757,7 +757,7 @@ namespace IxtaDor {
 				ConsoleKey key;
 				info = Console.ReadKey(true); // 入力されたキーを表示しない
 				key = info.Key;
-				mR[R_A] = (byte)key;
+				mR[R_A] = (byte)info.KeyChar;
 			} else if (mR[1] == 2) { // C_WRITE 関数2
 				char c;
 				LOG("mR[ R_E ]=" + (mR[R_E]));
@@ -835,6 +835,9 @@ namespace IxtaDor {
 					(float)((short)(mR[R_L] | (mR[R_H] << 8)) / 256.0)
 				));
 			}
+			if (nn == CMD_PriLabel_Color_set_b) {
+				((PriLabel)mObj[HL]).Color = UT.ChangeDepthRGBA(mR[R_A], 2, 8);
+			}
 			if (nn == CMD_PriLabel_Mag_set) {
 				((PriLabel)mObj[HL]).Mag = (float)mR[R_A] / (1 << 2);
 			}
@@ -891,6 +894,9 @@ namespace IxtaDor {
 			}
 			if (nn == CMD_new_PriPicture) {
 				HL = addObj(new PriPicture(mR[R_C], mR[R_B]));
+			}
+			if (nn == CMD_new_PriRect) {
+				HL = addObj(new PriRect((GU.Format)mR[R_L]));
 			}
 			if (nn == CMD_Repaint) {
 				this.Invalidate(); // 再描画
@@ -1216,7 +1222,7 @@ namespace IxtaDor {
 						int rp = (f >> 4) & 3;
 						if (rp == 0) { IX = (ushort)(IX + BC); }
 						if (rp == 1) { IX = (ushort)(IX + DE); }
-						if (rp == 2) { IX = (ushort)(IX + HL); }
+						if (rp == 2) { IX = (ushort)(IX + IX); }
 						if (rp == 3) { IX = (ushort)(IX + sp); }
 						NF = 0;
 						HF = (byte)((old >> 11) != (IX >> 11) ? 1 : 0);
@@ -1517,7 +1523,7 @@ namespace IxtaDor {
 					int sss = c & 7;
 					LOG($"SBC A=0x{mR[R_A]:X02} r={sss}");
 					byte old = mR[R_A];
-					mR[R_A] = (byte)(mR[R_A] - mR[sss]);
+					mR[R_A] = (byte)(mR[R_A] - (sss == 6 ? mMem[HL] : mR[sss]));
 					mR[R_A] = (byte)(mR[R_A] - CF);
 					changeFlagSUB(old, mR[R_A]);
 				} else {

@@ -14,9 +14,11 @@ partial class Program
 		Console.WriteLine("  b2t   バイナリ->テキスト変換");
 		Console.WriteLine("  b64   バイナリ->Base64変換");
 		Console.WriteLine("  csc   C#コンパイラ");
+		Console.WriteLine("  game  ゲーム");
 		Console.WriteLine("  mtp   画像透明化");
 		Console.WriteLine("  mml   MML演奏");
 		Console.WriteLine("  note  テキストエディタ");
+		Console.WriteLine("  paint 画像エディタ");
 		Console.WriteLine("  t2b   テキスト->バイナリ変換");
 		Console.WriteLine("  tud   TUDファイルコンバーター");
 		Console.WriteLine("  map   マップチップからマップデータを取得");
@@ -392,10 +394,22 @@ partial class Program
 			bmp.Save(path_dst);
 			return;
 		}
+		// ゲーム
+		if (args[0] == "game")
+		{
+			System.Windows.Forms.Application.Run(new Program());
+			return;
+		}
 		// 簡易テキストエディタ
 		if (args[0] == "note")
 		{
 			System.Windows.Forms.Application.Run(new TUNote(args));
+			return;
+		}
+		// 簡易画像エディタ
+		if (args[0] == "paint")
+		{
+			System.Windows.Forms.Application.Run(new TUPaint(args));
 			return;
 		}
 		// MML演奏
@@ -736,7 +750,9 @@ partial class Program
 			// Turns on ANSI escape handling in the console before the runner starts writing
 			// output.
 			IxtaDor.PF.EnableVirtualTerminalProcessing();
-			new IxtaDor.CZ(File.ReadAllBytes(args[1]), org);
+			var cz = new IxtaDor.CZ(File.ReadAllBytes(args[1]), org);
+			// GX.Init created the handle of a program that set up the screen: show its window.
+			if (cz.IsHandleCreated) System.Windows.Forms.Application.Run(cz);
 			return;
 		}
 		PutHelp();
