@@ -57,7 +57,6 @@ public unsafe partial class Module1
 
 	// textures
 	public static void glGenTextures(int n, uint* textures) { GenNames(n, textures); }
-	public static void glDeleteTextures(int n, uint* textures) { }
 	public static void glBindTexture(uint target, uint texture) { }
 	public static void glActiveTexture(uint texture) { }
 	public static void glTexParameteri(uint target, uint pname, int param) { }
@@ -106,9 +105,8 @@ public unsafe partial class Module1
 	public static void glFramebufferRenderbufferEXT(uint target, uint attachment, uint renderbuffertarget, uint renderbuffer) { }
 	public static void glFramebufferTexture2DEXT(uint target, uint attachment, uint textarget, uint texture, int level) { }
 
-	// wgl: a context is an opaque non-null handle; nothing is loaded, so no entry point comes back
+	// wgl: a context is an opaque non-null handle
 	public static HGLRC__* wglCreateContext(HDC__* hdc) { return (HGLRC__*)NewHandle(sizeof(HGLRC__)); }
 	public static int wglMakeCurrent(HDC__* hdc, HGLRC__* hglrc) { return 1; }
-	public static void* wglGetProcAddress(sbyte* name) { return null; }
 	public static int wglSwapIntervalEXT(int interval) { return 1; }
 }

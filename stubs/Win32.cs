@@ -29,6 +29,4 @@ public unsafe partial class Module1
 	public static void* GetStdHandle(int nStdHandle) { return (void*)(nint)nStdHandle; }
 	public static int GetConsoleMode(void* hConsole, uint* lpMode) { *lpMode = 0; return 1; }
 	public static int SetConsoleMode(void* hConsole, uint dwMode) { return 1; }
-	public static bool GetConsoleMode(IntPtr hConsole, out uint lpMode) { lpMode = 0; return true; }
-	public static bool SetConsoleMode(IntPtr hConsole, uint dwMode) { return true; }
 }

@@ -31,13 +31,11 @@ public unsafe class WMM1
 	public static uint waveOutUnprepareHeader(int hwo, wavehdr_tag* pwh, uint cbwh) { pwh->dwFlags &= ~WHDR_PREPARED; Written(hwo).Remove((IntPtr)pwh); return 0; }
 	public static uint waveOutReset(int hwo) { foreach (IntPtr p in Written(hwo)) ((wavehdr_tag*)p)->dwFlags = (((wavehdr_tag*)p)->dwFlags & ~WHDR_INQUEUE) | WHDR_DONE; return 0; }
 	public static uint waveOutSetVolume(int hwo, uint dwVolume) { return 0; }
-	public static uint waveOutClose(int hwo) { sWritten.Remove(hwo); return 0; }
 	static List<IntPtr> Written(int hwo) { if (!sWritten.TryGetValue(hwo, out List<IntPtr> l)) sWritten[hwo] = l = new List<IntPtr>(); return l; }
 
 	// waveIn
 	public static uint waveInOpen(HWAVEIN__** phwi, uint uDeviceID, tWAVEFORMATEX* pwfx, uint dwCallback, uint dwInstance, uint fdwOpen) { if (phwi != null) *phwi = (HWAVEIN__*)++sLastHandle; return 0; }
 	public static uint waveInPrepareHeader(int hwi, wavehdr_tag* pwh, uint cbwh) { pwh->dwFlags |= WHDR_PREPARED; return 0; }
-	public static uint waveInUnprepareHeader(int hwi, wavehdr_tag* pwh, uint cbwh) { pwh->dwFlags &= ~WHDR_PREPARED; return 0; }
 	public static uint waveInAddBuffer(int hwi, wavehdr_tag* pwh, uint cbwh) { return 0; }
 	public static uint waveInStart(int hwi) { return 0; }
 	public static uint waveInStop(int hwi) { return 0; }
