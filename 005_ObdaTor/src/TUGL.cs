@@ -4,92 +4,19 @@ using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 
 namespace TUGL {
-    // GL constants and thin wrappers over the native layer (global Module1), as ObdaTor calls them.
-    public class GL{
-        public const uint TRIANGLES = 4;
-        public const uint DEPTH_BUFFER_BIT = 256;
+    // GL constants and thin wrappers over the native layer (global Module1) that ObdaTor calls in a form IxtaDor.GL lacks; the rest come from IxtaDor.GL.
+    public class GL : IxtaDor.GL{
         public const uint CULL_FACE = 2884;
-        public const uint DEPTH_TEST = 2929;
-        public const uint TEXTURE_2D = 3553;
-        public const uint UNSIGNED_BYTE = 5121;
-        public const uint UNSIGNED_SHORT = 5123;
-        public const uint FLOAT = 5126;
         public const uint RGBA = 6408;
-        public const int NEAREST = 9728;
-        public const uint LINEAR = 9729;
-        public const uint TEXTURE_MAG_FILTER = 10240;
-        public const uint TEXTURE_MIN_FILTER = 10241;
-        public const uint TEXTURE_WRAP_S = 10242;
-        public const uint TEXTURE_WRAP_T = 10243;
-        public const uint COLOR_BUFFER_BIT = 16384;
-        public const uint BGRA_EXT = 32993;
         public const uint CLAMP_TO_EDGE = 33071;
         public const uint DEPTH_COMPONENT16 = 33189;
         public const uint TEXTURE0 = 33984;
         public const uint TEXTURE1 = 33985;
-        public const uint ARRAY_BUFFER = 34962;
-        public const uint ELEMENT_ARRAY_BUFFER = 34963;
-        public const uint STATIC_DRAW = 35044;
         public const uint COLOR_ATTACHMENT0 = 36064;
         public const uint DEPTH_ATTACHMENT = 36096;
         public const uint FRAMEBUFFER = 36160;
         public const uint RENDERBUFFER = 36161;
         public const byte FALSE = 0;
-
-        /// <summary>
-        /// Device context of the window Init was given; SwapBuffers presents on it.
-        /// </summary>
-        private unsafe static HDC__* sHDC;
-
-        private unsafe static HGLRC__* sHGLRC;
-
-        /// <summary>
-        /// Makes a double-buffered RGBA context with a depth buffer on the window and makes it current.
-        /// </summary>
-        public static unsafe void Init(IntPtr hwnd){
-            sHDC = Module1.GetDC(hwnd.ToInt32());
-            PIXELFORMATDESCRIPTOR pfd = new PIXELFORMATDESCRIPTOR();
-            pfd.nSize = (ushort)sizeof(PIXELFORMATDESCRIPTOR);
-            pfd.nVersion = 1;
-            // PFD_DRAW_TO_WINDOW | PFD_SUPPORT_OPENGL | PFD_DOUBLEBUFFER
-            pfd.dwFlags = 0x4 | 0x20 | 0x1;
-            pfd.iPixelType = 0;
-            pfd.cColorBits = 32;
-            pfd.cDepthBits = 24;
-            int pf = Module1.ChoosePixelFormat(sHDC, &pfd);
-            Module1.SetPixelFormat(sHDC, pf, &pfd);
-            sHGLRC = Module1.wglCreateContext(sHDC);
-            Module1.wglMakeCurrent(sHDC, sHGLRC);
-        }
-
-        public static unsafe bool SwapBuffers(){
-            return Module1.SwapBuffers(sHDC) != 0;
-        }
-
-        /// <summary>
-        /// -1 when the program has no active attribute of that name.
-        /// </summary>
-        public static unsafe int GetAttribLocation(uint program, string name){
-            fixed(byte* p = CString(name)){
-                return Module1.glGetAttribLocation(program, (sbyte*)p);
-            }
-        }
-
-        public static unsafe int GetUniformLocation(uint program, string name){
-            fixed(byte* p = CString(name)){
-                return Module1.glGetUniformLocation(program, (sbyte*)p);
-            }
-        }
-
-        private static byte[] CString(string s){
-            byte[] b = new byte[s.Length + 1];
-            System.Text.Encoding.ASCII.GetBytes(s, 0, s.Length, b, 0);
-            return b;
-        }
-
-        public static void UseProgram(uint program){
-            Module1.glUseProgram(program);
-        }
 
         public static void EnableVertexAttribArray(int index){
             Module1.glEnableVertexAttribArray((uint)index);
@@ -100,16 +27,6 @@ namespace TUGL {
         /// </summary>
         public static unsafe void VertexAttribPointer(int index, int size, uint type, byte normalized, int stride, int offset){
             Module1.glVertexAttribPointer((uint)index, size, type, normalized, stride, (void*)offset);
-        }
-
-        public static unsafe uint CreateBuffer(){
-            uint id = 0;
-            Module1.glGenBuffers(1, &id);
-            return id;
-        }
-
-        public static void BindBuffer(uint target, uint buffer){
-            Module1.glBindBuffer(target, buffer);
         }
 
         /// <summary>
@@ -141,24 +58,11 @@ namespace TUGL {
         }
 
         /// <summary>
-        /// offset is a byte offset into the bound ELEMENT_ARRAY_BUFFER.
-        /// </summary>
-        public static unsafe void DrawElements(uint mode, int count, uint type, int offset){
-            Module1.glDrawElements(mode, count, type, (void*)offset);
-        }
-
-        /// <summary>
         /// value holds count column-major 4x4 matrices.
         /// </summary>
         public static unsafe void UniformMatrix4fv(int location, int count, byte transpose, float[] value){
             fixed(float* p = value){
                 Module1.glUniformMatrix4fv(location, count, transpose, p);
-            }
-        }
-
-        public static unsafe void Uniform4fv(int location, int count, float[] v){
-            fixed(float* p = v){
-                Module1.glUniform4fv(location, count, p);
             }
         }
 
@@ -172,38 +76,12 @@ namespace TUGL {
             Module1.glUniform1i(location, v);
         }
 
-        public static void Enable(uint cap){
-            Module1.glEnable(cap);
-        }
-
-        public static void Viewport(int x, int y, int width, int height){
-            Module1.glViewport(x, y, width, height);
-        }
-
-        public static void ClearColor(float red, float green, float blue, float alpha){
-            Module1.glClearColor(red, green, blue, alpha);
-        }
-
         public static void ClearDepth(double depth){
             Module1.glClearDepth(depth);
         }
 
-        public static void Clear(uint mask){
-            Module1.glClear(mask);
-        }
-
         public static void ActiveTexture(uint texture){
             Module1.glActiveTexture(texture);
-        }
-
-        public static unsafe uint CreateTexture(){
-            uint id = 0;
-            Module1.glGenTextures(1, &id);
-            return id;
-        }
-
-        public static void BindTexture(uint target, uint texture){
-            Module1.glBindTexture(target, texture);
         }
 
         /// <summary>
@@ -215,6 +93,7 @@ namespace TUGL {
 
         /// <summary>
         /// Writes into level 0 of the bound TEXTURE_2D.
+        /// Pinned only for the call (IxtaDor.GL's form keeps the array pinned afterwards).
         /// </summary>
         public static unsafe void TexSubImage2D<T>(int x, int y, int width, int height, uint format, uint type, T[] pixels){
             GCHandle h = GCHandle.Alloc(pixels, GCHandleType.Pinned);
