@@ -13,6 +13,6 @@ class BtnP{
 	}
 
 	public void draw(){
-		Pri.drawABGR(ABGR);
+		Pri.draw();
 	}
 }

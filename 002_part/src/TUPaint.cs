@@ -13,7 +13,7 @@ using FontStyle = System.Drawing.FontStyle; using Label = System.Windows.Forms.L
 /**
  * TU-Paint
  */
-class TUPaint : Form {
+partial class TUPaint : Form {
 
     public static int sTIndex = -1; // 掴んだスライダーの添え字
     
@@ -318,6 +318,7 @@ class TUPaint : Form {
         Primitive p = Primitive.CreateRect(RECT_T, 0, 0, 0, 64, 64);
         p.mTexture = Texture.Create(GL.RGBA, BTNSIZE, BTNSIZE, GL.RGBA, GL.UNSIGNED_BYTE);
         p.mTexture.bind();
+        p.mTexture.texSubImage2D(0, 0, BTNSIZE, BTNSIZE, Array.ConvertAll(new uint[BTNSIZE * BTNSIZE], c => abgr));
         return p;
     }
 
@@ -421,6 +422,7 @@ class TUPaint : Form {
     /// アンドゥ用のバッファを作る
     /// </summary>
     void createUndo() {
+        mUIdx = mUMax = -1;
         for (int i = 0; i < mUndo.Length; i++) {
             mUndo[i] = new uint[mWidth * mHeight];
         }
@@ -655,13 +657,15 @@ class TUPaint : Form {
         mMove = e;
 
         if (e.Button == MouseButtons.Left) {
-            switch (mFunc) {
+            // A press on a button or a slider is not a stroke on the canvas under it.
+            int func = getBtnSIndex(e.X, e.Y) >= 0 || getBtnFIndex(e.X, e.Y) >= 0 || getBtnPIndex(e.X, e.Y) >= 0 || getBtnTIndex(e.X, e.Y) >= 0 ? -1 : mFunc;
+            switch (func) {
                 // The pen stroke is drawn before setXY runs, so the first segment runs from the
                 // previous hover position to the click point.
                 case 0: drawLine(e); break; // 筆
             }
             setXY(e);
-            switch (mFunc) {
+            switch (func) {
                 // The fill uses the mX and mY values just updated by setXY, and it is pushed
                 // immediately because it sets no mAction flag.
                 case 1: fill(); push(); break; // 塗潰
@@ -675,6 +679,7 @@ class TUPaint : Form {
                     // over mBW and clamped to the range 0 to 255.
                     s.mValue = (int)Math.Max(0, Math.Min(255, (e.X - s.mBX) * s.mMaxValue / s.mBW));
                     s.renewValue();
+                    renewABGR();
                     TUPaint.sTIndex = i;
                     Invalidate();
                 }
@@ -700,6 +705,7 @@ class TUPaint : Form {
                     Slider s = mSlider[i];
                     s.mValue = (int)Math.Max(0, Math.Min(255, (e.X - s.mBX) * s.mMaxValue / s.mBW));
                     s.renewValue();
+                    renewABGR();
                     Invalidate();
                 }
                 return;
@@ -791,9 +797,11 @@ class TUPaint : Form {
                             // 読み込む
                             load();
                             createTexture();
-                            // The undo buffers are reallocated for the new size, but mUIdx and
-                            // mUMax keep their old values.
+                            // The undo buffers are reallocated for the new size and the ring
+                            // restarts with the loaded image as its first step.
                             createUndo();
+                            push();
+                            renewText();
                         }
                     }
 
@@ -825,6 +833,7 @@ class TUPaint : Form {
             int p = getBtnPIndex(e.X, e.Y);
             if (p >= 0) {
                 mABGR = mBtnP[p].ABGR;
+                renewSlider();
                 Invalidate();
                 return;
             }
@@ -847,6 +856,7 @@ class TUPaint : Form {
                         }
                     }
                     t.renewValue();
+                    renewABGR();
                     Invalidate();
                 }
                 return;
@@ -889,6 +899,8 @@ class TUPaint : Form {
         // The undo buffers must be rebuilt because the pasted image can differ in size from the
         // current one.
         createUndo();
+        push();
+        renewText();
         renewZoom();
         Invalidate();
     }
@@ -897,9 +909,9 @@ class TUPaint : Form {
     /// mUndo : Undo
     /// </summary>
     void pop() {
-        // Undo is refused at the first pushed snapshot, or once 100 steps have been taken back,
-        // since older slots in the ring have been overwritten by later pushes.
-        if (mUIdx == 0 || mUMax - mUIdx == mUndo.Length) {
+        // Undo is refused at the first pushed snapshot, or at the oldest of the 100 kept snapshots
+        // (99 steps back), since older slots in the ring have been overwritten by later pushes.
+        if (mUIdx == 0 || mUMax - mUIdx == mUndo.Length - 1) {
             return; // 有効なアンドゥ情報が無い
         }
         mUIdx--;
@@ -1059,6 +1071,7 @@ class TUPaint : Form {
         int y = toWY(py);
         if (x >= 0 && x < mWidth && y >= 0 && y < mHeight) {
             mABGR = mPixels[y * mWidth + x];
+            renewSlider();
         }
     }
 
