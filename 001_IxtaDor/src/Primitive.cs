@@ -9,7 +9,6 @@ using System.Windows.Forms;
 
 using IxtaDor;
 
-
 namespace IxtaDor{
 //# ====================
 public class Primitive: Buffers{

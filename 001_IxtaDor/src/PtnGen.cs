@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 
-
 namespace IxtaDor{
 //# ########################################
 public class PtnGen{
