@@ -26,41 +26,27 @@ namespace MELVOTRO
 			public const int NEAREST = 0x2600;
 		}
 
+		// The bindings IxtaDor.GL already has serve under MELVOTRO's names.
+
 		/// <summary>
-		/// The name comes without a terminator, so a zero byte is added before it is passed on.
+		/// The name comes without a terminator; IxtaDor's form adds the zero byte.
 		/// </summary>
-		public static unsafe int getAttribLocation(uint program, byte[] name)
+		public static int getAttribLocation(uint program, byte[] name)
 		{
-			byte[] cname = new byte[name.Length + 1];
-			Array.Copy(name, cname, name.Length);
-			fixed (byte* p = cname)
-			{
-				return Module1.glGetAttribLocation(program, (sbyte*)p);
-			}
+			return IxtaDor.GL.GetAttribLocation(program, name);
 		}
 
 		/// <summary>
 		/// The name must already end with a zero byte.
 		/// </summary>
-		public static unsafe int getUniformLocation(uint program, byte[] name)
+		public static int getUniformLocation(uint program, byte[] name)
 		{
-			fixed (byte* p = name)
-			{
-				return Module1.glGetUniformLocation(program, (sbyte*)p);
-			}
+			return IxtaDor.GL.GetUniformLocation(program, name);
 		}
 
-		/// <summary>
-		/// One string with its length given, so no terminator is needed.
-		/// </summary>
-		public static unsafe void shaderSource(uint shader, byte[] source)
+		public static void shaderSource(uint shader, byte[] source)
 		{
-			fixed (byte* p = source)
-			{
-				sbyte* s = (sbyte*)p;
-				int len = source.Length;
-				Module1.glShaderSource(shader, 1, &s, &len);
-			}
+			IxtaDor.GL.ShaderSource(shader, source);
 		}
 
 		/// <summary>
@@ -134,16 +120,14 @@ namespace MELVOTRO
 			Module1.glBufferData(target, (nint)size, data, usage);
 		}
 
-		public static unsafe uint createBuffer()
+		public static uint createBuffer()
 		{
-			uint id = 0;
-			Module1.glGenBuffers(1, &id);
-			return id;
+			return IxtaDor.GL.CreateBuffer();
 		}
 
 		public static void bindBuffer(uint target, uint buffer)
 		{
-			Module1.glBindBuffer(target, buffer);
+			IxtaDor.GL.BindBuffer(target, buffer);
 		}
 
 		public static void enableVertexAttribArray(int index)
@@ -159,34 +143,29 @@ namespace MELVOTRO
 			Module1.glVertexAttribPointer((uint)index, size, type, normalized, stride, (void*)offset);
 		}
 
-		public static unsafe uint createTexture()
+		public static uint createTexture()
 		{
-			uint id = 0;
-			Module1.glGenTextures(1, &id);
-			return id;
+			return IxtaDor.GL.CreateTexture();
 		}
 
 		public static uint createProgram()
 		{
-			return Module1.glCreateProgram();
+			return IxtaDor.GL.CreateProgram();
 		}
 
 		public static void linkProgram(uint program)
 		{
-			Module1.glLinkProgram(program);
+			IxtaDor.GL.LinkProgram(program);
 		}
 
 		public static void useProgram(uint program)
 		{
-			Module1.glUseProgram(program);
+			IxtaDor.GL.UseProgram(program);
 		}
 
-		public static unsafe void uniform4fv(int location, int count, float[] v)
+		public static void uniform4fv(int location, int count, float[] v)
 		{
-			fixed (float* p = v)
-			{
-				Module1.glUniform4fv(location, count, p);
-			}
+			IxtaDor.GL.Uniform4fv(location, count, v);
 		}
 
 		public static unsafe void uniform4fv(int location, int count, float* v)
