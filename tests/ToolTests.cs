@@ -140,6 +140,33 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TupKeepsTransparencyInSingleColourBlocks()
+		{
+			using (var t = new Tut())
+			{
+				Save(t.PathOf("s.png"), 16, 16, (x, y) => { int d = (2 * x - 15) * (2 * x - 15) + (2 * y - 15) * (2 * y - 15);
+					return d < 40 ? Color.Red : d < 200 ? Color.Yellow : Color.FromArgb(0, 0, 0, 0); });
+				t.Run("tup", "s.png");
+				t.Run("tup", "s.tup", "/decode", "/out:r.png");
+				Assert.Equal(Pixels(t.PathOf("s.png")), Pixels(t.PathOf("r.png")));
+			}
+		}
+
+		[Fact]
+		public void TupMapsColoursLeftOutOfTheIndexToTheNearestKept()
+		{
+			using (var t = new Tut())
+			{
+				int[] r = { 17, 238, 255 };
+				Save(t.PathOf("p.png"), 12, 4, (x, y) => Color.FromArgb(r[x / 4], 0, 0));
+				Assert.Contains("インデックス: 2", t.Run("tup", "p.png", "/index:2"));
+				t.Run("tup", "p.tup", "/decode", "/out:r.png");
+				int[] q = Pixels(t.PathOf("r.png")), n = { 17, 238, 238 };
+				for (int i = 0; i < q.Length; i++) Assert.Equal(Color.FromArgb(n[i % 12 / 4], 0, 0).ToArgb(), q[i]);
+			}
+		}
+
+		[Fact]
 		public void TumConvertsAnIniModelThatModelReadsBack()
 		{
 			using (var t = new Tut())

@@ -430,9 +430,9 @@ namespace IxtaDor {
 			ushort bgr0 = getPaletteMain(bx, by, 0);
 			ushort bgr1 = getPaletteMain(bx, by, 1);
 			if (one) {
-				// With a single color there is nothing to swap, so entry 1 is set to 0 or 4095 to
-				// force the comparison.
-				setPalette(bx, by, 1, (ushort)((val ? 1 : 0) * 4095));
+				// With a single color there is nothing to swap, so entry 1 is set to 0 or 4095 (with
+				// an index, slot 0 or the last slot, stored unmapped) to force the comparison.
+				mColor.set(bindex(bx, by), 1, (uint)((val ? 1 : 0) * (CountIndex == 0 ? 4095 : CountIndex - 1)));
 			} else if ((bgr0 <= bgr1 ? 1 : 0) != (val ? 1 : 0)) {
 				setPalette(bx, by, 0, bgr1);
 				setPalette(bx, by, 1, bgr0);
@@ -554,6 +554,14 @@ namespace IxtaDor {
 				}
 			}
 			createIndexColor();
+			// Colors left out of the index take the slot of the nearest kept color.
+			for (int i = 0; i < 4096; i ++) {
+				for (int j = 0; flag[i] && mIndex[mIndexColor[i]] != i && j < mIndex.Count; j ++) {
+					if (DiffBGR((ushort)i, (ushort)mIndex[j]) < DiffBGR((ushort)i, (ushort)mIndex[mIndexColor[i]])) {
+						mIndexColor[i] = (ushort)j;
+					}
+				}
+			}
 		}
 		public void setPalette(int bx,
 				int by,
