@@ -89,6 +89,34 @@ namespace Tests
 		}
 
 		[Fact]
+		public void LongNotesGoOnIn0xFFWordsAndPlayTheSameFromData()
+		{
+			using (var t = new Tut())
+			{
+				t.Run("mml", "T120O4C1.", "/out:long.wav");
+				t.Run("mml", "T120O4C1.", "/data:f.tum");
+				byte[] w = File.ReadAllBytes(t.PathOf("long.wav")), f = File.ReadAllBytes(t.PathOf("f.tum"));
+				// 192 + 96 = 288 units: 255, then 33
+				Assert.Equal(44 + 288 * Unit120 * 2, w.Length);
+				Assert.Equal(new byte[] { 1, 8, 0, 0xFE, 120, 0xF3, 0, 0x60, 0xFF, 0x60, 33 }, f);
+				t.Run("mml", "/bfile:f.tum");
+				Assert.Equal(0, t.ExitCode);
+				Assert.Equal(w.Skip(44), IxtaDor.TUMML.GetDataBM(f));
+			}
+		}
+
+		[Fact]
+		public void TupletsShareTheLengthOfOneNote()
+		{
+			using (var t = new Tut())
+			{
+				t.Run("mml", "T120O4{CDE}4R4", "/out:a.wav");
+				t.Run("mml", "T120O4C12D12E12R4", "/out:b.wav");
+				Assert.Equal(File.ReadAllBytes(t.PathOf("b.wav")), File.ReadAllBytes(t.PathOf("a.wav")));
+			}
+		}
+
+		[Fact]
 		public void MmlAlonePrintsTheHelpAndHelpAddsTheTable()
 		{
 			using (var t = new Tut())

@@ -559,7 +559,7 @@ public partial class TUMML {
         string s = null;
         var data = new List<ushort>();
         s = mml.ToUpper();
-        sbyte c; int e = 4; int len = 48;
+        sbyte c; int e = 4; int len = 48; int tup = 0;
 
         while(s.Length>0) {
             c = (sbyte)s[0];
@@ -622,8 +622,11 @@ public partial class TUMML {
                     f++; s = s.Substring(1); }
                 }
                 // Note entry: the code (e+4)*12+semitone goes in the low byte and the length in
-                // the high byte. For example, O4 A gives (8)*12+9 = 105.
-                data.Add((ushort)((e+4)*12+f|GetLen(s,len)<<8));
+                // the high byte. For example, O4 A gives (8)*12+9 = 105. A length of 255 or more
+                // is written as words of length 0xFF, one per 255, then a word with the rest.
+                int l = tup > 0 ? tup : GetLen(s,len);
+                for( ; l >= 0xff; l -= 0xff ) data.Add((ushort)((e+4)*12+f|0xff<<8));
+                data.Add((ushort)((e+4)*12+f|l<<8));
             }
             if( c == 'H' ) { // Hk 音程エンベロープの選択
                 int len2 = NumberOfDigits( s );
@@ -669,7 +672,9 @@ public partial class TUMML {
                 s = s.Substring(1);
             }
             if( c == 'R' ) {
-                data.Add((ushort)(GetLen(s,len)<<8|MC_R));
+                int l = GetLen(s,len);
+                for( ; l >= 0xff; l -= 0xff ) data.Add((ushort)(0xff<<8|MC_R));
+                data.Add((ushort)(l<<8|MC_R));
             }
             if( c == 'S' ) { // Sk 音量変化の波形
                 int len2 = NumberOfDigits( s );
@@ -698,6 +703,12 @@ public partial class TUMML {
                     data.Add( (ushort)(v*8<<8|MC_V));
                 }
             }
+            if( c == '{' ) { // {xxx}n 連符。n分音符の長さを中の音符で等分する
+                int k = s.IndexOf('}'), cnt = 0;
+                foreach( char x in s.Substring(0,k) ) if( x >= 'A' && x <= 'G' ) cnt++;
+                tup = GetLen(s.Substring(k+1),len)/cnt;
+            }
+            if( c == '}' ) tup = 0;
             if( c == '&' ) { // &により次の音へ繋ぐ
                 data.Add( (ushort)( MC_AND ));
             }
