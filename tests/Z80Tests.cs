@@ -73,6 +73,32 @@ namespace Tests
 		}
 
 		[Fact]
+		public void PushAfPopAfRestoresAAndTheCarry()
+		{
+			using (var t = new Tut())
+			{
+				// LD A,'Q'; SCF; PUSH AF; XOR A; POP AF; LD E,A; LD C,2; CALL 5; JR NC,+5; LD E,'C'; CALL 5; RET
+				File.WriteAllBytes(t.PathOf("af.com"), new byte[] {
+					0x3E, (byte)'Q', 0x37, 0xF5, 0xAF, 0xF1, 0x5F, 0x0E, 2, 0xCD, 5, 0, 0x30, 5, 0x1E, (byte)'C', 0xCD, 5, 0, 0xC9 });
+				Assert.Equal("QC", t.Run("z80", "af.com", "100"));
+			}
+		}
+
+		[Fact]
+		public void JpZeroAndBdosZeroEndTheRun()
+		{
+			using (var t = new Tut())
+			{
+				// LD E,'A'; LD C,2; CALL 5, then JP 0 / LD C,0; CALL 5; LD E,'B'; LD C,2; CALL 5; RET
+				var a = new byte[] { 0x1E, (byte)'A', 0x0E, 2, 0xCD, 5, 0 };
+				File.WriteAllBytes(t.PathOf("jp.com"), Asm(a, new byte[] { 0xC3, 0, 0 }));
+				File.WriteAllBytes(t.PathOf("b0.com"), Asm(a, new byte[] { 0x0E, 0, 0xCD, 5, 0, 0x1E, (byte)'B', 0x0E, 2, 0xCD, 5, 0, 0xC9 }));
+				Assert.Equal("A", t.Run("z80", "jp.com", "100"));
+				Assert.Equal("A", t.Run("z80", "b0.com", "100"));
+			}
+		}
+
+		[Fact]
 		public void Z80WithoutAFilePrintsItsUsage()
 		{
 			using (var t = new Tut())

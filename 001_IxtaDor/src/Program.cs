@@ -752,7 +752,9 @@ namespace IxtaDor {
 			string s;
 			int len;
 			LOG($"CP/M ファンクションコール C=" + mR[1]);
-			if (mR[1] == 1) { // C_READ 関数1
+			if (mR[1] == 0) { // P_TERMCPM 関数0
+				PC = 0; // ウォームブート
+			} else if (mR[1] == 1) { // C_READ 関数1
 				ConsoleKeyInfo info;
 				ConsoleKey key;
 				info = Console.ReadKey(true); // 入力されたキーを表示しない
@@ -935,7 +937,7 @@ namespace IxtaDor {
 			PC = (ushort)org;
 			bool fNop = false;
 			ushort pushVal = 0;
-			while (PC < org + list.Length) {
+			while (PC >= org && PC < org + list.Length) { // org より下(JP 0 のウォームブート)へ出たら終わる
 				c = mMem[PC]; // １ワード読む
 				PC++;
 				if (c == NOP) { // NOP
@@ -1442,23 +1444,19 @@ namespace IxtaDor {
 				} else if ((c & 0xCF) == 0xC1) { // POP rp
 					int rp = (c >> 4) & 3;
 					LOG($"POP         rp={rp}");
-					if (rp == 3) {
-						Console.WriteLine("POP SP ★★★★★★★TODO★★★★★★★");
-					}
 					ushort v = (ushort)(mMem[sp] | (mMem[sp + 1] << 8));
 					sp += 2;
 					if (rp == 0) { BC = v; }
 					if (rp == 1) { DE = v; }
 					if (rp == 2) { HL = v; }
+					if (rp == 3) { mR[R_A] = (byte)(v >> 8); mR[R_F] = (byte)v; }
 				} else if ((c & 0xCF) == 0xC5) { // PUSH rp
 					int rp = (c >> 4) & 3;
 					LOG($"PUSH rp     rp={rp} SP=0x{sp:X02}");
-					if (rp == 3) {
-						Console.WriteLine("PUSH SP ★★★★★★★TODO★★★★★★★");
-					}
 					if (rp == 0) { pushVal = BC; }
 					if (rp == 1) { pushVal = DE; }
 					if (rp == 2) { pushVal = HL; }
+					if (rp == 3) { pushVal = (ushort)((mR[R_A] << 8) | mR[R_F]); }
 					sp -= 2;
 					mMem[sp] = (byte)pushVal;
 					mMem[sp + 1] = (byte)(pushVal >> 8);
