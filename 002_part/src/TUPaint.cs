@@ -130,6 +130,7 @@ partial class TUPaint : Form {
         // set the image size. push() then records the starting image as the first undo step.
         createUndo();
         push();
+        mRenew = false;
         createTexture();
 
         // 機能ボタン
@@ -242,6 +243,7 @@ partial class TUPaint : Form {
         GX.DrawTexture(mTexture.ID, mLeft, mTop, 0, mWidth * Mag, mHeight * Mag);
 
         // [ 道具 編集 表示 機能 ]
+        mBtnFB.draw();
         for (int i = 0; i < mBtnF.Count; i++) {
             if (mMenu == i) {
                 mBtnF[i].draw();
@@ -307,6 +309,10 @@ partial class TUPaint : Form {
         Primitive p = Primitive.CreateRect(RECT_T, x, y, 0, 64, 64);
         p.mTexture = Texture.Create(GL.RGBA, BTNSIZE, BTNSIZE, GL.RGBA, GL.UNSIGNED_BYTE);
         p.mTexture.bind();
+        Bitmap b1 = PF.GetBitmap(s1, sFontA);
+        Bitmap b2 = PF.GetBitmap(s2, sFontB);
+        p.mTexture.texSubImage2D((BTNSIZE - b1.Width) / 2, 4, b1);
+        p.mTexture.texSubImage2D((BTNSIZE - b2.Width) / 2, BTNSIZE - b2.Height - 4, b2);
         return p;
     }
 
@@ -341,6 +347,12 @@ partial class TUPaint : Form {
         // pixels.
         mCanvas.setRect2(SQUARE_T, 0, 0, 0, w / (u << 3), h / (v << 3));
         mCanvas.mTexture = Texture.Create(GL.RGBA, u, v, GL.BGRA_EXT, GL.UNSIGNED_BYTE);
+        uint[] c = new uint[u * v];
+        for (int i = 0; i < c.Length; i++) {
+            c[i] = ((i % u + i / u) & 1) == 0 ? 0xffCCCCCC : 0xff999999;
+        }
+        mCanvas.mTexture.bind();
+        mCanvas.mTexture.texSubImage2D(0, 0, u, v, c);
     }
 
     void createFormNew() {
@@ -388,6 +400,21 @@ partial class TUPaint : Form {
         btn.Location = new Point(30, 80);
         btn.Click += delegate(Object sender, EventArgs e) {
             sNew.Visible = false;
+            int w, h;
+            if (!int.TryParse(box1.Text, out w) || !int.TryParse(box2.Text, out h) || w <= 0 || h <= 0) {
+                return;
+            }
+            mWidth = w;
+            mHeight = h;
+            mPixels = new uint[w * h];
+            mFileName = null;
+            createTexture();
+            createUndo();
+            push();
+            mRenew = false;
+            renewZoom();
+            renewText();
+            Invalidate();
         };
         btn.MouseMove += delegate(Object sender, MouseEventArgs e) {
             Console.WriteLine("MouseMove e.X=" + e.X + " e.Y=" + e.Y);
@@ -758,10 +785,19 @@ partial class TUPaint : Form {
                     setFunc(i);
                 }
 
-                // 貼り付け
+                // 貼り付け / 色
                 if (mMenu == 1) {
                     if (i == 0) {
                         paste();
+                    }
+                    if (i == 1) {
+                        ColorDialog colorDialog = new ColorDialog();
+                        colorDialog.Color = System.Drawing.Color.FromArgb((int)(mABGR & 0xff), (int)(mABGR >> 8 & 0xff), (int)(mABGR >> 16 & 0xff));
+                        if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                            System.Drawing.Color c = colorDialog.Color;
+                            mABGR = (mABGR & 0xff000000) | (uint)c.B << 16 | (uint)c.G << 8 | c.R;
+                            renewSlider();
+                        }
                     }
                 }
 
@@ -801,14 +837,27 @@ partial class TUPaint : Form {
                             // restarts with the loaded image as its first step.
                             createUndo();
                             push();
+                            mRenew = false;
                             renewText();
                         }
                     }
 
                     if (i == 2) {
                         // 保存
+                        if (mFileName == null) {
+                            SaveFileDialog saveFileDialog = new SaveFileDialog();
+                            saveFileDialog.Title = "保存";
+                            saveFileDialog.InitialDirectory = UT.ExecutableDirectory();
+                            if (saveFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                                mFileName = saveFileDialog.FileName;
+                            }
+                        }
+                        if (mFileName != null) {
                         Bitmap bit = PF.CreateBitmapABGR(mPixels, mWidth, mHeight);
                             bit.Save(mFileName);
+                            mRenew = false;
+                            renewText();
+                        }
                     }
                 }
 
@@ -932,6 +981,8 @@ partial class TUPaint : Form {
         // slot is mUIdx modulo 100, so push number 101 reuses slot 0.
         mUMax = ++mUIdx;
         System.Buffer.BlockCopy(mPixels, 0, mUndo[mUIdx % mUndo.Length], 0, mPixels.Length * 4);
+        mRenew = true;
+        renewText();
     }
 
     /// <summary>
