@@ -554,6 +554,11 @@ public partial class TUMML {
         }
         return c;
     }
+    // 音長を上位バイトに入れる。255以上は長さ0xFFのワードを255ごとに並べ、残りを最後のワードに
+    static void AddLen( List<ushort> data, int code, int l ) {
+        for( ; l >= 0xff; l -= 0xff ) data.Add((ushort)(code|0xff<<8));
+        data.Add((ushort)(code|l<<8));
+    }
     // MMLからバイナリデータに変換
     public static ushort[] ToData( string mml, Dictionary<int, byte[]> form, Dictionary<int, byte[]> shape, Dictionary<int, byte[]> henvelope ) {
         string s = null;
@@ -622,11 +627,8 @@ public partial class TUMML {
                     f++; s = s.Substring(1); }
                 }
                 // Note entry: the code (e+4)*12+semitone goes in the low byte and the length in
-                // the high byte. For example, O4 A gives (8)*12+9 = 105. A length of 255 or more
-                // is written as words of length 0xFF, one per 255, then a word with the rest.
-                int l = tup > 0 ? tup : GetLen(s,len);
-                for( ; l >= 0xff; l -= 0xff ) data.Add((ushort)((e+4)*12+f|0xff<<8));
-                data.Add((ushort)((e+4)*12+f|l<<8));
+                // the high byte. For example, O4 A gives (8)*12+9 = 105.
+                AddLen(data, (e+4)*12+f, tup > 0 ? tup : GetLen(s,len));
             }
             if( c == 'H' ) { // Hk 音程エンベロープの選択
                 int len2 = NumberOfDigits( s );
@@ -672,9 +674,7 @@ public partial class TUMML {
                 s = s.Substring(1);
             }
             if( c == 'R' ) {
-                int l = GetLen(s,len);
-                for( ; l >= 0xff; l -= 0xff ) data.Add((ushort)(0xff<<8|MC_R));
-                data.Add((ushort)(l<<8|MC_R));
+                AddLen(data, MC_R, GetLen(s,len));
             }
             if( c == 'S' ) { // Sk 音量変化の波形
                 int len2 = NumberOfDigits( s );

@@ -556,8 +556,14 @@ namespace IxtaDor {
 			createIndexColor();
 			// Colors left out of the index take the slot of the nearest kept color.
 			for (int i = 0; i < 4096; i ++) {
-				for (int j = 0; flag[i] && mIndex[mIndexColor[i]] != i && j < mIndex.Count; j ++) {
-					if (DiffBGR((ushort)i, (ushort)mIndex[j]) < DiffBGR((ushort)i, (ushort)mIndex[mIndexColor[i]])) {
+				if (!flag[i] || mIndex[mIndexColor[i]] == i) {
+					continue;
+				}
+				int min = 65536;
+				for (int j = 0; j < mIndex.Count; j ++) {
+					int cur = DiffBGR((ushort)i, (ushort)mIndex[j]);
+					if (min > cur) {
+						min = cur;
 						mIndexColor[i] = (ushort)j;
 					}
 				}

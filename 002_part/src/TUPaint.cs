@@ -130,7 +130,6 @@ partial class TUPaint : Form {
         // set the image size. push() then records the starting image as the first undo step.
         createUndo();
         push();
-        mRenew = false;
         createTexture();
 
         // 機能ボタン
@@ -411,9 +410,7 @@ partial class TUPaint : Form {
             createTexture();
             createUndo();
             push();
-            mRenew = false;
             renewZoom();
-            renewText();
             Invalidate();
         };
         btn.MouseMove += delegate(Object sender, MouseEventArgs e) {
@@ -837,7 +834,6 @@ partial class TUPaint : Form {
                             // restarts with the loaded image as its first step.
                             createUndo();
                             push();
-                            mRenew = false;
                             renewText();
                         }
                     }
@@ -981,7 +977,7 @@ partial class TUPaint : Form {
         // slot is mUIdx modulo 100, so push number 101 reuses slot 0.
         mUMax = ++mUIdx;
         System.Buffer.BlockCopy(mPixels, 0, mUndo[mUIdx % mUndo.Length], 0, mPixels.Length * 4);
-        mRenew = true;
+        mRenew = mUIdx > 0; // the first step after createUndo() is the starting image, not an edit
         renewText();
     }
 
