@@ -106,5 +106,17 @@ namespace Tests
 				Assert.Equal(new byte[] { 2, 0, 1, 255 }, File.ReadAllBytes(t.PathOf("out.bin")));
 			}
 		}
+
+		[Fact]
+		public void CreateBitmapPutsEachRowOfBlocksTwoPixelsBelowTheLast()
+		{
+			// Four 2x2 blocks of a 4x4 image, each filled with its own number.
+			int[] src = new int[16];
+			for (int i = 0; i < 16; i++) src[i] = unchecked((int)0xFF000000) | (i / 4 + 1);
+			using (Bitmap b = MELVOTRO.TUD.CreateBitmap(src, 4))
+				for (int y = 0; y < 4; y++)
+					for (int x = 0; x < 4; x++)
+						Assert.Equal(src[(y / 2 * 2 + x / 2) * 4], b.GetPixel(x, y).ToArgb());
+		}
 	}
 }

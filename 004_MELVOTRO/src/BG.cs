@@ -48,17 +48,17 @@ namespace MELVOTRO
                 }
         }
         /// <summary>
-        /// Wraps by subtracting a single span, so a step must stay below one full map width or
-        /// height.
+        /// Wraps by subtracting or adding a single span, so a step must stay below one full map
+        /// width or height.
         /// </summary>
         public void addXY(float x, float y) {
-            mX += x;if (mX >= (float)mColumn * mWidth) mX -= mColumn * mWidth;
-            mY += y;if (mY >= (float)mRow * mHeight) mY -= mRow * mHeight; 
+            mX += x;if (mX >= (float)mColumn * mWidth) mX -= mColumn * mWidth; else if (mX < 0) mX += mColumn * mWidth;
+            mY += y;if (mY >= (float)mRow * mHeight) mY -= mRow * mHeight; else if (mY < 0) mY += mRow * mHeight;
         }
         public void setXY(float x, float y)
         {
-            mX = x;if (mX >= (float)mColumn * mWidth) mX -= mColumn * mWidth;
-            mY = y;if (mY >= (float)mRow * mHeight) mY -= mRow * mHeight;
+            mX = x;if (mX >= (float)mColumn * mWidth) mX -= mColumn * mWidth; else if (mX < 0) mX += mColumn * mWidth;
+            mY = y;if (mY >= (float)mRow * mHeight) mY -= mRow * mHeight; else if (mY < 0) mY += mRow * mHeight;
         }
         public void setViewport(int x, int y, int width, int height)
         {

@@ -292,7 +292,7 @@ namespace MELVOTRO {
             // Lets a frame through whenever the elapsed milliseconds pass the ideal time of frame
             // mCount. After a stall it returns true on every call until it has caught up. Example
             // at 60 fps: frame 3 is due after 50 ms.
-            if (((Environment.TickCount - mTickCount) - (mCount * 1000 / mFPS)) > 0) {
+            if (((Environment.TickCount - mTickCount) - ((long)mCount * 1000 / mFPS)) > 0) {
                 mCount++;
                 return true;
             }

@@ -83,7 +83,7 @@ namespace MELVOTRO
 			this.mBC = bc;
 			// The texture keeps its size here, so this only matches when the text has not changed
 			// length.
-			this.mTex.subImage2D(0, 0, this.getBitmap());
+			using (Bitmap bm = this.getBitmap()) this.mTex.subImage2D(0, 0, bm);
 			GC.KeepAlive(this);
 		}
 
@@ -109,6 +109,7 @@ namespace MELVOTRO
 			this.setRect(0, this.mPX, this.mPY, (float)((double)bm.Width / MELVOTRO.Label.mTexMag), this.mHeight, 0.0f, 0.0f, 1.0f, 1.0f);
 			this.mTex.image2D(bm.Width, bm.Height);
 			this.mTex.subImage2D(0, 0, bm);
+			bm.Dispose();
 			GC.KeepAlive(this);
 		}
 	}

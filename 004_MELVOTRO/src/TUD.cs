@@ -265,7 +265,7 @@ namespace MELVOTRO
 			for ( j=0;j<src.Length/4;j++ )
 			{
 				int x = (j*2) % width;
-				int y = (j*2) / width;
+				int y = (j*2) / width * 2;
 				for ( i=0;i<4;i++ )
 				{
 					data[(y + i / 2) * width + x + i % 2] = src[(j * 4 + i)];

@@ -18,9 +18,8 @@ namespace MELVOTRO
         unsafe wavehdr_tag*[] mpWaveHdr;
         unsafe public uint close()
         {
-            // Frees the handle allocated in openCF; calling close without a prior openCF frees an
-            // unallocated handle.
-            mGCHC.Free();
+            // Frees the handle allocated in openCF; after open or openCW there is none to free.
+            if (mGCHC.IsAllocated) mGCHC.Free();
             uint u = MELVOTRO.Module1.waveInClose(*(int*)mpHWaveIn);
             GC.KeepAlive(this);
             return u;
