@@ -150,13 +150,13 @@ namespace MELVOTRO
 			gra = Graphics.FromImage(bmp);
 			if (bc != Color.Empty)
 			{
-				gra.FillRectangle(new SolidBrush(bc), 0, 0, bmp.Width, bmp.Height);
+				using (SolidBrush b = new SolidBrush(bc)) gra.FillRectangle(b, 0, 0, bmp.Width, bmp.Height);
 			}
 			// The font and offsets are keyed by the truncated height, matching initFont.
 			dx = WL.sFDX[(int)height];
 			for (k = 0; k <= s.Length - 1; k++)
 			{
-				gra.DrawString("" + s[k], WL.sFont[(int)height], new SolidBrush(fc), dx, WL.sFDY[(int)height]);
+				using (SolidBrush b = new SolidBrush(fc)) gra.DrawString("" + s[k], WL.sFont[(int)height], b, dx, WL.sFDY[(int)height]);
 				if (WL.isZenkaku(s[k]) != 0)
 				{
 					dx = (float)((double)dx + height);
@@ -166,6 +166,7 @@ namespace MELVOTRO
 					dx = (float)(dx + height / 2.0);
 				}
 			}
+			gra.Dispose();
 			ret = bmp;
 			return ret;
 		}
