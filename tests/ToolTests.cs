@@ -167,6 +167,19 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TupDecodesAPictureOfAnotherFormatWithAnIndex()
+		{
+			using (var t = new Tut())
+			{
+				Save(t.PathOf("p.png"), 8, 4, (x, y) => C444(x * 0x210 + y * 5));
+				Assert.Contains("RGB222(+A1)", t.Run("tup", "p.png", "/format:1"));
+				t.Run("tup", "p.tup", "/decode", "/out:r.png");
+				Assert.Equal(0, t.ExitCode);
+				Assert.Equal(32, Pixels(t.PathOf("r.png")).Length);
+			}
+		}
+
+		[Fact]
 		public void TumConvertsAnIniModelThatModelReadsBack()
 		{
 			using (var t = new Tut())

@@ -247,8 +247,8 @@ namespace IxtaDor
 		}
 		/// <summary>
 		/// Draws one prebuilt unit quad scaled by sx, sy, sz and moved to x, y, z. The matrix is
-		/// pushed and popped around the draw. sColor is replaced with the value read from
-		/// CURRENT_COLOR before this call, not with the earlier uniform colour.
+		/// pushed and popped around the draw. sColor is given back the uniform colour it held
+		/// before this call.
 		/// </summary>
 		private static void FillRectMain(
 			GU.Format f, Buffers buf,
@@ -263,7 +263,7 @@ namespace IxtaDor
 			// EnableProg skips the attribute enable when the program is already current. Enabling
 			// here again makes sure the arrays are on for this draw.
 			prog.enableVertexAttribArray ();
-			color = GetCurrentColor ();
+			color = (float[])sColor.Clone ();
 			U_ColorABGR (abgr);
 			U_PushMatrix ();
 			U_Translate (x, y, z);

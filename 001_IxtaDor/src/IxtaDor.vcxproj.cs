@@ -42,16 +42,16 @@ namespace IxtaDor
       uint result = 0u;
       // Mask for one source channel; src bits per channel, four channels packed low to high.
       uint num = (uint)((1 << src) - 1);
-      uint num2 = (uint)(255 / ((1 << dst) - 1));
+      uint num2 = (uint)((1 << dst) - 1);
       for (int i = 0; i < 4; i++)
       {
-        // Each channel is scaled up to 0..255 first, then divided by the destination step with
-        // rounding. Example: src 4, dst 5 gives num 15, num2 8, and channel value 15 becomes 255,
-        // then (255+4)/8 = 32.
-        uint num3 = (clr & num) * (255u / num);
+        // Each channel is scaled up to 0..255 first, then down to 0..num2, both with rounding.
+        // Example: src 4, dst 5 gives num 15, num2 31, and channel value 15 becomes 255, then
+        // (255*31+127)/255 = 31.
+        uint num3 = ((clr & num) * 255u + (num >> 1)) / num;
         clr >>= src;
-        // Adding half the step before dividing rounds to the nearest level instead of truncating.
-        result |= ((num3 + (num2 >> 1)) / num2) << i * dst;
+        // Adding half of 255 before dividing rounds to the nearest level instead of truncating.
+        result |= ((num3 * num2 + 127) / 255) << i * dst;
       }
       return result;
     }
@@ -431,13 +431,15 @@ namespace IxtaDor
       return text;
     }
 
-    public static System.Threading.Tasks.Task WriteAsync(string fname, FileMode mode, byte[] buffer, int offset, int count)
+    public static async System.Threading.Tasks.Task WriteAsync(string fname, FileMode mode, byte[] buffer, int offset, int count)
     {
       FileStream fileStream = null;
-      // The stream is never disposed here, so the file handle stays open after the write
-      // completes.
+      // The stream is disposed once the write completes, so the file handle is released.
       fileStream = new FileStream(fname, mode, FileAccess.Write, FileShare.None, 4096, useAsync: true);
-      return fileStream.WriteAsync(buffer, offset, count);
+      using (fileStream)
+      {
+        await fileStream.WriteAsync(buffer, offset, count);
+      }
     }
 
     public static System.Threading.Tasks.Task WriteAsync(string fname, FileMode mode, byte[] buffer)

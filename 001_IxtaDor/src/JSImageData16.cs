@@ -10,7 +10,7 @@ namespace IxtaDor {
 			mHeight = height;
 		}
 		public JSImageData16(Uint16Array data, int width) :
-			this(data, width, (data.length >> 1) / width) {
+			this(data, width, data.length / width) {
 		}
 		public JSImageData16(int width, int height) :
 			this(new Uint16Array(width * height), width, height) {

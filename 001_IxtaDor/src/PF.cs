@@ -156,9 +156,9 @@ namespace IxtaDor
             Bitmap bm1 = null;
             BitmapData bmd = null;
 
-            byte[] gr = GetGrayScale(bm);
+            byte[] gr = GetGrayScale4(bm);
             bm1 = CreateBitmapGrayScale(bm.Width, bm.Height);
-            bmd = LockBits(bm1);
+            bmd = bm1.LockBits(new Rectangle(0, 0, bm1.Width, bm1.Height), ImageLockMode.WriteOnly, bm1.PixelFormat);
             Marshal.Copy(gr, 0, bmd.Scan0, gr.Length);
             bm1.UnlockBits(bmd);
             return bm1;
@@ -393,6 +393,7 @@ namespace IxtaDor
             n = null;
 
             bm = GetBitmap(s, font, color);
+            if (bm == null) return new ushort[0];
 
             int w = bm.Width, h = bm.Height, p = 0;
             b = GetData(bm);
@@ -417,9 +418,9 @@ namespace IxtaDor
             return n;
         }
 
-        public static ushort GetRGBA8888(Bitmap bm, int x, int y)
+        public static uint GetRGBA8888(Bitmap bm, int x, int y)
         {
-            ushort n = (ushort)ToRGBA8888(bm.GetPixel(x, y));
+            uint n = ToRGBA8888(bm.GetPixel(x, y));
             return n;
         }
 
@@ -467,7 +468,7 @@ namespace IxtaDor
 
             c = System.Environment.TickCount;
 
-            c = (c - sTC) * sFPS / 1000 - sCount;
+            c = (int)((long)(c - sTC) * sFPS / 1000) - sCount;
             // Catch-up timing: updates owed = elapsed ms * fps / 1000 minus updates already run.
             // At fps 60 after 500 ms that is 30; with sCount at 28, two updates run and then one
             // paint. When c is 0 or less nothing updates or paints this pass.

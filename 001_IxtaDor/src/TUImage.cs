@@ -94,13 +94,13 @@ namespace IxtaDor {
 		}
 		public static TUImage Create(int width, int height, int depth_rgb, int depth_alpha) {
 			System.Console.WriteLine("TUImage#Create width=" + width + " height=" + height + " depth_rgb=" + depth_rgb + " depth_alpha=" + depth_alpha);
-			TUImage ret = Create(width, height, depth_rgb, depth_alpha, new byte[(width * height * (depth_rgb * 3 + depth_alpha) + 7) >> 8]);
+			TUImage ret = Create(width, height, depth_rgb, depth_alpha, new byte[(width * height) << 2]);
 			return ret;
 		}
 		public static byte[] CreateBuffer(int depth_rgb, int depth_alpha, byte[] pixels) {
 			BitArray ret = null;
-			// One packed value per 4 input bytes, with the first byte in the highest bits; the 4th
-			// byte is used only when alpha depth is nonzero.
+			// One packed value per 4 input bytes, with the first byte in the highest colour bits; the
+			// 4th byte, alpha, goes above them only when alpha depth is nonzero.
 			ret = new BitArray(pixels.Length >> 2, depth_rgb * 3 + depth_alpha);
 			for (int i = 0; i < ret.Count; i ++) {
 				int idx = i << 2;
@@ -115,8 +115,7 @@ namespace IxtaDor {
 				temp += pixels[idx];
 				idx ++;
 				if (depth_alpha > 0) {
-					temp <<= 8;
-					temp += pixels[idx];
+					temp += (uint)pixels[idx] << 24;
 					idx ++;
 				}
 				ret[i] = temp;

@@ -542,7 +542,7 @@ namespace IxtaDor {
 				if (len > max) {
 					len = max;
 				}
-				mIndex = new BitArray(len, pFormatBit);
+				mIndex = new BitArray(len, 12);
 			}
 			{
 				int len = 0;

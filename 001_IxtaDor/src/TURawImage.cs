@@ -183,8 +183,7 @@ namespace IxtaDor
             {
                 buf = ToByte(ide.getPixels());
             }
-            // The BitArray is sized with width alone, not width * height.
-            var ret = (TURawImage)(new TURawImage((int)ide.width, (int)ide.height, new BitArray((int)ide.width, depth, buf)));
+            var ret = (TURawImage)(new TURawImage((int)ide.width, (int)ide.height, new BitArray((int)(ide.width * ide.height), depth, buf)));
             return ret;
         }
 
@@ -348,9 +347,11 @@ namespace IxtaDor
 
         public static uint ToABGR(byte a, byte b, byte g, byte r, int depth)
         {
-            // Always packs 8-bit channels at bits 24, 16, 8 and 0, whatever the depth.
-            var ret = ((uint)(a) << 24)
-          | ((uint)(b) << 16) | ((uint)(g) << 8) | r;
+            // Packs depth/4-bit channels from red in the low bits up to alpha, as GetR to GetA
+            // read them.
+            var gd = depth >> 2;
+            var ret = ((uint)(a) << gd * 3)
+          | ((uint)(b) << gd * 2) | ((uint)(g) << gd) | r;
             return ret;
         }
 
@@ -549,7 +550,7 @@ namespace IxtaDor
             while (i < buf.Length)
             {
                 ix = 0;
-                while (ix < stride)
+                while (ix < stride && i < buf.Length)
                 {
                     pixel = (uint)(Math.Min(((byte)(buf[i] * lim / 255)), GetA(abgr, depth)) << ((depth * 3) >> 2)) // bgr
                       | GetBGR(abgr, depth);
@@ -666,13 +667,14 @@ namespace IxtaDor
                 {
                     return;
                 }
-                // The blend uses 255 as the maximum whatever the depth, and ToABGR packs 8-bit
-                // channels.
-                int rev = MaxVal() - alpha;
-                this[y,x] = (uint)(ToABGR((byte)(dstAlpha + (MaxVal() - dstAlpha) * alpha / MaxVal()),
-                               (byte)((GetB(abgr, mBA.Depth) * alpha + getB(x, y) * rev) / MaxVal()),
-                               (byte)((GetG(abgr, mBA.Depth) * alpha + getG(x, y) * rev) / MaxVal()),
-                               (byte)((GetR(abgr, mBA.Depth) * alpha + getR(x, y) * rev) / MaxVal()),
+                // The blend uses the channel maximum of the depth (15 for 16-bit, 255 for 32-bit),
+                // and ToABGR packs the channels at that depth.
+                int max = (1 << (mBA.Depth >> 2)) - 1;
+                int rev = max - alpha;
+                this[y,x] = (uint)(ToABGR((byte)(dstAlpha + (max - dstAlpha) * alpha / max),
+                               (byte)((GetB(abgr, mBA.Depth) * alpha + getB(x, y) * rev) / max),
+                               (byte)((GetG(abgr, mBA.Depth) * alpha + getG(x, y) * rev) / max),
+                               (byte)((GetR(abgr, mBA.Depth) * alpha + getR(x, y) * rev) / max),
                                mBA.Depth
                                ));
                 return;
