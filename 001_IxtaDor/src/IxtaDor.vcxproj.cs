@@ -572,16 +572,20 @@ namespace IxtaDor
 
     public int createSection(string section)
     {
-      mSectionIdx.Add(mLines.Count);
       mSectionName.Add(section);
-      int num;
+      int num = mLines.Count - 1;
+      // The last line is the blank left by a trailing newline and the header goes before it; when the
+      // text ends on a key line, or has no lines, the header goes at the end.
+      if (num < 0 || mLines[num] != "")
+      {
+        num++;
+      }
       // Steps back over a trailing pair of blank lines so the new header goes before them.
-      // mSectionIdx is recorded before the insert, so the stored index may not match the header's
-      // final line.
-      for (num = mLines.Count - 1; num > 1 && mLines[num - 1] == "" && mLines[num - 2] == ""; num--)
+      for (; num > 1 && mLines[num - 1] == "" && mLines[num - 2] == ""; num--)
       {
       }
       mLines.Insert(num, "[" + section + "]");
+      mSectionIdx.Add(num);
       return mSectionIdx.Count - 1;
     }
 

@@ -21,6 +21,7 @@ namespace ObdaTor {
         public int			mStatus = 0;
         public TexAtlas		mTexAtlas;
         public bool			mHoldDown = false;
+        public bool			mPressed = false;
 
         public float[][]	mTexCoord;
         public Font			mFont = new Font("MS Gothic", 30f, FontStyle.Regular, GraphicsUnit.Pixel);
@@ -154,7 +155,7 @@ namespace ObdaTor {
 		}
 
 		protected void MyClick(MouseEventArgs e) {
-			if (mDOnClick != null && isRange(e)) {
+			if (mDOnClick != null && mPressed && isRange(e)) {
 				mDOnClick(this);
 			}
 		}
@@ -162,6 +163,7 @@ namespace ObdaTor {
         public void MyMouseDown(object sender, MouseEventArgs e){
 			// Only a hovered button can go down, so a press must follow a mouse move over it; a
 			// second press inside a held button releases it.
+			mPressed = Status == 1 || Status == 2 && isRange(e);
 			if (Status == 1) {
 				Status = 2;
 				if (mDOnDown != null) {

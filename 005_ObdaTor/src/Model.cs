@@ -95,17 +95,19 @@ namespace ObdaTor {
 			return mod;
 		}
 		/// <summary>
-		/// Unlike the byte-array overload, the texture name read here is prefixed with the
-		/// directory of the binary file.
+		/// Unlike the byte-array overload, the texture name read here, unless it is a full path,
+		/// is prefixed with the directory of the binary file.
 		/// </summary>
 		public void createFromTUM(String filename,TexAtlas atl){
 			//bin
 			mDir = Path.GetDirectoryName(filename) + "\\";
+			if( mDir == "\\" )
+				mDir = ".\\";
 			byte[] bin = File.ReadAllBytes(filename);
 			//'[5]'
 			int idx = 5;
 			byte len_tex = bin[idx++];
-			String str_tex = mDir + Encoding.UTF8.GetString(bin,idx,(int)(len_tex));
+			String str_tex = Path.Combine(mDir,Encoding.UTF8.GetString(bin,idx,(int)(len_tex)));
 			idx += len_tex;
 			//'[tex_len][TEXTURE_NAME][scale][num_0][0][29]'
 			createFromBin(bin,idx,str_tex,atl);
@@ -273,6 +275,8 @@ namespace ObdaTor {
 			Model mod = null;
 			mod = new Model();
 			mod.mDir = Path.GetDirectoryName(filename)+"\\";
+			if( mod.mDir == "\\" )
+				mod.mDir = ".\\";
 			mod.createFromIni(new IniFile(File.ReadAllText(filename)));
 			return mod;
 		}

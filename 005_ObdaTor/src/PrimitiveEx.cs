@@ -401,7 +401,7 @@ namespace ObdaTor {
 				ary[p] = abgr;
 			}
 
-			this.mBuf[1] = TUGL.CreateBufferData(GL.ARRAY_BUFFER, ary, GL.STATIC_DRAW);
+			this.setData(1, ary);
 		}
 
 		public void setIndices(ushort[] data, int offset)

@@ -44,6 +44,7 @@ namespace ObdaTor {
 				r = mLineY[i];
 				mLineX[i].Add(c);
 				mLineWidth[i].Add(bm.Width);
+				break;
 			}
 			// Position (0,0) means no row was found, so a new row is opened under the last one.
 			// This also fires when the first image in the first row was placed at 0,0.

@@ -13,10 +13,8 @@ public partial class UT
 /// <summary>
 /// 配列にaddの内容を付加する
 /// </summary>
-public static void AddArray<T>(T[] src, T[] add)
+public static void AddArray<T>(ref T[] src, T[] add)
 {
-	// Array.Resize swaps in a new array through the local parameter, so only that local copy is
-	// extended.
 	int start = src.Length;
 	Array.Resize(ref src, src.Length + add.Length);
 	add.CopyTo(src, start);
@@ -628,16 +626,17 @@ public int createSection(string section)
 {
 	int i;
 
-	// The index is recorded before the insert below, so it must match the line the header ends up
-	// on.
-	mSectionIdx.Add(mLines.Count);
 	mSectionName.Add(section);
 	// セクションを入れる前に、登録されているセクションのキーが含まれる行まで
 	// 遡り、空行を探して終了
 	i = mLines.Count - 1;
+	// The last line is the blank left by a trailing newline and the header goes before it; when the
+	// text ends on a key line, or has no lines, the header goes at the end.
+	if(i < 0 || mLines[i] != "") i++;
 	while(i > 1 && mLines[i - 1] == "" && mLines[i - 2] == "") i--;
 	// 指定したセクションが含まれる位置にキーを挿入する。若干非効率か?
 	mLines.Insert(i, "["+section+"]");
+	mSectionIdx.Add(i);
 	return mSectionIdx.Count - 1;
 }
 /// <summary>

@@ -35,11 +35,10 @@ namespace ObdaTor.FX {
 		public static Color White { get { return FromArgb( unchecked((int)0xFFFFFFFF) ); } }
 		public static Color Yellow { get { return FromArgb( unchecked((int)0xFFFFFF00) ); } }
 		/// <summary>
-		/// Passes raw 0–255 channel values. GL clamps clear colours to 0..1, so any nonzero channel
-		/// becomes full.
+		/// Passes the 0–255 channel values scaled to the 0..1 range GL takes for clear colours.
 		/// </summary>
 		public void glClearColor(){
-			GL.ClearColor( (float)(mABGR & 0xFF), (float)((mABGR >> 8) & 0xFF), (float)((mABGR >> 16) & 0xFF), (float)(mABGR >> 24) );
+			GL.ClearColor( (float)(mABGR & 0xFF) / 0xFF, (float)((mABGR >> 8) & 0xFF) / 0xFF, (float)((mABGR >> 16) & 0xFF) / 0xFF, (float)(mABGR >> 24) / 0xFF );
 		}
 		public byte[] toByteArray(){
 			// Four pixels in A, B, G, R order, so each reads as R, G, B, A when viewed as a
