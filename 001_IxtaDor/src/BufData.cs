@@ -150,6 +150,7 @@ namespace IxtaDor {
 				idx += 1) {
 				fary[idx] *= a;
 			}
+			mIsSubData = false;
 		}
 
 		public void setArrayBuffer(int off, ArrayBuffer ab) {

@@ -29,9 +29,10 @@ namespace IxtaDor {
 		/// <returns> 指定された属性のBufData</returns>
 		public BufData getData(Buffers.Type t) {
 			if (mBufData[(int)t] == null) {
-				// A slot created here is always a static float array buffer with 3 components,
-				// even for INDICES and TEXCOORD.
-				mBufData[(int)t] = new BufData(GL.ARRAY_BUFFER, GL.STATIC_DRAW, GL.FLOAT, 3, (byte)0);
+				// A slot created here is a static float array buffer with 3 components, even for
+				// TEXCOORD; INDICES gets a ushort element buffer, as drawElements reads it.
+				mBufData[(int)t] = t == Type.INDICES ? new BufData(GL.ELEMENT_ARRAY_BUFFER, GL.STATIC_DRAW, GL.UNSIGNED_SHORT)
+					: new BufData(GL.ARRAY_BUFFER, GL.STATIC_DRAW, GL.FLOAT, 3, (byte)0);
 			}
 			return mBufData[(int)t];
 		}

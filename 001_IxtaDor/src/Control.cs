@@ -37,7 +37,7 @@ namespace IxtaDor
         }
         /// <summary>
         /// With no format given, setWH creates a C4UB_V3F rect through renewRect only if width and
-        /// height are both positive. Otherwise mPri stays null and renewBackColor dereferences it.
+        /// height are both positive. Otherwise mPri stays null and renewBackColor skips it.
         /// </summary>
         public Control(float x, float y, float width, float height)
             : this(x, y)
@@ -65,8 +65,8 @@ namespace IxtaDor
             }
         }
         /// <summary>
-        /// Truncates to int on read, so 10.7 reads back as 10. Setting writes the fields directly
-        /// and skips renewRect, so the primitive keeps its old rectangle.
+        /// Truncates to int on read, so 10.7 reads back as 10. Setting moves the primitive through
+        /// setXY.
         /// </summary>
         public Point Location
         {
@@ -76,8 +76,7 @@ namespace IxtaDor
             }
             set
             {
-                mX = value.X;
-                mY = value.Y;
+                setXY(value.X, value.Y);
             }
         }
         /// <summary>
@@ -206,6 +205,7 @@ namespace IxtaDor
         }
         protected void renewBackColor()
         {
+            if (mPri == null) { return; }
             mPri.renewColor(mBackColor);
         }
         /// <summary>

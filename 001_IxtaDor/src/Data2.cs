@@ -312,13 +312,13 @@ namespace IxtaDor
             uint data;
             BitArray ret = null;
             iy = 0;
-            while (iy < 4)
+            while (iy < 4 && ((by << 2) | iy) < mHeight)
             {
                 ix = 0;
-                while (ix < 4)
+                while (ix < 4 && ((bx << 2) | ix) < mWidth)
                 {
-                    // Block (bx, by) covers pixels 4*bx to 4*bx+3; the shifts and ORs are the same
-                    // as by*4+iy and bx*4+ix.
+                    // Block (bx, by) covers pixels 4*bx to 4*bx+3, cut at the right and bottom
+                    // edges; the shifts and ORs are the same as by*4+iy and bx*4+ix.
                     data = this[(by << 2) | iy, (bx << 2) | ix];
 
                     if (!(l.Contains(data)))

@@ -16,6 +16,7 @@ namespace IxtaDor
 		    set
 		    {
 		        mFont = new Font(value, mFont.Size, mFont.Style, mFont.Unit);
+		        mPosition = null;
 		    }
 		}
 
@@ -33,6 +34,7 @@ namespace IxtaDor
 				}
 
 		        mFont = new Font(mFont.FontFamily, value, mFont.Style, mFont.Unit);
+		        mPosition = null;
 		    }
 		}
 
@@ -45,6 +47,7 @@ namespace IxtaDor
 		    set
 		    {
 		        mFont = new Font(mFont.FontFamily, mFont.Size, value, mFont.Unit);
+		        mPosition = null;
 		    }
 		}
 
@@ -75,8 +78,8 @@ namespace IxtaDor
 			int fontHeight = 
 				(int)System.Math.Ceiling((double)fSize.Height);
 
-			// Buffers and the glyph atlas are built on the first draw only, so later font changes
-			// do not rebuild them.
+			// Buffers and the glyph atlas are built on the first draw, and again after a font
+			// change.
 			if (mPosition == null)
 			{
 				mPosition = new BufData(GL.ARRAY_BUFFER,
@@ -181,7 +184,7 @@ namespace IxtaDor
 				// so the unused border is never sampled.
 				float u1 = (float)((int)ch & 7) * fontHeight / mWidth;
 				float v1 = (float)((int)ch >> 3) * fontHeight / mHeight;
-				float uw = charWidth / mWidth;
+				float uw = (float)mCharWidth[ch] / mWidth;
 				float vh = (float)fontHeight / mHeight;
 
 				texf[len * 8 + 0] = u1;

@@ -181,7 +181,7 @@ namespace IxtaDor
         }
         public static int MeasureWidth(string s)
         {
-            var width = sFontData.measureWidth(s); return width;
+            var width = (int)(sFontData.measureWidth(s) / sMag); return width;
         }
         /// <summary>
         /// Alpha test GEQUAL 0 passes every fragment. Depth clearing is added to the clear mask.

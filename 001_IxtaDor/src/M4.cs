@@ -190,17 +190,14 @@ namespace IxtaDor {
 		 * @return dst
 		 */
 		public static float[] Mul(float[] src, float[] dst) {
-			// Only dst[0..3] are written, and the old values are kept in locals first because each
-			// new value reads all four old ones.
-			float	a, b, c;
-			float	e = dst[0];
-			c = dst[1];
-			b = dst[2];
-			a = dst[3];
-			dst[0] = (float)(src[0] * a + src[3] * e + src[1] * b - src[2] * c);
-			dst[1] = (float)(src[1] * a + src[3] * c + src[2] * e - src[0] * b);
-			dst[2] = (float)(src[2] * a + src[3] * b + src[0] * c - src[1] * e);
-			dst[3] = (float)(src[3] * a - src[0] * e - src[1] * c - src[2] * b);
+			// Column-major: element c*4+r is row r of column c. The old dst is kept in a copy
+			// first because each new value reads a whole old row.
+			float[]	e = Clone(dst);
+			for (int c = 0; c < 16; c += 4) {
+				for (int r = 0; r < 4; r++) {
+					dst[c + r] = (float)(e[r] * src[c] + e[4 + r] * src[c + 1] + e[8 + r] * src[c + 2] + e[12 + r] * src[c + 3]);
+				}
+			}
 			return dst;
 		}
 

@@ -66,10 +66,10 @@ namespace IxtaDor {
         }
         public void renewXY() {
             if (mChars == null) return;
-            // Background quads are moved only if colours exist; mPriBack must already hold
-            // mChars.Length quads.
+            // Background quads are moved only if colours exist; mPriBack already holds
+            // mBABGR.Length quads.
             if (mBABGR != null) {
-                for (int i = 0; i < mChars.Length; i++) {
+                for (int i = 0; i < mBABGR.Length; i++) {
                     mPriBack.setRect(i, mX + mTF.mHWidth * i, mY, 0, mTF.mHWidth, mTF.mLineHeight, mBABGR[i]);
                 }
             }

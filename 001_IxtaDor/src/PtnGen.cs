@@ -62,6 +62,7 @@ public class PtnGen{
 		Console.WriteLine("bm->Width="+bm.Width+" bm->Height="+bm.Height);
 		ushort[] ret;
 		ret = PF.ToRGBA4444(bm);
+		bm.Dispose();
 		return ret;
 	}
 }

@@ -77,7 +77,7 @@ namespace IxtaDor {
             ca = UT.ToChar32(s);
             r = new Primitive();
             r.mTexture = mHK.mTexture;
-            setString(r, s, x, y, (uint)hw, (uint)hh, fabgr, sabgr);
+            setString(r, s, x, y, fabgr, sabgr, hw / mHWidth, hh / mHHeight);
             return r;
         }
         public Texture getTexture() {

@@ -18,10 +18,10 @@ namespace IxtaDor
         public TextBox()
         {
             mDepth = DEPTH;
-            // mWidth and mHeight are still zero here, so the rect starts empty. The sizes are set
-            // only afterwards.
+            // mWidth and mHeight are still zero here, so the rect takes the sizes they are set to
+            // afterwards.
             mPri = Primitive.CreateRect(GU.Format.T2F_C4UB_V3F, 0, 0, 0,
-                                        mWidth, mHeight);
+                                        WIDTH, HEIGHT);
             mPri.renewColor(0xEEFFFFFF);
             mWidth = WIDTH;
             mHeight = HEIGHT;
