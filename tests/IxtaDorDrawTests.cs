@@ -26,7 +26,7 @@ namespace Tests
 		/// <summary>Draws s with a FontASCII on a GL window (the shader programs need one).</summary>
 		static FontASCII DrawAscii(FontASCII f, string s, float aw)
 		{
-			using (new CZ(CZ.GX_Init_b(160, 120, 1, 0), 0x100))
+			using (new CZ(CZ.GX_Init_b(160, 120, 4, 0), 0x100))
 				f.draw(s, 0, 0, 0, 0xFFFFFFFF, aw, 1, 0);
 			return f;
 		}
