@@ -80,6 +80,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void DrawingTextGivesBackTheUniformColourSetBeforeIt()
+		{
+			using (new CZ(CZ.GX_Init_b(160, 120, 4, 0), 0x100))
+			{
+				GU.U_ColorABGR(0xFF0000FF);
+				GX.DrawASCII("A", 0, 0, 0, 0xFF00FF00);
+				Assert.Equal(new float[] { 1, 0, 0, 1 }, GU.sColor);
+			}
+		}
+
+		[Fact]
 		public void MeasureWidthIsInLogicalUnitsAtAnyMag()
 		{
 			GX.FontSize = 16;
