@@ -114,6 +114,17 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SetVisibleHidesTheTextLabelOfItsRecord()
+		{
+			using (var f = Start())
+			{
+				var list = (System.Collections.Generic.List<MELVOTRO.PrimitiveEx>)typeof(Program).GetField("TXT_mList", Any).GetValue(f);
+				typeof(Program).GetMethod("TXT_setVisible", Any).Invoke(f, new object[] { (byte)13, (byte)0 });	// record 13: "LIFE"
+				Assert.False(list[13].mVisible);
+			}
+		}
+
+		[Fact]
 		public void WithNoLivesLeftItStartsAgainFromStage1()
 		{
 			using (var f = Start())

@@ -73,6 +73,13 @@ namespace Tests
 			}
 		}
 
+		[Fact]
+		public void SplitLineLeavesTheLineEndsOut()
+		{
+			byte[] data = Encoding.ASCII.GetBytes("ab\r\ncd\rxy\n\nlast\n");
+			Assert.Equal(new[] { "ab", "cd", "xy", "last" }, IxtaDor.UT.SplitLine(data).ConvertAll(b => Encoding.ASCII.GetString(b)).ToArray());
+		}
+
 		static void Save(string path, int w, int h, Func<int, int, Color> f)
 		{
 			using (var b = new Bitmap(w, h))

@@ -825,10 +825,18 @@ partial class TUPaint : Form {
                         openFileDialog.Title = "開く";
                         openFileDialog.InitialDirectory = UT.ExecutableDirectory();
                         if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK) {
+                            string name = mFileName;
                             mFileName = openFileDialog.FileName;
 
                             // 読み込む
-                            load();
+                            try {
+                                load();
+                            }
+                            catch (ArgumentException) {
+                                Console.WriteLine("画像を読み込めませんでした。");
+                                mFileName = name;
+                                return;
+                            }
                             createTexture();
                             // The undo buffers are reallocated for the new size and the ring
                             // restarts with the loaded image as its first step.

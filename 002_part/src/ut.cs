@@ -27,13 +27,18 @@ namespace IxtaDor { public partial class UT
 				if (data[i+1] == 0x0a)
 					i++;
 			}
-			// After CR LF, i points at the LF, so this sets q to the same length again and the
-			// packet still excludes both bytes.
-			if (data[i] == 0x0a)
+			// After CR LF, i points at the LF, and the else keeps it out of the packet as well.
+			else if (data[i] == 0x0a)
 				q = i-p;
-			if (i+1 == data.Length)
+			else if (i+1 == data.Length)
 				q = i-p+1;
-			if (q == 0) continue;
+			if (q == 0)
+			{
+				// an empty line: the next one starts past its terminator.
+				if (data[i] == 0x0d || data[i] == 0x0a)
+					p = i+1;
+				continue;
+			}
 			// split.
 			byte[] packet = new byte[q];
 			Buffer.BlockCopy(data, p, packet, 0, q);

@@ -359,6 +359,7 @@ internal partial class Program : Form
 				PrimitiveEx p_PrimitiveEx = label;
 				num2 = (((axyi[0] & 1) != 0) ? 1 : 0);
 				p_PrimitiveEx.mVisible = num2 != 0;
+				axyi[3] = (byte)TXT_mList.Count;
 				TXT_mList.Add(label);
 				PrimitiveEx.AddList(label);
 			}
