@@ -797,7 +797,7 @@ internal partial class Program : Form
 		// Frame n may run once more than n*1000/15 ms have passed since the first call. For
 		// example, mCount 3 needs more than 200 ms. Multiplying before dividing keeps the 66.67 ms
 		// step from drifting.
-		if (Environment.TickCount - mTickCount - mCount * 1000 / 15 > 0)
+		if (Environment.TickCount - mTickCount - (long)mCount * 1000 / 15 > 0)
 		{
 			mCount++;
 			result = true;
