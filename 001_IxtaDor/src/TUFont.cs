@@ -3,8 +3,8 @@ namespace IxtaDor {
     using Drawing = System.Drawing;
 
     /// <summary>
-    /// Picks a gray-scale source: it uses the FontData when one is set, and always also passes the
-    /// text to TexFont.
+    /// Picks a gray-scale source: it uses the FontData when one is set, and passes the text to
+    /// TexFont only when none is.
     /// </summary>
     public class TUFont {
         private FontData mFontData;
@@ -28,6 +28,7 @@ namespace IxtaDor {
         public void setBufData(Primitive pri, String s, float x, float y, float z, float aw, float ah, int rev) {
             if (this.mFontData != null) {
                 pri.setBufData(this.mFontData.getGrayScale4(s), x, y, z, aw, ah, rev);
+                return;
             }
             if (this.mTexFont == null) {
                 // The default TexFont allocates its own texture, so it is created only on first
