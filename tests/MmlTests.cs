@@ -77,6 +77,36 @@ namespace Tests
 		}
 
 		[Fact]
+		public void TempoScalesEachPartByItsOwnTempoAndLeavesDataWithoutOne()
+		{
+			using (var t = new Tut())
+			{
+				t.Run("mml", "T60O4C4,T120O4C4", "/data:f.tum");
+				t.Run("mml", "/bfile:f.tum", "/tempo:120");
+				// the quarter note written at tempo 60 doubles; the one at 120 stays
+				Assert.Equal(new byte[] { 2, 6, 0, 0xFE, 120, 0xF3, 0, 96, 96, 6, 0, 0xFE, 120, 0xF3, 0, 96, 48 },
+					File.ReadAllBytes(t.PathOf("f.tum")));
+				t.Run("mml", "O4C4", "/data:n.tum");
+				byte[] n = File.ReadAllBytes(t.PathOf("n.tum"));
+				t.Run("mml", "/bfile:n.tum", "/tempo:240");
+				Assert.Equal(0, t.ExitCode);
+				Assert.Equal(n, File.ReadAllBytes(t.PathOf("n.tum")));
+			}
+		}
+
+		[Fact]
+		public void ASlurOrTieBeforeARestPlaysBothInFull()
+		{
+			using (var t = new Tut())
+			{
+				t.Run("mml", "T120O4C4&R4", "/out:a.wav");
+				t.Run("mml", "T120O4C4^R4", "/out:b.wav");
+				Assert.Equal(44 + 96 * Unit120 * 2, File.ReadAllBytes(t.PathOf("a.wav")).Length);
+				Assert.Equal(44 + 96 * Unit120 * 2, File.ReadAllBytes(t.PathOf("b.wav")).Length);
+			}
+		}
+
+		[Fact]
 		public void BfilePlaysAndALengthByte0xFFGoesOnToTheNextWord()
 		{
 			using (var t = new Tut())

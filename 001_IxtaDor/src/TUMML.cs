@@ -324,9 +324,9 @@ public partial class TUMML {
                     int ot = tra[i]; 
                     tra[i] = 0;
                     // &に対応した減衰・減衰ゼロ箇所への繋ぎ
-                    if(ptr[i]+2<pa[i].Length&&(pa[i][ptr[i]+1]&0xff)==MC_AND) tra[i] = 1;
+                    if(ptr[i]+2<pa[i].Length&&(pa[i][ptr[i]+1]&0xff)==MC_AND&&(pa[i][ptr[i]+2]&0xff)<MC_DT) tra[i] = 1;
                     // ^に対応した連結
-                    if(ptr[i]+2<pa[i].Length&&(pa[i][ptr[i]+1]&0xff)==MC_HAT) tra[i] = 2;
+                    if(ptr[i]+2<pa[i].Length&&(pa[i][ptr[i]+1]&0xff)==MC_HAT&&(pa[i][ptr[i]+2]&0xff)<MC_DT) tra[i] = 2;
                     // The note reached through ^ has already served as the glide target of the
                     // previous note. When it is not joined on itself, it is skipped with zero
                     // length.
@@ -732,14 +732,15 @@ public partial class TUMML {
         ushort tempoLen;
         
         byte len = src[0];
+        ushort[] partStart = new ushort[len];
         int p=1;
         for(i=0;i<len;i++){
             // The layout is the same as the GetDataBM input. The first pass looks for the part's
             // tempo entries and overwrites them with the new tempo.
             tempoLen = src[p];p++; tempoLen += (ushort)(src[p]<<8);p++;
             for(j=0;j<tempoLen;j+=2){
-                if(src[p+j]==MC_T){ start = src[p+j+1];}
-                if(src[p+j]==MC_T2){ start = (ushort)(start | (ushort)(src[p+j+1]<<8));}
+                if(src[p+j]==MC_T){ partStart[i] = start = src[p+j+1];}
+                if(src[p+j]==MC_T2){ partStart[i] = start = (ushort)(start | (ushort)(src[p+j+1]<<8));}
             }
             if(start!=0){
                 for(j=0;j<tempoLen;j+=2){
@@ -749,6 +750,8 @@ public partial class TUMML {
             }
             p+=tempoLen;
         }
+        // Without a tempo entry the data keeps the default tempo, so its lengths stay.
+        if(start==0) return src;
         // テンポの反転
         p=1;
         for(i=0;i<len;i++){
@@ -756,9 +759,10 @@ public partial class TUMML {
             for(j=0;j<tempoLen;j+=2){
                 if(src[p+j]<MC_DT || src[p+j]==MC_R){
 					// Note lengths (codes below the macros) and rest lengths are rescaled by
-					// tempo/start. This keeps their duration at the new tempo. The result is
+					// tempo over the part's own tempo, or over the last tempo found for a part
+					// without one. This keeps their duration at the new tempo. The result is
 					// truncated to a byte.
-					src[p+j+1] = (byte)(src[p+j+1] * tempo/start);
+					src[p+j+1] = (byte)(src[p+j+1] * tempo/(partStart[i]!=0 ? partStart[i] : start));
 					Console.WriteLine("i="+i+" j="+j+" off="+p+" src[ off + j + 1 ]="+src[p+j+1]);
                 }
             }

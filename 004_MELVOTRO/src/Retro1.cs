@@ -37,9 +37,12 @@ namespace MELVOTRO
 
       public static int PSG_addBGM(byte* val)
       {
+         // The score is rendered through PSG_mPA; the current score is put back afterwards.
+         byte[][] pa = PSG_mPA;
          PSG_mPA = PSG_createPA(val);
          int ret = mBGMWave.Count;
          mBGMWave.Add(PSG_createBGM());
+         PSG_mPA = pa;
          return ret;
       }
 
@@ -201,12 +204,11 @@ namespace MELVOTRO
          // 単数モードで効果音を作成
          SeData = new byte[1][];
          loopLen = 0;
-         // Counts up to the first zero byte, but never tests the first byte, so the length is
-         // always at least 1 and an empty string still copies one byte.
-         do
+         // Counts up to the first zero byte; an empty string gives an empty sound.
+         while (*(val + loopLen) != 0)
          {
             loopLen++;
-         } while (*(val + loopLen) != 0);
+         }
          SeData[0] = new byte[loopLen];
 
          for (int t = 0; t < loopLen; t++)
@@ -256,6 +258,7 @@ namespace MELVOTRO
 		public static void PSG_stop()
 		{
          PSG_mBGM = null;
+         PSG_mPA = null;
 
 			mWoB.reset();
 		}

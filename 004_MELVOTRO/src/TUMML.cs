@@ -470,7 +470,7 @@ namespace MELVOTRO
                             int nindex=0;
                             if(OREN[1,i]!=0)nindex=1;
                             
-                            if(ORC[nindex,i]==0)
+                            if(ORC[nindex,i]==0 && data[LEN[i]]!=1)
                             {
                                 ORC[nindex,i]=(byte)(data[LEN[i]]-1);
                                 LEN[i]=OREN[nindex,i];
@@ -478,7 +478,7 @@ namespace MELVOTRO
                             }
                             else
                             {
-                                if((--ORC[nindex,i])!=0)
+                                if(ORC[nindex,i]!=0 && (--ORC[nindex,i])!=0)
                                 {
                                     LEN[i]=OREN[nindex,i];
                                     PLEN[i]=ORPT[nindex,i];
@@ -530,9 +530,13 @@ namespace MELVOTRO
                         // & (slur)
                         // ^ (tie)
                         LEN[i]+=2;
-                        int l=(data[LEN[i]])&0x7F;
-                        if(POW[i]==0)POW[i]=POWER[OCCT[i]];
-                        POW2[i]=(POWER[OCCT[i]]+POWER[l])/2;
+                        int l=LEN[i]<pa[i].Length?(data[LEN[i]])&0x7F:MC_R;
+                        // Only a note on both sides glides; a rest, a command or the end does not
+                        if(l<MC_R && OCCT[i]<MC_R)
+                        {
+                            if(POW[i]==0)POW[i]=POWER[OCCT[i]];
+                            POW2[i]=(POWER[OCCT[i]]+POWER[l])/2;
+                        }
                     }
                 }
                 
@@ -976,6 +980,7 @@ namespace MELVOTRO
                     {
                         organized=lt;
                         r.Add((byte)(o*12+tkey));
+                        for(;lt>=255;lt-=255)r.Add(255);
                         r.Add((byte)lt          );
                     }
                     else
@@ -1099,6 +1104,7 @@ namespace MELVOTRO
                     {
                         organized=len;
                         r.Add((byte)MC_R);
+                        for(;len>=255;len-=255)r.Add(255);
                         r.Add((byte)len );
                     }
                     else
@@ -1207,7 +1213,7 @@ namespace MELVOTRO
                         int result=src[j+k+1]+add;
                         src[j+k+1]=(byte)result;
                     }
-                    if(src[j+k]<0x80)k++;
+                    if(src[j+k]<0x80&&src[j+k]!=MC_RS)k++;
                 }
                 j+=cb;
             }
@@ -1239,7 +1245,7 @@ namespace MELVOTRO
                 {
                     if((src[j+k]&0x7F)>MC_R)
                     {
-                        k++;
+                        if(src[j+k]!=MC_RS)k++;
                         continue;
                     }
                     counter++;
@@ -1289,7 +1295,7 @@ namespace MELVOTRO
                 {
                     if((src[j+k]&0x7F)>MC_R)
                     {
-                        k++;
+                        if(src[j+k]!=MC_RS)k++;
                         continue;
                     }
                     counter++;
@@ -1323,6 +1329,7 @@ namespace MELVOTRO
             
             // Get the original tempo
             byte plen=src[0];
+            ushort[] porg=new ushort[plen];
             j=1;
             org=0;
             
@@ -1333,21 +1340,25 @@ namespace MELVOTRO
                 cb|=(ushort)(src[j]<<8);j++;
                 
                 // repeat
-                for(k=0;k<cb;k+=2)
+                for(k=0;k<cb;k++)
                 {
-                    if(src[j+k]==MC_T) org  =src[j+k+1];
-                    if(src[j+k]==MC_T2)org |=(ushort)(src[j+k+1]<<8);
+                    if(src[j+k]==MC_T) porg[d]=org  =src[j+k+1];
+                    if(src[j+k]==MC_T2)porg[d]=org |=(ushort)(src[j+k+1]<<8);
+                    if(src[j+k]<0x80&&src[j+k]!=MC_RS)k++;
                 }
                 if(org!=0)
                 {
-                    for(c=0;c<cb;c+=2)
+                    for(c=0;c<cb;c++)
                     {
                         if(src[j+c]==MC_T) src[j+c+1]=(byte)tempo;
                         if(src[j+c]==MC_T2)src[j+c+1]=(byte)(tempo>>8);
+                        if(src[j+c]<0x80&&src[j+c]!=MC_RS)c++;
                     }
                 }
                 j+=cb;
             }
+            // Without a tempo command the score keeps the default tempo, so its lengths stay
+            if(org==0)return src;
             j=1;
             for(d=0;d<plen;d++)
             {
@@ -1358,14 +1369,14 @@ namespace MELVOTRO
                 // repeat
                 for(int i=0;i<len;i++)
                 {
-                    if(src[j+i]<MC_K || src[j+i]==MC_R)
+                    if(src[j+i]<=MC_R)
                     {
-                        // Change length
+                        // Change length by the part's own tempo; a part without one plays at the last tempo set
                         i++;
-                        src[j+i]=(byte)(src[j+i]*tempo/org);
+                        src[j+i]=(byte)(src[j+i]*tempo/(porg[d]!=0?porg[d]:org));
                     }
                     else
-                    if(src[j+i]>=MC_K && src[j+i]<0x80)
+                    if(src[j+i]<0x80 && src[j+i]!=MC_RS)
                     {
                         // Skip parameter
                         i++;
