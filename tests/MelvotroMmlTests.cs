@@ -80,6 +80,12 @@ namespace Tests
 		}
 
 		[Fact]
+		public void AddVolStepsOverALengthOf255AndMore()
+		{
+			Assert.Equal(new byte[] { 1, 5, 0, 0x24, 0xFF, 33, 0x7C, 56 }, TUMML.AddVol(-8, Score("O4C1.V8")));
+		}
+
+		[Fact]
 		public void MasterVolumeReplaysOnlyTheScoreThatIsPlaying()
 		{
 			fixed (byte* a = Score("T120O4C4"), b = Score("T120O4C4C4"))

@@ -1214,6 +1214,8 @@ namespace MELVOTRO
                         src[j+k+1]=(byte)result;
                     }
                     if(src[j+k]<0x80&&src[j+k]!=MC_RS)k++;
+                    // A note or rest length of 255 goes on in the next byte
+                    if(src[j+k-1]<=MC_R)while(src[j+k]==255)k++;
                 }
                 j+=cb;
             }
