@@ -610,6 +610,7 @@ internal partial class Program : Form
     protected void PSG_stop()
     {
 		PSG_mBGM = null;
+		PSG_mPA = null;
 		mWoB.reset();
 	}
 
