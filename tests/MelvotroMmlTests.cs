@@ -34,6 +34,12 @@ namespace Tests
 		}
 
 		[Fact]
+		public void OctaveUpStopsAtTheTopOctave()
+		{
+			Assert.Equal(TUMML.ToData("O8C4"), TUMML.ToData("O8>C4"));
+		}
+
+		[Fact]
 		public void ASlurAtTheEndOrBeforeARestPlaysWithoutAGlide()
 		{
 			Assert.Equal(48 * Unit120, TUMML.GetData(new[] { "T120O4C4&" }).Length);

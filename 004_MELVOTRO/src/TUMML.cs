@@ -917,7 +917,7 @@ namespace MELVOTRO
                     }
                 }
                 
-                if(n=='>' && o<8)
+                if(n=='>' && o<7)
                 {
                     // Octave >
                     o=o+1;
