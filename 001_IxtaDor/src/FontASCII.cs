@@ -203,7 +203,7 @@ namespace IxtaDor
 
 			// The caller's current color is saved and restored, so the color given as abgr only
 			// affects this text.
-			float[] curColor = (float[])GU.sColor.Clone();
+			float[] curColor = GU.GetCurrentColor();
 			GU.U_ColorABGR(abgr);
 
             GU.Program prog = GU.EnableProg(GU.Format.T2FA_V3F);

@@ -263,7 +263,7 @@ namespace IxtaDor
 			// EnableProg skips the attribute enable when the program is already current. Enabling
 			// here again makes sure the arrays are on for this draw.
 			prog.enableVertexAttribArray ();
-			color = (float[])sColor.Clone ();
+			color = GetCurrentColor ();
 			U_ColorABGR (abgr);
 			U_PushMatrix ();
 			U_Translate (x, y, z);
@@ -764,12 +764,14 @@ namespace IxtaDor
 			FillRectMain (Format.N3F_V3F, sBRectZN,
 				x, y, z, len_x, len_y, 1, abgr);
 		}
+		/// <summary>
+		/// A copy of the uniform colour sColor that U_ColorABGR sets, so a draw can give it back.
+		/// </summary>
 		public static float[] GetCurrentColor()
 		{
 			float[] c = null;
 
-			c = new float[4];
-			GetFloatv (CURRENT_COLOR, c);
+			c = (float[])sColor.Clone ();
 			return c;
 		}
 		public static int GetSize(GU.Format f, GU.BufType bt)

@@ -117,7 +117,7 @@ namespace IxtaDor
                                      uint abgr)
         {
             float[] ary = null;
-            ary = (float[])sColor.Clone();
+            ary = GetCurrentColor();
             U_ColorABGR(abgr);
             sFontASCII.draw(s, x, y, z, abgr, (float)(1 / sMag),
                         (float)(1 / sMag), 0);

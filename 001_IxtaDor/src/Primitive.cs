@@ -316,7 +316,7 @@ public class Primitive: Buffers{
 	}
 	public void draw(float tx, float ty, float tz, float sx, float sy, float sz, uint abgr){
 		float[] cur = null;
-		cur = (float[])GU.sColor.Clone();
+		cur = GU.GetCurrentColor();
 		GU.U_ColorABGR(abgr);
 		this.draw(tx,ty,tz,sx,sy,sz);
 		GU.sColor = cur;
@@ -376,7 +376,7 @@ public class Primitive: Buffers{
 	}
 	public void drawABGR(uint abgr, float tx, float ty, float tz){
 		float[] cur=null;
-		cur = (float[])GU.sColor.Clone();
+		cur = GU.GetCurrentColor();
 		GU.U_ColorABGR(abgr);
 		this.draw(tx,ty,tz);
 		GU.sColor = cur;
@@ -386,7 +386,7 @@ public class Primitive: Buffers{
 	}
 	public void drawABGR(uint abgr){
 		float[] cur = null;
-		cur = (float[])GU.sColor.Clone();
+		cur = GU.GetCurrentColor();
 		GU.U_ColorABGR(abgr);
 		this.draw();
 		GU.sColor = cur;
