@@ -53,7 +53,7 @@ partial class Program
 			string output_text  = null;
 			int format = -1;
 			int cmplv = -1;
-			bool param_html = false;
+			bool help = false;
 			for (int i=1; i<args.Length; i++)
 			{
 				// Any bare argument becomes the image source. A later bare argument replaces an
@@ -115,7 +115,7 @@ partial class Program
 				if (ss[0] == "/type")
 					format = Int32.Parse(ss[1]);
 				if (ss[0] == "/?" || ss[0] == "/h" || ss[0] == "/help")
-					param_html = true;
+					help = true;
 			}
 
 			// テキストで出力する
@@ -203,7 +203,7 @@ partial class Program
 			Console.WriteLine(" /out:<file>      出力ファイルのファイル名を指定します。");
 			Console.WriteLine(" /text:<string>   TUDot 文字列を指定します。");
 			Console.WriteLine("                  <string>省略時、TUDot ファイルをテキスト処理します。");
-			if (param_html)
+			if (help)
 			{
 			Console.WriteLine(" /type:<n>      出力ファイルの種別を指定します。");
 			Console.WriteLine("                0 : MZ-700のデジタル8色、2x2ドット単位");
@@ -729,7 +729,7 @@ partial class Program
 			Console.WriteLine("画像サイズ  : "+tb.Width.ToString()+"x"+tb.Height.ToString()+" dot");
 			Console.WriteLine("ブロック単位: "+tb.BSize.ToString()+"x"+tb.BSize.ToString()+" dot");
 			Console.WriteLine("ビット深度  : "+tb.BPP.ToString()+" bpp");
-			Console.WriteLine("フォーマット: "+IxtaDor.TUPicture.sFormatName[(int)tb.pFormat]);
+			Console.WriteLine("フォーマット: "+IxtaDor.TUPicture.sFormatName[tb.pFormat]);
 			Console.WriteLine("インデックス: "+tb.CountIndex.ToString());
 			Console.WriteLine("出力ファイル: "+path_dst);
 			File.WriteAllBytes(path_dst, tb.createAllBytes());
