@@ -305,7 +305,7 @@ partial class TUPaint : Form {
     /// <param name="s1">文字列 日本語</param>
     /// <param name="s2">文字列 英語</param>
     Primitive createBtnF(float x, float y, string s1, string s2) {
-        Primitive p = Primitive.CreateRect(RECT_T, x, y, 0, 64, 64);
+        Primitive p = Primitive.CreateRect(RECT_T, x, y, 0, BTNSIZE, BTNSIZE);
         p.mTexture = Texture.Create(GL.RGBA, BTNSIZE, BTNSIZE, GL.RGBA, GL.UNSIGNED_BYTE);
         p.mTexture.bind();
         Bitmap b1 = PF.GetBitmap(s1, sFontA);
@@ -320,7 +320,7 @@ partial class TUPaint : Form {
     /// </summary>
     /// <param name="abgr">色</param>
     public static Primitive CreateBtnP(uint abgr) {
-        Primitive p = Primitive.CreateRect(RECT_T, 0, 0, 0, 64, 64);
+        Primitive p = Primitive.CreateRect(RECT_T, 0, 0, 0, BTNSIZE, BTNSIZE);
         p.mTexture = Texture.Create(GL.RGBA, BTNSIZE, BTNSIZE, GL.RGBA, GL.UNSIGNED_BYTE);
         p.mTexture.bind();
         p.mTexture.texSubImage2D(0, 0, BTNSIZE, BTNSIZE, Array.ConvertAll(new uint[BTNSIZE * BTNSIZE], c => abgr));
@@ -1010,7 +1010,7 @@ partial class TUPaint : Form {
     void renewBtnP() {
         int y = ClientSize.Height - BTNSIZE;
         for (int i = 0; i < mBtnP.Count; i++) {
-            mBtnP[i].Pri.setRect3(RECT_T, 0, i * BTNSIZE, y, 0, 64, 64);
+            mBtnP[i].Pri.setRect3(RECT_T, 0, i * BTNSIZE, y, 0, BTNSIZE, BTNSIZE);
         }
     }
 
