@@ -155,9 +155,9 @@ namespace IxtaDor { public partial class UT
 	}
 	public static string TextIndex_Read(string path, int line)
 	{
-		int[] i = TextIndex_Read_Main(Path.GetFileNameWithoutExtension(path)+".bin", line);
-		if (i == null) return null;
-		byte[] data = ReadBytes(path, i[0], i[1]-i[0]);
+		int[] range = TextIndex_Read_Main(Path.GetFileNameWithoutExtension(path)+".bin", line);
+		if (range == null) return null;
+		byte[] data = ReadBytes(path, range[0], range[1]-range[0]);
 		return ToStr(data).Trim(new char[]{'\r', '\n'});
 	}
 	public static int[] TextIndex_Read_Main(string path, int line)
