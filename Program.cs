@@ -40,8 +40,7 @@ partial class Program
 				return;
 			}
 			// Tile width and height must each fit in a byte (0 to 255).
-			byte[] buf = MELVOTRO.TUD.getMap(new Bitmap(args[1]), new Bitmap(args[2]), Byte.Parse(args[3]), Byte.Parse(args[4]));
-			File.WriteAllBytes(args[5], buf);
+			File.WriteAllBytes(args[5], MELVOTRO.TUD.getMap(new Bitmap(args[1]), new Bitmap(args[2]), Byte.Parse(args[3]), Byte.Parse(args[4])));
 
 			return;
 		}
@@ -627,8 +626,7 @@ partial class Program
 			}
 			if (path_dst == null)
 				path_dst = Path.GetFileNameWithoutExtension(path_src)+".tum";
-			byte[] data = ObdaTor.Model.ToBinFromIni(path_src);
-			File.WriteAllBytes(path_dst, data);
+			File.WriteAllBytes(path_dst, ObdaTor.Model.ToBinFromIni(path_src));
 			return;
 		}
 		// TUPicture

@@ -857,8 +857,7 @@ partial class TUPaint : Form {
                             }
                         }
                         if (mFileName != null) {
-                        Bitmap bit = PF.CreateBitmapABGR(mPixels, mWidth, mHeight);
-                            bit.Save(mFileName);
+                            PF.CreateBitmapABGR(mPixels, mWidth, mHeight).Save(mFileName);
                             mRenew = false;
                             renewText();
                         }
