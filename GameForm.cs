@@ -79,8 +79,7 @@ internal partial class Program : Form
 		byte* p_dst = (byte*)dst;
 		while (true)
 		{
-			int num = size--;
-			if (num == 0)
+			if (size-- == 0)
 			{
 				break;
 			}
@@ -92,7 +91,7 @@ internal partial class Program : Form
 
     protected static void STD_memset<T>(T[] buf, T val, ushort size)
     {
-		for (int i = 0; i < (int)size; i++)
+		for (int i = 0; i < size; i++)
 		{
 			buf[i] = val;
 		}
@@ -103,9 +102,7 @@ internal partial class Program : Form
 		byte* p_buf = (byte*)buf;
 		while (true)
 		{
-			ushort num = size;
-			size = (ushort)(size - 1);
-			if (num == 0)
+			if (size-- == 0)
 			{
 				break;
 			}
@@ -136,31 +133,31 @@ internal partial class Program : Form
 		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[85]);
 		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[75]);
 		// Values in STD_mKey are only 0 or 1, so the shift places the key on its button bit.
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[102] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[39] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[68] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[76] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[98] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[40] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[83] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[74] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[100] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[37] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[65] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[72] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[13] << 4));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[32] << 4));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[90] << 4));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[96] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[27] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[221] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[88] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[107] << 6));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[220] << 6));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[67] << 6));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[109] << 7));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[219] << 7));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[86] << 7));
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[102] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[39] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[68] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[76] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[98] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[40] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[83] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[74] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[100] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[37] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[65] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[72] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[13] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[32] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[90] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[96] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[27] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[221] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[88] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[107] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[220] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[67] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[109] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[219] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[86] << 7);
 		// After the joystick reports a negative value once, it is never polled again for the rest
 		// of the run.
 		if (STD_mJoyError)
@@ -226,11 +223,9 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe int DOS_readAllBytes(void* dst, string name, string ext, ushort size)
     {
-		byte[] bytes = null;
-		bytes = File.ReadAllBytes(name + "." + ext);
+		byte[] bytes = File.ReadAllBytes(name + "." + ext);
 		STD_memcpy(dst, bytes, 0, bytes.Length);
-		int num = bytes.Length;
-		return num;
+		return bytes.Length;
 	}
 
     /// <summary>
@@ -244,9 +239,9 @@ internal partial class Program : Form
 		byte* p_dst = (byte*)dst;
 		byte num2 = 0;
 		byte* p_val = (byte*)val;
-		for (int i = 0; i < (int)cap; i++)
+		for (int i = 0; i < cap; i++)
 		{
-			num = ((int)(*p_dst & 15) + (*p_val & 15) + (int)num2);
+			num = (*p_dst & 15) + (*p_val & 15) + num2;
 			if (num >= 10)
 			{
 				num -= 10;
@@ -256,9 +251,8 @@ internal partial class Program : Form
 			{
 				num2 = 0;
 			}
-			sbyte* tmp = (sbyte*)p_dst;
-			*tmp = (sbyte)((int)(*tmp & 240) | num);
-			num = ((int)(*p_dst >> 4 & 15) + (int)(*p_val >> 4 & 15) + (int)num2);
+			*p_dst = (byte)((*p_dst & 240) | num);
+			num = (*p_dst >> 4 & 15) + (*p_val >> 4 & 15) + num2;
 			if (num >= 10)
 			{
 				num -= 10;
@@ -268,8 +262,7 @@ internal partial class Program : Form
 			{
 				num2 = 0;
 			}
-			sbyte* tmp2 = (sbyte*)p_dst;
-			*tmp2 = (sbyte)((int)(*tmp2 & 15) | num << 4);
+			*p_dst = (byte)((*p_dst & 15) | num << 4);
 			p_dst++;
 			p_val++;
 		}
@@ -285,9 +278,9 @@ internal partial class Program : Form
 		byte* p_dst = (byte*)dst;
 		byte num2 = 0;
 		byte* p_val = (byte*)val;
-		for (int i = 0; i < (int)cap; i++)
+		for (int i = 0; i < cap; i++)
 		{
-			num = ((int)(*p_dst & 15) - (*p_val & 15) - (int)num2);
+			num = (*p_dst & 15) - (*p_val & 15) - num2;
 			if (num < 0)
 			{
 				num += 10;
@@ -297,9 +290,8 @@ internal partial class Program : Form
 			{
 				num2 = 0;
 			}
-			sbyte* tmp = (sbyte*)p_dst;
-			*tmp = (sbyte)((int)(*tmp & 240) | num);
-			num = ((int)(*p_dst >> 4 & 15) - (int)(*p_val >> 4 & 15) - (int)num2);
+			*p_dst = (byte)((*p_dst & 240) | num);
+			num = (*p_dst >> 4 & 15) - (*p_val >> 4 & 15) - num2;
 			if (num < 0)
 			{
 				num += 10;
@@ -309,8 +301,7 @@ internal partial class Program : Form
 			{
 				num2 = 0;
 			}
-			sbyte* tmp2 = (sbyte*)p_dst;
-			*tmp2 = (sbyte)((int)(*tmp2 & 15) | num << 4);
+			*p_dst = (byte)((*p_dst & 15) | num << 4);
 			p_dst++;
 			p_val++;
 		}
@@ -319,13 +310,11 @@ internal partial class Program : Form
     protected unsafe int STR_strlen(sbyte* s)
     {
 		int num = 0;
-		sbyte* p_s;
-		while (*(p_s = s++) != 0)
+		while (*s++ != 0)
 		{
 			num++;
 		}
-		int num2 = num;
-		return num2;
+		return num;
 	}
 
     /// <summary>
@@ -342,9 +331,8 @@ internal partial class Program : Form
 		// The record table is kept so the TXT_set* methods can find entries later by record index
 		// (idx*4).
 		Module1.TXT_mAXYI = axyi;
-		for (int i = 0; i < (int)len; i++)
+		for (int i = 0; i < len; i++)
 		{
-			int num2;
 			if (axyi[0] >> 1 == 0)
 			{
 				text = "";
@@ -356,9 +344,7 @@ internal partial class Program : Form
 					num++;
 				}
 				label = new MELVOTRO.Label(axyi[1] * 8, axyi[2] * 8, text, 8f);
-				PrimitiveEx p_PrimitiveEx = label;
-				num2 = (((axyi[0] & 1) != 0) ? 1 : 0);
-				p_PrimitiveEx.mVisible = num2 != 0;
+				label.mVisible = (axyi[0] & 1) != 0;
 				axyi[3] = (byte)TXT_mList.Count;
 				TXT_mList.Add(label);
 				PrimitiveEx.AddList(label);
@@ -366,9 +352,7 @@ internal partial class Program : Form
 			else
 			{
 				pri = new PriUshortZ(axyi[1] * 8, axyi[2] * 8, axyi[3], 8f);
-				PrimitiveEx p_PrimitiveEx2 = pri;
-				num2 = (((axyi[0] & 1) != 0) ? 1 : 0);
-				p_PrimitiveEx2.mVisible = num2 != 0;
+				pri.mVisible = (axyi[0] & 1) != 0;
 				// Overwrites arg in the caller's table with this field's index in TXT_mList. The
 				// TXT_set* lookups depend on that rewrite, so the table must stay alive and
 				// writable.
@@ -390,10 +374,8 @@ internal partial class Program : Form
 
     protected unsafe void TXT_setVisible(byte idx, byte val)
     {
-		int num;
 		byte* ptr = Module1.TXT_mAXYI + (idx << 2);
-		num = ((val != 0) ? 1 : 0);
-		TXT_mList[ptr[3]].mVisible = num != 0;
+		TXT_mList[ptr[3]].mVisible = val != 0;
 	}
 
     protected unsafe void TXT_setUshort(byte idx, ushort val)
@@ -407,10 +389,9 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void TUD_decode_6x8(byte* dst, byte* src)
     {
-		Bitmap bitmap = null;
 		int y = 32;
 		int x = 24;
-		bitmap = TUD.getBitmap(src);
+		Bitmap bitmap = TUD.getBitmap(src);
 		mTex = new Texture(bitmap);
 		mBG = new BG(11, 4, x, y, bitmap.Width / 6, bitmap.Height / 8, mTex.mID);
 		mBG.setViewport(0, 0, 264, 128);
@@ -420,17 +401,13 @@ internal partial class Program : Form
     [return: MarshalAs(UnmanagedType.U1)]
     protected bool PSG_isBGM()
     {
-		int num;
-		num = (!mWoB.isDone() ? 1 : 0);
-		return num != 0;
+		return !mWoB.isDone();
 	}
 
     [return: MarshalAs(UnmanagedType.U1)]
     protected bool PSG_isSE()
     {
-		int num;
-		num = (!mWoSE.isDone() ? 1 : 0);
-		return num != 0;
+		return !mWoSE.isDone();
 	}
 
     /// <summary>
@@ -467,10 +444,9 @@ internal partial class Program : Form
     protected unsafe ushort[][] PSG_createPA(byte* val)
     {
 		int num;
-		ushort[][] array = null;
 		int num2 = *val;
 		val++;
-		array = new ushort[num2][];
+		ushort[][] array = new ushort[num2][];
 		num = 0;
 		while (num < num2)
 		{
@@ -485,14 +461,13 @@ internal partial class Program : Form
 			{
 				array[num][num4] = *val;
 				val++;
-				array[num][num4] += (ushort)((uint)(*val) << 8);
+				array[num][num4] += (ushort)(*val << 8);
 				val++;
 				num4++;
 			}
 			num++;
 		}
-		ushort[][] result = array;
-		return result;
+		return array;
 	}
 
     protected unsafe void PSG_setBGM(byte* val, sbyte vol)
@@ -532,7 +507,6 @@ internal partial class Program : Form
 		{
 			return;
 		}
-		ushort num3 = 0;
 		byte b = *val;
 		val++;
 		if (b <= pl)
@@ -549,21 +523,21 @@ internal partial class Program : Form
 			}
 			ushort num4 = *val;
 			val++;
-			num4 += (ushort)((uint)(*val) << 8);
+			num4 += (ushort)(*val << 8);
 			val++;
 			val += num4;
 			b2 += 1;
 		}
-		num3 = *val;
+		ushort num3 = *val;
 		val++;
-		num3 += (ushort)((uint)(*val) << 8);
+		num3 += (ushort)(*val << 8);
 		val++;
 		num3 >>= 1;
 		ushort[][] array = new ushort[1][];
-		array[0] = new ushort[(int)num3];
-		for (int i = 0; i < (int)num3; i++)
+		array[0] = new ushort[num3];
+		for (int i = 0; i < num3; i++)
 		{
-			array[0][i] = (ushort)(val[i << 1] | (uint)(val[(i << 1) + 1]) << 8);
+			array[0][i] = (ushort)(val[i << 1] | val[(i << 1) + 1] << 8);
 		}
 		mWoSE.reset();
 		mWoSE.playDB(TUMML.GetDataB(array, num2));
@@ -576,8 +550,7 @@ internal partial class Program : Form
     protected unsafe void PSG_setSE(byte* val)
     {
 		int num;
-		ushort[][] array = null;
-		array = new ushort[1][];
+		ushort[][] array = new ushort[1][];
 		int num2 = 0;
 		do
 		{
@@ -588,7 +561,7 @@ internal partial class Program : Form
 		num = 0;
 		while (num < num2)
 		{
-			array[0][num] = (ushort)(val[num << 1] | (uint)(val[(num << 1) + 1]) << 8);
+			array[0][num] = (ushort)(val[num << 1] | val[(num << 1) + 1] << 8);
 			num++;
 		}
 		mWoSE.playDB(TUMML.GetDataB(array, (PSG_mMasterVol + 7) * 40));
@@ -616,16 +589,13 @@ internal partial class Program : Form
 
     protected unsafe string ToString(byte* src)
     {
-		string text = null;
-		text = "";
-		string result;
+		string text = "";
 		while (*src != 0)
 		{
 			text += (char)src[0];
 			src++;
 		}
-		result = text;
-		return result;
+		return text;
 	}
 
     protected void clearPlayer()
@@ -746,11 +716,10 @@ internal partial class Program : Form
 
     protected override void OnLoad(EventArgs e)
 	{
-		float[] array = null;
 		SetStyle(ControlStyles.Opaque, value: true);
 		PrimitiveEx.SetClearColor(0f, 0f, 0.5f, 1f);
 		GLL.enableProgram(sVert, sFrag);
-		array = new float[4];
+		float[] array = new float[4];
 		array[0] = 1f;
 		array[1] = 1f;
 		array[2] = 1f;
@@ -813,11 +782,9 @@ internal partial class Program : Form
     protected override void OnSizeChanged(EventArgs e)
 	{
 		Size clientSize = ClientSize;
-		int height = clientSize.Height;
-		clientSize = ClientSize;
 		// Scales the 264x160 picture by the smaller of the two ratios so it fits the window
 		// without distortion.
-		GL.viewport(0, 0, 264, 160, Math.Min((float)((float)clientSize.Width / 264d), (float)((float)height / 160d)));
+		GL.viewport(0, 0, 264, 160, Math.Min((float)(clientSize.Width / 264d), (float)(clientSize.Height / 160d)));
 	}
 
     public Program()
