@@ -127,37 +127,37 @@ internal partial class Program : Form
 		// OR of several Windows Keys codes, so numpad, arrows and letter keys all map to the same
 		// button.
 		STD_mMatrix = 0;
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[104]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[38]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[87]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[85]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[75]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad8]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Up]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.W]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.U]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.K]);
 		// Values in STD_mKey are only 0 or 1, so the shift places the key on its button bit.
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[102] << 1);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[39] << 1);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[68] << 1);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[76] << 1);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[98] << 2);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[40] << 2);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[83] << 2);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[74] << 2);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[100] << 3);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[37] << 3);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[65] << 3);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[72] << 3);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[13] << 4);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[32] << 4);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[90] << 4);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[96] << 5);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[27] << 5);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[221] << 5);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[88] << 5);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[107] << 6);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[220] << 6);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[67] << 6);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[109] << 7);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[219] << 7);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[86] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad6] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Right] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.D] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.L] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad2] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Down] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.S] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.J] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad4] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Left] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.A] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.H] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Enter] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Space] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Z] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad0] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Escape] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.OemCloseBrackets] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.X] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Add] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.OemPipe] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.C] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Subtract] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.OemOpenBrackets] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.V] << 7);
 		// After the joystick reports a negative value once, it is never polled again for the rest
 		// of the run.
 		if (STD_mJoyError)
