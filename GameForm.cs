@@ -181,7 +181,7 @@ internal partial class Program : Form
 		// Each entry is a state counter. A positive value counts frames held and stops at 127. A
 		// negative value counts frames since release, down to -128, then returns to 0 (idle). A
 		// release therefore stays visible as a negative value for 128 frames.
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < STICK_MAX; i++)
 		{
 			if (STD_mStick[i] > 0 && STD_mStick[i] < 127)
 			{
@@ -202,7 +202,7 @@ internal partial class Program : Form
 		STD_scanMatrix();
 		// A new press always restarts at 1, even during the release countdown. A release always
 		// restarts at -1.
-		for (int j = 0; j < 8; j++)
+		for (int j = 0; j < STICK_MAX; j++)
 		{
 			if ((STD_mMatrix & (1 << j)) != 0)
 			{
@@ -832,7 +832,7 @@ internal partial class Program : Form
 		STICK_UP = 0;
 		STD_mKey = new byte[256];
 		STD_sRnd = new Random();
-		STD_mStick = new sbyte[8];
+		STD_mStick = new sbyte[STICK_MAX];
 		STD_mJoyError = false;
 		STR_ANK = new char[256];
 		STR_ANK[0] = '\u3000';
