@@ -235,34 +235,34 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void BCD_add(void* dst, void* val, byte cap)
     {
-		int num;
+		int digit;
 		byte* p_dst = (byte*)dst;
-		byte num2 = 0;
+		byte carry = 0;
 		byte* p_val = (byte*)val;
 		for (int i = 0; i < cap; i++)
 		{
-			num = (*p_dst & 15) + (*p_val & 15) + num2;
-			if (num >= 10)
+			digit = (*p_dst & 15) + (*p_val & 15) + carry;
+			if (digit >= 10)
 			{
-				num -= 10;
-				num2 = 1;
+				digit -= 10;
+				carry = 1;
 			}
 			else
 			{
-				num2 = 0;
+				carry = 0;
 			}
-			*p_dst = (byte)((*p_dst & 240) | num);
-			num = (*p_dst >> 4 & 15) + (*p_val >> 4 & 15) + num2;
-			if (num >= 10)
+			*p_dst = (byte)((*p_dst & 240) | digit);
+			digit = (*p_dst >> 4 & 15) + (*p_val >> 4 & 15) + carry;
+			if (digit >= 10)
 			{
-				num -= 10;
-				num2 = 1;
+				digit -= 10;
+				carry = 1;
 			}
 			else
 			{
-				num2 = 0;
+				carry = 0;
 			}
-			*p_dst = (byte)((*p_dst & 15) | num << 4);
+			*p_dst = (byte)((*p_dst & 15) | digit << 4);
 			p_dst++;
 			p_val++;
 		}
@@ -274,34 +274,34 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void BCD_sub(void* dst, void* val, byte cap)
     {
-		int num;
+		int digit;
 		byte* p_dst = (byte*)dst;
-		byte num2 = 0;
+		byte borrow = 0;
 		byte* p_val = (byte*)val;
 		for (int i = 0; i < cap; i++)
 		{
-			num = (*p_dst & 15) - (*p_val & 15) - num2;
-			if (num < 0)
+			digit = (*p_dst & 15) - (*p_val & 15) - borrow;
+			if (digit < 0)
 			{
-				num += 10;
-				num2 = 1;
+				digit += 10;
+				borrow = 1;
 			}
 			else
 			{
-				num2 = 0;
+				borrow = 0;
 			}
-			*p_dst = (byte)((*p_dst & 240) | num);
-			num = (*p_dst >> 4 & 15) - (*p_val >> 4 & 15) - num2;
-			if (num < 0)
+			*p_dst = (byte)((*p_dst & 240) | digit);
+			digit = (*p_dst >> 4 & 15) - (*p_val >> 4 & 15) - borrow;
+			if (digit < 0)
 			{
-				num += 10;
-				num2 = 1;
+				digit += 10;
+				borrow = 1;
 			}
 			else
 			{
-				num2 = 0;
+				borrow = 0;
 			}
-			*p_dst = (byte)((*p_dst & 15) | num << 4);
+			*p_dst = (byte)((*p_dst & 15) | digit << 4);
 			p_dst++;
 			p_val++;
 		}
@@ -309,12 +309,12 @@ internal partial class Program : Form
 
     protected unsafe int STR_strlen(sbyte* s)
     {
-		int num = 0;
+		int len = 0;
 		while (*s++ != 0)
 		{
-			num++;
+			len++;
 		}
-		return num;
+		return len;
 	}
 
     /// <summary>
@@ -416,16 +416,16 @@ internal partial class Program : Form
     /// </summary>
     protected byte[] PSG_createBGM()
     {
-		int num = (PSG_mVol + 15) * 8;
-		num = num * (PSG_mMasterVol + 7) / 8;
+		int volume = (PSG_mVol + 15) * 8;
+		volume = volume * (PSG_mMasterVol + 7) / 8;
 		byte[] dataB;
-		if (num <= 0)
+		if (volume <= 0)
 		{
 			dataB = null;
 		}
 		else
 		{
-			dataB = TUMML.GetDataB(PSG_mPA, num);
+			dataB = TUMML.GetDataB(PSG_mPA, volume);
 		}
 		return dataB;
 	}
@@ -443,29 +443,29 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe ushort[][] PSG_createPA(byte* val)
     {
-		int num;
-		int num2 = *val;
+		int part;
+		int parts = *val;
 		val++;
-		ushort[][] array = new ushort[num2][];
-		num = 0;
-		while (num < num2)
+		ushort[][] array = new ushort[parts][];
+		part = 0;
+		while (part < parts)
 		{
-			int num3 = *val;
+			int len = *val;
 			val++;
-			num3 += *val << 8;
+			len += *val << 8;
 			val++;
-			num3 >>= 1;
-			array[num] = new ushort[num3];
-			int num4 = 0;
-			while (num4 < num3)
+			len >>= 1;
+			array[part] = new ushort[len];
+			int word = 0;
+			while (word < len)
 			{
-				array[num][num4] = *val;
+				array[part][word] = *val;
 				val++;
-				array[num][num4] += (ushort)(*val << 8);
+				array[part][word] += (ushort)(*val << 8);
 				val++;
-				num4++;
+				word++;
 			}
-			num++;
+			part++;
 		}
 		return array;
 	}
@@ -502,45 +502,45 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void PSG_setPSE(byte* val, byte pl)
     {
-		int num2 = (PSG_mMasterVol + 7) * 40;
-		if (num2 <= 0)
+		int volume = (PSG_mMasterVol + 7) * 40;
+		if (volume <= 0)
 		{
 			return;
 		}
-		byte b = *val;
+		byte count = *val;
 		val++;
-		if (b <= pl)
+		if (count <= pl)
 		{
 			return;
 		}
-		byte b2 = 0;
+		byte entry = 0;
 		// Skips earlier entries by jumping over each length prefix and its payload bytes.
-		while (b2 < b)
+		while (entry < count)
 		{
-			if (b2 == pl)
+			if (entry == pl)
 			{
 				break;
 			}
-			ushort num4 = *val;
+			ushort skip = *val;
 			val++;
-			num4 += (ushort)(*val << 8);
+			skip += (ushort)(*val << 8);
 			val++;
-			val += num4;
-			b2 += 1;
+			val += skip;
+			entry += 1;
 		}
-		ushort num3 = *val;
+		ushort len = *val;
 		val++;
-		num3 += (ushort)(*val << 8);
+		len += (ushort)(*val << 8);
 		val++;
-		num3 >>= 1;
+		len >>= 1;
 		ushort[][] array = new ushort[1][];
-		array[0] = new ushort[num3];
-		for (int i = 0; i < num3; i++)
+		array[0] = new ushort[len];
+		for (int i = 0; i < len; i++)
 		{
 			array[0][i] = (ushort)(val[i << 1] | val[(i << 1) + 1] << 8);
 		}
 		mWoSE.reset();
-		mWoSE.playDB(TUMML.GetDataB(array, num2));
+		mWoSE.playDB(TUMML.GetDataB(array, volume));
 	}
 
     /// <summary>
@@ -549,20 +549,20 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void PSG_setSE(byte* val)
     {
-		int num;
+		int i;
 		ushort[][] array = new ushort[1][];
-		int num2 = 0;
+		int len = 0;
 		do
 		{
-			num2++;
+			len++;
 		}
-		while (val[num2 << 1] != 0);
-		array[0] = new ushort[num2];
-		num = 0;
-		while (num < num2)
+		while (val[len << 1] != 0);
+		array[0] = new ushort[len];
+		i = 0;
+		while (i < len)
 		{
-			array[0][num] = (ushort)(val[num << 1] | val[(num << 1) + 1] << 8);
-			num++;
+			array[0][i] = (ushort)(val[i << 1] | val[(i << 1) + 1] << 8);
+			i++;
 		}
 		mWoSE.playDB(TUMML.GetDataB(array, (PSG_mMasterVol + 7) * 40));
 	}
@@ -607,16 +607,16 @@ internal partial class Program : Form
     {
 		// Tile number is mPHP*4 + mPDI. While mWaitDY is nonzero, bit 0 is cleared. An odd mMuteki
 		// draws an empty tile, so the player blinks every other frame.
-		byte b = (byte)((Module1.mPHP << 2) + Module1.mPDI);
+		byte name = (byte)((Module1.mPHP << 2) + Module1.mPDI);
 		if (Module1.mWaitDY != 0)
 		{
-			b &= 254;
+			name &= 254;
 		}
 		if ((Module1.mMuteki & 1) != 0)
 		{
-			b = 0;
+			name = 0;
 		}
-		SCR_setName((sbyte)Module1.mPX, (sbyte)Module1.mPY, b);
+		SCR_setName((sbyte)Module1.mPX, (sbyte)Module1.mPY, name);
 	}
 
     /// <summary>
