@@ -172,7 +172,7 @@ internal partial class Program : Form
 		// The joystick value is ORed in as a bit mask in the same layout as the key bits.
 		if (pos > 0)
 		{
-			STD_mMatrix = (byte)(STD_mMatrix | (uint)pos);
+			STD_mMatrix = (byte)(STD_mMatrix | pos);
 		}
 	}
 
