@@ -79,8 +79,7 @@ internal partial class Program : Form
 		byte* p_dst = (byte*)dst;
 		while (true)
 		{
-			int num = size--;
-			if (num == 0)
+			if (size-- == 0)
 			{
 				break;
 			}
@@ -92,7 +91,7 @@ internal partial class Program : Form
 
     protected static void STD_memset<T>(T[] buf, T val, ushort size)
     {
-		for (int i = 0; i < (int)size; i++)
+		for (int i = 0; i < size; i++)
 		{
 			buf[i] = val;
 		}
@@ -103,9 +102,7 @@ internal partial class Program : Form
 		byte* p_buf = (byte*)buf;
 		while (true)
 		{
-			ushort num = size;
-			size = (ushort)(size - 1);
-			if (num == 0)
+			if (size-- == 0)
 			{
 				break;
 			}
@@ -130,37 +127,37 @@ internal partial class Program : Form
 		// OR of several Windows Keys codes, so numpad, arrows and letter keys all map to the same
 		// button.
 		STD_mMatrix = 0;
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[104]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[38]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[87]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[85]);
-		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[75]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad8]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Up]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.W]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.U]);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.K]);
 		// Values in STD_mKey are only 0 or 1, so the shift places the key on its button bit.
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[102] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[39] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[68] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[76] << 1));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[98] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[40] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[83] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[74] << 2));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[100] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[37] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[65] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[72] << 3));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[13] << 4));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[32] << 4));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[90] << 4));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[96] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[27] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[221] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[88] << 5));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[107] << 6));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[220] << 6));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[67] << 6));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[109] << 7));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[219] << 7));
-		STD_mMatrix = (byte)(STD_mMatrix | (byte)(STD_mKey[86] << 7));
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad6] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Right] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.D] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.L] << 1);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad2] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Down] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.S] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.J] << 2);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad4] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Left] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.A] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.H] << 3);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Enter] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Space] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Z] << 4);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.NumPad0] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Escape] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.OemCloseBrackets] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.X] << 5);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Add] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.OemPipe] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.C] << 6);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.Subtract] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.OemOpenBrackets] << 7);
+		STD_mMatrix = (byte)(STD_mMatrix | STD_mKey[(int)Keys.V] << 7);
 		// After the joystick reports a negative value once, it is never polled again for the rest
 		// of the run.
 		if (STD_mJoyError)
@@ -175,7 +172,7 @@ internal partial class Program : Form
 		// The joystick value is ORed in as a bit mask in the same layout as the key bits.
 		if (pos > 0)
 		{
-			STD_mMatrix = (byte)(STD_mMatrix | (uint)pos);
+			STD_mMatrix = (byte)(STD_mMatrix | pos);
 		}
 	}
 
@@ -184,7 +181,7 @@ internal partial class Program : Form
 		// Each entry is a state counter. A positive value counts frames held and stops at 127. A
 		// negative value counts frames since release, down to -128, then returns to 0 (idle). A
 		// release therefore stays visible as a negative value for 128 frames.
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < STICK_MAX; i++)
 		{
 			if (STD_mStick[i] > 0 && STD_mStick[i] < 127)
 			{
@@ -205,7 +202,7 @@ internal partial class Program : Form
 		STD_scanMatrix();
 		// A new press always restarts at 1, even during the release countdown. A release always
 		// restarts at -1.
-		for (int j = 0; j < 8; j++)
+		for (int j = 0; j < STICK_MAX; j++)
 		{
 			if ((STD_mMatrix & (1 << j)) != 0)
 			{
@@ -226,11 +223,9 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe int DOS_readAllBytes(void* dst, string name, string ext, ushort size)
     {
-		byte[] bytes = null;
-		bytes = File.ReadAllBytes(name + "." + ext);
+		byte[] bytes = File.ReadAllBytes(name + "." + ext);
 		STD_memcpy(dst, bytes, 0, bytes.Length);
-		int num = bytes.Length;
-		return num;
+		return bytes.Length;
 	}
 
     /// <summary>
@@ -240,36 +235,34 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void BCD_add(void* dst, void* val, byte cap)
     {
-		int num;
+		int digit;
 		byte* p_dst = (byte*)dst;
-		byte num2 = 0;
+		byte carry = 0;
 		byte* p_val = (byte*)val;
-		for (int i = 0; i < (int)cap; i++)
+		for (int i = 0; i < cap; i++)
 		{
-			num = ((int)(*p_dst & 15) + (*p_val & 15) + (int)num2);
-			if (num >= 10)
+			digit = (*p_dst & 15) + (*p_val & 15) + carry;
+			if (digit >= 10)
 			{
-				num -= 10;
-				num2 = 1;
+				digit -= 10;
+				carry = 1;
 			}
 			else
 			{
-				num2 = 0;
+				carry = 0;
 			}
-			sbyte* tmp = (sbyte*)p_dst;
-			*tmp = (sbyte)((int)(*tmp & 240) | num);
-			num = ((int)(*p_dst >> 4 & 15) + (int)(*p_val >> 4 & 15) + (int)num2);
-			if (num >= 10)
+			*p_dst = (byte)((*p_dst & 240) | digit);
+			digit = (*p_dst >> 4 & 15) + (*p_val >> 4 & 15) + carry;
+			if (digit >= 10)
 			{
-				num -= 10;
-				num2 = 1;
+				digit -= 10;
+				carry = 1;
 			}
 			else
 			{
-				num2 = 0;
+				carry = 0;
 			}
-			sbyte* tmp2 = (sbyte*)p_dst;
-			*tmp2 = (sbyte)((int)(*tmp2 & 15) | num << 4);
+			*p_dst = (byte)((*p_dst & 15) | digit << 4);
 			p_dst++;
 			p_val++;
 		}
@@ -281,36 +274,34 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void BCD_sub(void* dst, void* val, byte cap)
     {
-		int num;
+		int digit;
 		byte* p_dst = (byte*)dst;
-		byte num2 = 0;
+		byte borrow = 0;
 		byte* p_val = (byte*)val;
-		for (int i = 0; i < (int)cap; i++)
+		for (int i = 0; i < cap; i++)
 		{
-			num = ((int)(*p_dst & 15) - (*p_val & 15) - (int)num2);
-			if (num < 0)
+			digit = (*p_dst & 15) - (*p_val & 15) - borrow;
+			if (digit < 0)
 			{
-				num += 10;
-				num2 = 1;
+				digit += 10;
+				borrow = 1;
 			}
 			else
 			{
-				num2 = 0;
+				borrow = 0;
 			}
-			sbyte* tmp = (sbyte*)p_dst;
-			*tmp = (sbyte)((int)(*tmp & 240) | num);
-			num = ((int)(*p_dst >> 4 & 15) - (int)(*p_val >> 4 & 15) - (int)num2);
-			if (num < 0)
+			*p_dst = (byte)((*p_dst & 240) | digit);
+			digit = (*p_dst >> 4 & 15) - (*p_val >> 4 & 15) - borrow;
+			if (digit < 0)
 			{
-				num += 10;
-				num2 = 1;
+				digit += 10;
+				borrow = 1;
 			}
 			else
 			{
-				num2 = 0;
+				borrow = 0;
 			}
-			sbyte* tmp2 = (sbyte*)p_dst;
-			*tmp2 = (sbyte)((int)(*tmp2 & 15) | num << 4);
+			*p_dst = (byte)((*p_dst & 15) | digit << 4);
 			p_dst++;
 			p_val++;
 		}
@@ -318,14 +309,12 @@ internal partial class Program : Form
 
     protected unsafe int STR_strlen(sbyte* s)
     {
-		int num = 0;
-		sbyte* p_s;
-		while (*(p_s = s++) != 0)
+		int len = 0;
+		while (*s++ != 0)
 		{
-			num++;
+			len++;
 		}
-		int num2 = num;
-		return num2;
+		return len;
 	}
 
     /// <summary>
@@ -342,9 +331,8 @@ internal partial class Program : Form
 		// The record table is kept so the TXT_set* methods can find entries later by record index
 		// (idx*4).
 		Module1.TXT_mAXYI = axyi;
-		for (int i = 0; i < (int)len; i++)
+		for (int i = 0; i < len; i++)
 		{
-			int num2;
 			if (axyi[0] >> 1 == 0)
 			{
 				text = "";
@@ -356,9 +344,7 @@ internal partial class Program : Form
 					num++;
 				}
 				label = new MELVOTRO.Label(axyi[1] * 8, axyi[2] * 8, text, 8f);
-				PrimitiveEx p_PrimitiveEx = label;
-				num2 = (((axyi[0] & 1) != 0) ? 1 : 0);
-				p_PrimitiveEx.mVisible = num2 != 0;
+				label.mVisible = (axyi[0] & 1) != 0;
 				axyi[3] = (byte)TXT_mList.Count;
 				TXT_mList.Add(label);
 				PrimitiveEx.AddList(label);
@@ -366,9 +352,7 @@ internal partial class Program : Form
 			else
 			{
 				pri = new PriUshortZ(axyi[1] * 8, axyi[2] * 8, axyi[3], 8f);
-				PrimitiveEx p_PrimitiveEx2 = pri;
-				num2 = (((axyi[0] & 1) != 0) ? 1 : 0);
-				p_PrimitiveEx2.mVisible = num2 != 0;
+				pri.mVisible = (axyi[0] & 1) != 0;
 				// Overwrites arg in the caller's table with this field's index in TXT_mList. The
 				// TXT_set* lookups depend on that rewrite, so the table must stay alive and
 				// writable.
@@ -390,10 +374,8 @@ internal partial class Program : Form
 
     protected unsafe void TXT_setVisible(byte idx, byte val)
     {
-		int num;
 		byte* ptr = Module1.TXT_mAXYI + (idx << 2);
-		num = ((val != 0) ? 1 : 0);
-		TXT_mList[ptr[3]].mVisible = num != 0;
+		TXT_mList[ptr[3]].mVisible = val != 0;
 	}
 
     protected unsafe void TXT_setUshort(byte idx, ushort val)
@@ -407,10 +389,9 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void TUD_decode_6x8(byte* dst, byte* src)
     {
-		Bitmap bitmap = null;
 		int y = 32;
 		int x = 24;
-		bitmap = TUD.getBitmap(src);
+		Bitmap bitmap = TUD.getBitmap(src);
 		mTex = new Texture(bitmap);
 		mBG = new BG(11, 4, x, y, bitmap.Width / 6, bitmap.Height / 8, mTex.mID);
 		mBG.setViewport(0, 0, 264, 128);
@@ -420,17 +401,13 @@ internal partial class Program : Form
     [return: MarshalAs(UnmanagedType.U1)]
     protected bool PSG_isBGM()
     {
-		int num;
-		num = (!mWoB.isDone() ? 1 : 0);
-		return num != 0;
+		return !mWoB.isDone();
 	}
 
     [return: MarshalAs(UnmanagedType.U1)]
     protected bool PSG_isSE()
     {
-		int num;
-		num = (!mWoSE.isDone() ? 1 : 0);
-		return num != 0;
+		return !mWoSE.isDone();
 	}
 
     /// <summary>
@@ -439,16 +416,16 @@ internal partial class Program : Form
     /// </summary>
     protected byte[] PSG_createBGM()
     {
-		int num = (PSG_mVol + 15) * 8;
-		num = num * (PSG_mMasterVol + 7) / 8;
+		int volume = (PSG_mVol + 15) * 8;
+		volume = volume * (PSG_mMasterVol + 7) / 8;
 		byte[] dataB;
-		if (num <= 0)
+		if (volume <= 0)
 		{
 			dataB = null;
 		}
 		else
 		{
-			dataB = TUMML.GetDataB(PSG_mPA, num);
+			dataB = TUMML.GetDataB(PSG_mPA, volume);
 		}
 		return dataB;
 	}
@@ -466,33 +443,31 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe ushort[][] PSG_createPA(byte* val)
     {
-		int num;
-		ushort[][] array = null;
-		int num2 = *val;
+		int part;
+		int parts = *val;
 		val++;
-		array = new ushort[num2][];
-		num = 0;
-		while (num < num2)
+		ushort[][] array = new ushort[parts][];
+		part = 0;
+		while (part < parts)
 		{
-			int num3 = *val;
+			int len = *val;
 			val++;
-			num3 += *val << 8;
+			len += *val << 8;
 			val++;
-			num3 >>= 1;
-			array[num] = new ushort[num3];
-			int num4 = 0;
-			while (num4 < num3)
+			len >>= 1;
+			array[part] = new ushort[len];
+			int word = 0;
+			while (word < len)
 			{
-				array[num][num4] = *val;
+				array[part][word] = *val;
 				val++;
-				array[num][num4] += (ushort)((uint)(*val) << 8);
+				array[part][word] += (ushort)(*val << 8);
 				val++;
-				num4++;
+				word++;
 			}
-			num++;
+			part++;
 		}
-		ushort[][] result = array;
-		return result;
+		return array;
 	}
 
     protected unsafe void PSG_setBGM(byte* val, sbyte vol)
@@ -527,46 +502,45 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void PSG_setPSE(byte* val, byte pl)
     {
-		int num2 = (PSG_mMasterVol + 7) * 40;
-		if (num2 <= 0)
+		int volume = (PSG_mMasterVol + 7) * 40;
+		if (volume <= 0)
 		{
 			return;
 		}
-		ushort num3 = 0;
-		byte b = *val;
+		byte count = *val;
 		val++;
-		if (b <= pl)
+		if (count <= pl)
 		{
 			return;
 		}
-		byte b2 = 0;
+		byte entry = 0;
 		// Skips earlier entries by jumping over each length prefix and its payload bytes.
-		while (b2 < b)
+		while (entry < count)
 		{
-			if (b2 == pl)
+			if (entry == pl)
 			{
 				break;
 			}
-			ushort num4 = *val;
+			ushort skip = *val;
 			val++;
-			num4 += (ushort)((uint)(*val) << 8);
+			skip += (ushort)(*val << 8);
 			val++;
-			val += num4;
-			b2 += 1;
+			val += skip;
+			entry += 1;
 		}
-		num3 = *val;
+		ushort len = *val;
 		val++;
-		num3 += (ushort)((uint)(*val) << 8);
+		len += (ushort)(*val << 8);
 		val++;
-		num3 >>= 1;
+		len >>= 1;
 		ushort[][] array = new ushort[1][];
-		array[0] = new ushort[(int)num3];
-		for (int i = 0; i < (int)num3; i++)
+		array[0] = new ushort[len];
+		for (int i = 0; i < len; i++)
 		{
-			array[0][i] = (ushort)(val[i << 1] | (uint)(val[(i << 1) + 1]) << 8);
+			array[0][i] = (ushort)(val[i << 1] | val[(i << 1) + 1] << 8);
 		}
 		mWoSE.reset();
-		mWoSE.playDB(TUMML.GetDataB(array, num2));
+		mWoSE.playDB(TUMML.GetDataB(array, volume));
 	}
 
     /// <summary>
@@ -575,21 +549,20 @@ internal partial class Program : Form
     /// </summary>
     protected unsafe void PSG_setSE(byte* val)
     {
-		int num;
-		ushort[][] array = null;
-		array = new ushort[1][];
-		int num2 = 0;
+		int i;
+		ushort[][] array = new ushort[1][];
+		int len = 0;
 		do
 		{
-			num2++;
+			len++;
 		}
-		while (val[num2 << 1] != 0);
-		array[0] = new ushort[num2];
-		num = 0;
-		while (num < num2)
+		while (val[len << 1] != 0);
+		array[0] = new ushort[len];
+		i = 0;
+		while (i < len)
 		{
-			array[0][num] = (ushort)(val[num << 1] | (uint)(val[(num << 1) + 1]) << 8);
-			num++;
+			array[0][i] = (ushort)(val[i << 1] | val[(i << 1) + 1] << 8);
+			i++;
 		}
 		mWoSE.playDB(TUMML.GetDataB(array, (PSG_mMasterVol + 7) * 40));
 	}
@@ -616,16 +589,13 @@ internal partial class Program : Form
 
     protected unsafe string ToString(byte* src)
     {
-		string text = null;
-		text = "";
-		string result;
+		string text = "";
 		while (*src != 0)
 		{
 			text += (char)src[0];
 			src++;
 		}
-		result = text;
-		return result;
+		return text;
 	}
 
     protected void clearPlayer()
@@ -637,16 +607,16 @@ internal partial class Program : Form
     {
 		// Tile number is mPHP*4 + mPDI. While mWaitDY is nonzero, bit 0 is cleared. An odd mMuteki
 		// draws an empty tile, so the player blinks every other frame.
-		byte b = (byte)((Module1.mPHP << 2) + Module1.mPDI);
+		byte name = (byte)((Module1.mPHP << 2) + Module1.mPDI);
 		if (Module1.mWaitDY != 0)
 		{
-			b &= 254;
+			name &= 254;
 		}
 		if ((Module1.mMuteki & 1) != 0)
 		{
-			b = 0;
+			name = 0;
 		}
-		SCR_setName((sbyte)Module1.mPX, (sbyte)Module1.mPY, b);
+		SCR_setName((sbyte)Module1.mPX, (sbyte)Module1.mPY, name);
 	}
 
     /// <summary>
@@ -746,11 +716,10 @@ internal partial class Program : Form
 
     protected override void OnLoad(EventArgs e)
 	{
-		float[] array = null;
 		SetStyle(ControlStyles.Opaque, value: true);
 		PrimitiveEx.SetClearColor(0f, 0f, 0.5f, 1f);
 		GLL.enableProgram(sVert, sFrag);
-		array = new float[4];
+		float[] array = new float[4];
 		array[0] = 1f;
 		array[1] = 1f;
 		array[2] = 1f;
@@ -813,11 +782,9 @@ internal partial class Program : Form
     protected override void OnSizeChanged(EventArgs e)
 	{
 		Size clientSize = ClientSize;
-		int height = clientSize.Height;
-		clientSize = ClientSize;
 		// Scales the 264x160 picture by the smaller of the two ratios so it fits the window
 		// without distortion.
-		GL.viewport(0, 0, 264, 160, Math.Min((float)((float)clientSize.Width / 264d), (float)((float)height / 160d)));
+		GL.viewport(0, 0, 264, 160, Math.Min((float)(clientSize.Width / 264d), (float)(clientSize.Height / 160d)));
 	}
 
     public Program()
@@ -865,7 +832,7 @@ internal partial class Program : Form
 		STICK_UP = 0;
 		STD_mKey = new byte[256];
 		STD_sRnd = new Random();
-		STD_mStick = new sbyte[8];
+		STD_mStick = new sbyte[STICK_MAX];
 		STD_mJoyError = false;
 		STR_ANK = new char[256];
 		STR_ANK[0] = '\u3000';
