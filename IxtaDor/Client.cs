@@ -2029,7 +2029,7 @@ namespace IxtaDor
 			float f0, f1, f2, f3, f4;
 			byte[] buf = null;
 			byte[] ca = null;
-			IntPtr[] hh = null;
+			IntPtr[] handles = null;
 			BG bg = null;
 			PriChars pric = null;
 			Primitive prim = null;
@@ -2039,7 +2039,7 @@ namespace IxtaDor
 			TexFont tf = null;
 			TexTile tt = null;
 			Texture tx1 = null;
-			TUWaveOut two = null;
+			TUWaveOut wo = null;
 			i = start;
 			// The loop stops at END or when i reaches start + length. A byte that matches no
 			// opcode is consumed alone and ignored, so a stray byte does not stop the run.
@@ -2062,7 +2062,7 @@ namespace IxtaDor
 					mod  = (byte)(mAX >> 8);
 					mod2 = (byte)(mAX & 0xFF);
 					if (operand == AB)// AB_
-					{	if (mod == 0)
+					{	if (mod == AB_CREP)
 						{	u32u = mS32.Pop();//      CREP
 							buf = new byte[(int)u32u];
 							// Inline data starts mSI bytes past the current position, which is
@@ -2078,7 +2078,7 @@ namespace IxtaDor
 							mObj.Add(buf);
 							continue;
 						}
-						if (mod == 1)
+						if (mod == AB_SET)
 						{	buf = (byte[])mObj[mBX];
 							// The byte offset is DS:DI taken as one 32-bit value, with DS as the
 							// high 16 bits. For example, DS = 0x0001 and DI = 0x0002 address byte
@@ -2088,21 +2088,21 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == BG) // BG_
-					{	if (mod == 1)//                 BG_NEW
+					{	if (mod == BG_NEW)
 						{	mDX = (ushort)mObj.Count;
 							mObj.Add(new BG((PriTile)mObj[mBX]));
 							continue;
 						}
 						bg = (BG)mObj[mBX];
-						if (mod == 0) bg.drawFull();
+						if (mod == BG_DRF) bg.drawFull();
 						// Sub-commands 2 to 5 map to slots 0 to 3 of bg.mF. This matches
 						// BG_setFloat, which emits BG_SF_X + p for p from 0 to 3.
-						if (mod == 2) bg.mF[0] = mF.Pop();//   Set X
-						if (mod == 3) bg.mF[1] = mF.Pop();//     Y
-						if (mod == 4) bg.mF[2] = mF.Pop();//     W
-						if (mod == 5) bg.mF[3] = mF.Pop();//     H
-						if (mod == 6) bg.setIndexAll((byte[])mObj[mCX]);// SetIndexAll
-						if (mod == 7)
+						if (mod == BG_SF_X) bg.mF[0] = mF.Pop();//   Set X
+						if (mod == BG_SF_Y) bg.mF[1] = mF.Pop();//     Y
+						if (mod == BG_SF_W) bg.mF[2] = mF.Pop();//     W
+						if (mod == BG_SF_H) bg.mF[3] = mF.Pop();//     H
+						if (mod == BG_SIA) bg.setIndexAll((byte[])mObj[mCX]);// SetIndexAll
+						if (mod == BG_SIB)
 						{	u16b = mS16.Pop();//    set Index y
 							u16a = mS16.Pop();//              x
 							bg.setIndex(
@@ -2112,15 +2112,15 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == GX) // GX_
-					{	if (mod == 0)
+					{	if (mod == GX_CLR)
 						{	IxtaDor.GX.Clear();//  Clear
 							continue;
 						}
-						if (mod == 4)
+						if (mod == GX_SWB)
 						{	IxtaDor.GL.SwapBuffers();//        Swap Buffers
 							continue;
 						}
-						if (mod == 1)
+						if (mod == GX_DSR)
 						{	ca = new byte[mDX];
 							Buffer.BlockCopy(list, i + mSI, ca, 0, mDX);
 							IxtaDor.GX.DrawString(//          DrawString
@@ -2130,7 +2130,7 @@ namespace IxtaDor
 							);
 							continue;
 						}
-						if (mod == 2)
+						if (mod == GX_FRCP)
 						{	s16d = (short)mS16.Pop();//         FillRect
 							s16c = (short)mS16.Pop();
 							s16b = (short)mS16.Pop();
@@ -2139,61 +2139,61 @@ namespace IxtaDor
 								UT.ChangeDepthRGBA(mod2, 2, 8));
 							continue;
 						}
-						if (mod == 3)
-						{	hh = IxtaDor.GX.Init(//         Init
+						if (mod == GX_INIP)
+						{	handles = IxtaDor.GX.Init(//         Init
 									this,
 									mBX, mCX,
 									mF.Pop(),
 									(sbyte)(mAX & 0xFF));
 							// The carry flag is set when the first handle returned by Init is
 							// zero. Bytecode can test it with JC or JNC.
-							mCF = hh[0] == IntPtr.Zero;
+							mCF = handles[0] == IntPtr.Zero;
 							continue;
 						}
 						continue;
 					}
 					else if (operand == PC) // PC_
-					{	if (mod == 3)//                 PC_NEW
+					{	if (mod == PC_NEW)
 						{	mDX = (ushort)mObj.Count;
 							mObj.Add(new PriChars((TexFont)mObj[mBX]));
 							continue;
 						}
 						pric = (PriChars)mObj[mBX];
-						if (mod == 0)
+						if (mod == PC_CLB)
 						{	pric.clearBackColorABGR2222(mod2);
 						}
-						if (mod == 1)
+						if (mod == PC_CRF)
 						{	pric.createFABGR(mCX);
 						}
-						if (mod == 2)
+						if (mod == PC_DRW)
 						{	pric.draw();
 						}
-						if (mod == 4)
+						if (mod == PC_SBC)
 						{	pric.setBackColorABGR2222(mCX, mod2);
 						}
-						if (mod == 5)
+						if (mod == PC_SFC)
 						{	pric.setForeColorABGR2222(mCX, mod2);
 						}
-						if (mod == 6)
+						if (mod == PC_SST)
 						{	ca = new byte[mCX];
 							Buffer.BlockCopy(list, i + mSI, ca, 0, mCX);
 							pric.setString(Encoding.UTF8.GetString(ca));
 						}
-						if (mod == 7)
+						if (mod == PC_SXY)
 						{	pric.X = (short)mCX;
 							pric.Y = (short)mDX;
 						}
 						continue;
 					}
 					else if (operand == PI) // PI_
-					{	if (mod == 0)
+					{	if (mod == PI_CFB)
 						{	ca = new byte[mCX];//         CFB
 							Buffer.BlockCopy(list, i + mSI, ca, 0, mCX);
 							mDX = (ushort)mObj.Count;
 							mObj.Add(TUPicture.CreateFromBin(ca));
 							continue;
 						}
-						if (mod == 1)
+						if (mod == PI_NEW)
 						{	mDX = (ushort)mObj.Count;//   NEW
 							// AL (mod2) is passed through as the picture type.
 							mObj.Add(new TUPicture(mBX, mCX, mod2));
@@ -2202,15 +2202,15 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == PR) // PR_
-					{	if (mod == 0)//CRC
+					{	if (mod == PR_CRC)
 						{	mDX = (ushort)mObj.Count;
 							// AL is cast to GU.Format. PR_CreateRect puts the format byte there.
 							mObj.Add(Primitive.CreateRect((GU.Format)(mAX & 0xFF)));
 							continue;
 						}
 						prim = (Primitive)mObj[mBX];
-						if (mod == 1) prim.draw();
-						if (mod == 2)//               RR3P
+						if (mod == PR_DRW) prim.draw();
+						if (mod == PR_RR3P)
 						{	f4 = mF.Pop();
 							f3 = mF.Pop();
 							f2 = mF.Pop();
@@ -2221,7 +2221,7 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == PS) // PS_
-					{	if (mod == 0)
+					{	if (mod == PS_CREP)
 						{	ca = new byte[mCX];
 							Buffer.BlockCopy(list, i + mSI, ca, 0, mCX);
 							// PS_CreateBX pushes x, y, fabgr, sabgr, babgr, so the pops go in
@@ -2244,8 +2244,8 @@ namespace IxtaDor
 							continue;
 						}
 						pstr = (PriStr)mObj[mBX];
-						if (mod == 1) pstr.draw();
-						if (mod == 2)
+						if (mod == PS_DRW) pstr.draw();
+						if (mod == PS_SST)
 						{	ca = new byte[mCX];
 							Buffer.BlockCopy(list, i + mSI, ca, 0, mCX);
 							pstr.setString(Encoding.UTF8.GetString(ca));
@@ -2253,7 +2253,7 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == PT) // PT_
-					{	if (mod == 0)
+					{	if (mod == PT_CRE)
 						{	mObj.Add(new PriTile(
 								mBX, mCX,
 								mDX & 0xFF, mDX >> 8,
@@ -2266,18 +2266,18 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == RI) // RI_
-					{	if (mod == 0)
+					{	if (mod == RI_CFP)
 						{	mDX = (ushort)mObj.Count;
 							mObj.Add(TURawImage.CreateFromTUPicture((TUPicture)mObj[mCX]));
 							continue;
 						}
-						if (mod == 2)
+						if (mod == RI_NEW)
 						{	mDX = (ushort)mObj.Count;
 							mObj.Add(new TURawImage(mBX, mCX));
 							continue;
 						}
 						tri = (TURawImage)mObj[mBX];
-						if (mod == 1)
+						if (mod == RI_CLNP)
 						{	u16d = mS16.Pop();// height
 							u16c = mS16.Pop();// width
 							u16b = mS16.Pop();// y
@@ -2286,7 +2286,7 @@ namespace IxtaDor
 							mObj.Add(tri.clone(u16a, u16b, u16c, u16d));
 							continue;
 						}
-						if (mod == 3)
+						if (mod == RI_S1D)
 						{	ca = new byte[mDX];
 							Buffer.BlockCopy(list, i + mSI, ca, 0, mDX);
 							tri.set1bitData(ca, mCX);
@@ -2295,7 +2295,7 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == SP) // SP_
-					{	if (mod == 1)
+					{	if (mod == SP_NEWP)
 						{	u16c = mS16.Pop();//             SP_NEWP crow
 							u16b = mS16.Pop();//                     cclm
 							u16a = mS16.Pop();//                     cidx
@@ -2308,51 +2308,51 @@ namespace IxtaDor
 							continue;
 						}
 						spr = (Sprite)mObj[mBX];
-						if (mod == 0) { spr.draw(); continue; }//  SP_DRW
-						if (mod == 3) { spr.setCClm(mCX); continue; }//SCC
-						if (mod == 2) { spr.setCIdx(mCX); continue; }//SCI
-						if (mod == 4) { spr.setCRow(mCX); continue; }//SCR
-						if (mod == 5) { spr.setWH(mCX, mDX); continue; }// SWH
-						if (mod == 6) { spr.setXY((short)mCX, (short)mDX); continue; }// SXY
+						if (mod == SP_DRW) { spr.draw(); continue; }
+						if (mod == SP_SCC) { spr.setCClm(mCX); continue; }
+						if (mod == SP_SCI) { spr.setCIdx(mCX); continue; }
+						if (mod == SP_SCR) { spr.setCRow(mCX); continue; }
+						if (mod == SP_SWH) { spr.setWH(mCX, mDX); continue; }
+						if (mod == SP_SXY) { spr.setXY((short)mCX, (short)mDX); continue; }
 						continue;
 					}
 					else if (operand == TF) // TF_
-					{	if (mod == 0)//                 TF_CRE
+					{	if (mod == TF_CRE)
 						{	createTexFont();
 							continue;
 						}
-						if (mod == 1)
+						if (mod == TF_NEW)
 						{	mDX = (ushort)mObj.Count;//　TF_NEW
 							mObj.Add(new TexFont());
 							continue;
 						}
-						if (mod == 2)
+						if (mod == TF_NHK)
 						{	mDX = (ushort)mObj.Count;//NHK
 							mObj.Add(new TexFont((TexTile)mObj[mBX]));
 							continue;
 						}
 						tf = (TexFont)mObj[mBX];
 						// For IHC, CX is the code count and AL the start code.
-						if (mod == 3)
+						if (mod == TF_IHC)
 						{	tf.initHCode(mCX, (byte)(mAX & 0xFF));//IHC
 							continue;
 						}
-						if (mod == 4)
+						if (mod == TF_SHW)
 						{	tf.mHWidth = mod2;//     SHW
 							continue;
 						}
-						if (mod == 5)
+						if (mod == TF_SLH)
 						{	tf.mLineHeight = mod2;//    SLH
 							continue;
 						}
-						if (mod == 6)
+						if (mod == TF_WFI)
 						{	tf.writeFontImage((int)mS32.Pop(), (TURawImage)mObj[mCX]);//WFI
 							continue;
 						}
 						continue;
 					}
 					else if (operand == TT) // TT_
-					{	if (mod == 0)
+					{	if (mod == TT_NEWP)
 						{	f3 = mF.Pop();// y   TT_NEWP
 							f2 = mF.Pop();// x
 							f1 = mF.Pop();// height
@@ -2364,7 +2364,7 @@ namespace IxtaDor
 							continue;
 						}
 						tt = (TexTile)mObj[mBX];
-						if (mod == 1)//     STCP
+						if (mod == TT_STCP)
 						{	u16c = mS16.Pop();// row
 							u16b = mS16.Pop();// clm
 							u16a = mS16.Pop();// ti
@@ -2373,18 +2373,18 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == TX) // TX_
-					{	if (mod == 0)
+					{	if (mod == TX_CRE)
 						{	mDX = (ushort)mObj.Count;//　TX_CRE
 							mObj.Add(Texture.Create(mBX, mCX));
 							continue;
 						}
 						tx1 = (Texture)mObj[mBX];
-						if (mod == 1)
+						if (mod == TX_SI2)
 						{	tx1.texSubImage2D(mCX, mDX, (TURawImage)mObj[mDI]);//SI2
 						}
 						continue;
 					}
-					else if (operand == ML && mod == 0) // ML_GDT
+					else if (operand == ML && mod == ML_GDT)
 					{	ca = new byte[mCX];
 						Buffer.BlockCopy(list, i + mSI, ca, 0, mCX);
 						mDX = (ushort)mObj.Count;
@@ -2392,26 +2392,26 @@ namespace IxtaDor
 						continue;
 					}
 					else if (operand == WO) // WO_
-					{	if (mod == 0)
+					{	if (mod == WO_NEW)
 						{	mDX = (ushort)mObj.Count;
 							mObj.Add(new TUWaveOut());
 							continue;
 						}
-						if (mod == 1)
+						if (mod == WO_CSQP)
 						{	mDX = (ushort)mObj.Count;
 							mObj.Add(TUWaveOut.CreateSquare(//      WO_CSQP
 								mF.Pop(), mBX, (short)mCX));
 							continue;
 						}
-						two = (TUWaveOut)mObj[mBX];
-						if (mod == 2)
-						{	mCF = !two.getFlagDoneDB();//        GDB
+						wo = (TUWaveOut)mObj[mBX];
+						if (mod == WO_GDB)
+						{	mCF = !wo.getFlagDoneDB();//        GDB
 						}
-						if (mod == 3)
-						{	two.playDB((byte[])mObj[mCX]);//     PDB
+						if (mod == WO_PDB)
+						{	wo.playDB((byte[])mObj[mCX]);//     PDB
 						}
-						if (mod == 4)
-						{	two.setVolumeLR(mCX, mDX);//         SVLR
+						if (mod == WO_SVLR)
+						{	wo.setVolumeLR(mCX, mDX);//         SVLR
 						}
 						continue;
 					}
