@@ -18,11 +18,11 @@ namespace IxtaDor
       // fourth byte) is an exact level; returns 8 when no smaller depth fits.
       for (int i = 0; i < 8; i++)
       {
-        for (int num = (buf.Length >> 2) - 1; num >= 0; num--)
+        for (int px = (buf.Length >> 2) - 1; px >= 0; px--)
         {
-          if (IsDepthBit(buf[(num << 2) + 3], i))
+          if (IsDepthBit(buf[(px << 2) + 3], i))
           {
-            if (num == 0)
+            if (px == 0)
             {
               return i;
             }
@@ -41,17 +41,17 @@ namespace IxtaDor
     {
       uint result = 0u;
       // Mask for one source channel; src bits per channel, four channels packed low to high.
-      uint num = (uint)((1 << src) - 1);
-      uint num2 = (uint)((1 << dst) - 1);
+      uint srcMax = (uint)((1 << src) - 1);
+      uint dstMax = (uint)((1 << dst) - 1);
       for (int i = 0; i < 4; i++)
       {
-        // Each channel is scaled up to 0..255 first, then down to 0..num2, both with rounding.
-        // Example: src 4, dst 5 gives num 15, num2 31, and channel value 15 becomes 255, then
+        // Each channel is scaled up to 0..255 first, then down to 0..dstMax, both with rounding.
+        // Example: src 4, dst 5 gives srcMax 15, dstMax 31, and channel value 15 becomes 255, then
         // (255*31+127)/255 = 31.
-        uint num3 = ((clr & num) * 255u + (num >> 1)) / num;
+        uint c8 = ((clr & srcMax) * 255u + (srcMax >> 1)) / srcMax;
         clr >>= src;
         // Adding half of 255 before dividing rounds to the nearest level instead of truncating.
-        result |= ((num3 * num2 + 127) / 255) << i * dst;
+        result |= ((c8 * dstMax + 127) / 255) << i * dst;
       }
       return result;
     }
@@ -120,15 +120,15 @@ namespace IxtaDor
       {
         return 0;
       }
-      int num = 0;
+      int alpha = 0;
       if (depth[3] == 'A' || depth[3] == 'a')
       {
         // Depth strings are read at fixed positions: the colour digit at index 4 and the alpha
         // digit at index 7. The result packs colour depth in the low nibble and alpha depth in the
         // next one.
-        num = depth[7] - 48;
+        alpha = depth[7] - 48;
       }
-      return depth[4] - 48 | (num << 4);
+      return depth[4] - 48 | (alpha << 4);
     }
 
     public static float GetLuminanceBGR444(uint bgr)
@@ -147,11 +147,11 @@ namespace IxtaDor
 
     public static bool IsCollision(float x1, float y1, float w1, float h1, float x2, float y2, float w2, float h2)
     {
-      float num = (float)((double)x1 + (double)w1 / 2.0);
-      float num2 = (float)((double)y1 + (double)h1 / 2.0);
-      float num3 = (float)((double)x2 + (double)w2 / 2.0);
-      float num4 = (float)((double)y2 + (double)h2 / 2.0);
-      return Math.Abs(num - num3) <= ((double)w1 + (double)w2) / 2.0 && Math.Abs(num2 - num4) <= ((double)h1 + (double)h2) / 2.0;
+      float cx1 = (float)((double)x1 + (double)w1 / 2.0);
+      float cy1 = (float)((double)y1 + (double)h1 / 2.0);
+      float cx2 = (float)((double)x2 + (double)w2 / 2.0);
+      float cy2 = (float)((double)y2 + (double)h2 / 2.0);
+      return Math.Abs(cx1 - cx2) <= ((double)w1 + (double)w2) / 2.0 && Math.Abs(cy1 - cy2) <= ((double)h1 + (double)h2) / 2.0;
     }
 
     public static bool IsDepthBit(byte dt, int bit)
@@ -160,10 +160,10 @@ namespace IxtaDor
       {
         return dt == 255;
       }
-      int num = (1 << bit) - 1;
-      // True when dt falls exactly on one of num+1 evenly spaced levels. Example: bit 2 gives num
+      int max = (1 << bit) - 1;
+      // True when dt falls exactly on one of max+1 evenly spaced levels. Example: bit 2 gives max
       // 3 and step 85, so 170 passes and 171 does not.
-      return dt / (255 / num) * 255 / num == dt;
+      return dt / (255 / max) * 255 / max == dt;
     }
 
     public static bool IsSequenceEqual<T>(List<T> first, List<T> second)
@@ -176,9 +176,9 @@ namespace IxtaDor
       {
         return false;
       }
-      for (int num = first.Count - 1; num >= 0; num--)
+      for (int i = first.Count - 1; i >= 0; i--)
       {
-        if (!first[num].Equals(second[num]))
+        if (!first[i].Equals(second[i]))
         {
           return false;
         }
@@ -202,13 +202,13 @@ namespace IxtaDor
 
     public static int LenB(string s)
     {
-      int num = 0;
+      int len = 0;
       for (int i = 0; i < s.Length; i++)
       {
         // Full-width characters count as 2, all others as 1.
-        num += ToInt(IsZenkaku(s[i])) + 1;
+        len += ToInt(IsZenkaku(s[i])) + 1;
       }
-      return num;
+      return len;
     }
 
     public static string PadRightB(string s, int totalWidth)
@@ -241,11 +241,11 @@ namespace IxtaDor
       for (int i = 0; i < src.Length; i++)
       {
         T val = src[i];
-        int num = Rnd(src.Length);
-        T val2 = src[num];
+        int j = Rnd(src.Length);
+        T val2 = src[j];
         // Each slot swaps with a random index over the whole array.
         src[i] = val2;
-        src[num] = val;
+        src[j] = val;
       }
     }
 
@@ -258,27 +258,27 @@ namespace IxtaDor
     {
       string text = null;
       text = SubstrB(s, startIndex);
-      int num = 0;
+      int pos = 0;
       // length is counted in columns. If it goes negative, the last full-width character would
       // stick out past the limit, so it is dropped and a space fills the column it leaves.
       while (length > 0)
       {
-        if (text.Length <= num)
+        if (text.Length <= pos)
         {
           return text;
         }
-        if (IsZenkaku(text[num]))
+        if (IsZenkaku(text[pos]))
         {
           length--;
         }
-        num++;
+        pos++;
         length--;
       }
       if (length < 0)
       {
-        num--;
+        pos--;
       }
-      text = text.Substring(0, num);
+      text = text.Substring(0, pos);
       if (length < 0)
       {
         text += " ";
@@ -288,19 +288,19 @@ namespace IxtaDor
 
     public static string SubstrB(string s, int startIndex)
     {
-      int num = 0;
+      int pos = 0;
       // Skips startIndex columns. When a full-width character straddles the start, startIndex ends
       // at -1 and a space is padded in for the half that was cut.
-      for (int num2 = 0; startIndex > 0; num2++)
+      for (int i = 0; startIndex > 0; i++)
       {
-        if (IsZenkaku(s[num2]))
+        if (IsZenkaku(s[i]))
         {
           startIndex--;
         }
         startIndex--;
-        num = num2 + 1;
+        pos = i + 1;
       }
-      string text = s.Substring(num);
+      string text = s.Substring(pos);
       if (startIndex < 0)
       {
         text = text.PadLeft(text.Length - startIndex);
@@ -310,12 +310,12 @@ namespace IxtaDor
 
     public static int Sum(byte[] src)
     {
-      int num = 0;
-      for (int num2 = src.Length - 1; num2 >= 0; num2--)
+      int sum = 0;
+      for (int i = src.Length - 1; i >= 0; i--)
       {
-        num += src[num2];
+        sum += src[i];
       }
-      return num;
+      return sum;
     }
 
     public static int[] ToChar32(string s)
@@ -349,29 +349,29 @@ namespace IxtaDor
     {
       string result = null;
       result = "";
-      int num = 0;
+      int col = 0;
       for (int i = 0; i < s.Length; i++)
       {
         if (s[i] == '\t')
         {
           // Pads to the next multiple of 4 columns; the tab argument is not used.
-          for (int num2 = 3 - (num & 3); num2 >= 0; num2--)
+          for (int n = 3 - (col & 3); n >= 0; n--)
           {
             result += ' ';
           }
           // Setting the low two bits, followed by the increment below, moves the column to the
           // next tab stop.
-          num |= 3;
+          col |= 3;
         }
         else
         {
           result += s[i];
           if (IsZenkaku(s[i]))
           {
-            num++;
+            col++;
           }
         }
-        num++;
+        col++;
       }
       return result;
     }
@@ -390,10 +390,10 @@ namespace IxtaDor
       string text = null;
       text = "" + (char)c32;
       // Reverses ToChar32: a non-zero upper half is the second UTF-16 unit.
-      int num = c32 >> 16;
-      if (num != 0)
+      int second = c32 >> 16;
+      if (second != 0)
       {
-        text += (char)num;
+        text += (char)second;
       }
       return text;
     }
@@ -411,12 +411,12 @@ namespace IxtaDor
     {
       string text = null;
       text = "";
-      bool flag = false;
+      bool negative = false;
       if (val < 0)
       {
         // Negating int.MinValue overflows and stays negative.
         val = -val;
-        flag = true;
+        negative = true;
       }
       do
       {
@@ -424,7 +424,7 @@ namespace IxtaDor
         val /= 10;
       }
       while (val != 0);
-      if (flag)
+      if (negative)
       {
         text = "－" + text;
       }
@@ -476,9 +476,9 @@ namespace IxtaDor
       }
     }
 
-    protected override void Dispose(bool A_0)
+    protected override void Dispose(bool disposing)
     {
-      if (A_0)
+      if (disposing)
       {
         try
         {
@@ -556,38 +556,38 @@ namespace IxtaDor
 
     public int createKey(int si, string key)
     {
-      int num = mSectionIdx[si] + getSectionCount(si);
+      int line = mSectionIdx[si] + getSectionCount(si);
       // The new key goes after the section's last non-empty line, so the blank lines that separate
       // sections are kept.
-      while (mLines[num - 1] == "")
+      while (mLines[line - 1] == "")
       {
-        num--;
+        line--;
       }
-      mLines.Insert(num, key + "=");
+      mLines.Insert(line, key + "=");
       // Every header after the insertion point moves down by one line.
       for (int i = si + 1; i < mSectionIdx.Count; i++)
       {
         mSectionIdx[i]++;
       }
-      return num;
+      return line;
     }
 
     public int createSection(string section)
     {
       mSectionName.Add(section);
-      int num = mLines.Count - 1;
+      int line = mLines.Count - 1;
       // The last line is the blank left by a trailing newline and the header goes before it; when the
       // text ends on a key line, or has no lines, the header goes at the end.
-      if (num < 0 || mLines[num] != "")
+      if (line < 0 || mLines[line] != "")
       {
-        num++;
+        line++;
       }
       // Steps back over a trailing pair of blank lines so the new header goes before them.
-      for (; num > 1 && mLines[num - 1] == "" && mLines[num - 2] == ""; num--)
+      for (; line > 1 && mLines[line - 1] == "" && mLines[line - 2] == ""; line--)
       {
       }
-      mLines.Insert(num, "[" + section + "]");
-      mSectionIdx.Add(num);
+      mLines.Insert(line, "[" + section + "]");
+      mSectionIdx.Add(line);
       return mSectionIdx.Count - 1;
     }
 
@@ -615,10 +615,10 @@ namespace IxtaDor
     {
       for (key = key.Trim(); --count >= 0; idx++)
       {
-        int num = mLines[idx].IndexOf('=');
+        int eq = mLines[idx].IndexOf('=');
         // Keys compare after trimming spaces, tabs and brackets; the first match in the section
         // wins.
-        if (num >= 0 && !(key != mLines[idx].Substring(0, num).Trim(TRIM)))
+        if (eq >= 0 && !(key != mLines[idx].Substring(0, eq).Trim(TRIM)))
         {
           return idx;
         }
@@ -629,14 +629,14 @@ namespace IxtaDor
     public string getString(string section, string key)
     {
       string result;
-      int num = indexOf(section, key);
-      if (num < 0)
+      int line = indexOf(section, key);
+      if (line < 0)
       {
         result = null;
       }
       else
       {
-        string text = mLines[num];
+        string text = mLines[line];
         result = text.Substring(text.IndexOf('=') + 1).Trim();
       }
       return result;
@@ -656,14 +656,14 @@ namespace IxtaDor
         text = text.Trim(array);
         array = new char[1] { ',' };
         string[] array2 = text.Split(array);
-        int num = array2.Length;
+        int count = array2.Length;
         // A trailing comma yields an empty final element, and it is dropped.
-        if (array2[num - 1].Trim() == "")
+        if (array2[count - 1].Trim() == "")
         {
-          num--;
+          count--;
         }
-        string[] array3 = new string[num];
-        for (int i = 0; i < num; i++)
+        string[] array3 = new string[count];
+        for (int i = 0; i < count; i++)
         {
           array = new char[1] { '"' };
           array3[i] = array2[i].Trim().Trim(array);
@@ -730,20 +730,20 @@ namespace IxtaDor
 
     public void setString(string section, string key, string value)
     {
-      int num = getSectionIndexOf(section);
-      if (num < 0)
+      int si = getSectionIndexOf(section);
+      if (si < 0)
       {
-        num = createSection(section);
+        si = createSection(section);
       }
-      int num2 = getKeyIndexOf(num, key);
-      if (num2 < 0)
+      int line = getKeyIndexOf(si, key);
+      if (line < 0)
       {
-        num2 = createKey(num, key);
+        line = createKey(si, key);
       }
       char[] array = new char[1] { '=' };
-      string[] array2 = mLines[num2].Split(array);
+      string[] array2 = mLines[line].Split(array);
       // Anything after a second '=' in the old line is discarded; only the key part is kept.
-      mLines[num2] = array2[0] + "=" + value;
+      mLines[line] = array2[0] + "=" + value;
     }
   }
 
@@ -847,21 +847,21 @@ namespace IxtaDor
     /// </summary>
     public static uint Get(int size, byte[] buf, int bit)
     {
-      uint num = 0u;
-      int num2 = bit & 7;
-      int num3 = bit >> 3;
-      for (int i = 0; i < size; num2 = 0)
+      uint val = 0u;
+      int pos = bit & 7;
+      int idx = bit >> 3;
+      for (int i = 0; i < size; pos = 0)
       {
-        int num4 = size - i;
-        if (num4 > 8 - num2)
+        int len = size - i;
+        if (len > 8 - pos)
         {
-          num4 = 8 - num2;
+          len = 8 - pos;
         }
         // After the first byte, reading starts at bit 0.
-        num |= (uint)Get(buf[num3++], num2, num4) << i;
-        i += num4;
+        val |= (uint)Get(buf[idx++], pos, len) << i;
+        i += len;
       }
-      return num;
+      return val;
     }
 
     public static byte Get(byte src, int pos, int bit)
@@ -871,12 +871,12 @@ namespace IxtaDor
 
     public static int MaxCount(List<BitArray> src)
     {
-      int num = 0;
-      for (int num2 = src.Count - 1; num2 >= 0; num2--)
+      int max = 0;
+      for (int i = src.Count - 1; i >= 0; i--)
       {
-        num = Math.Max(num, src[num2].Count);
+        max = Math.Max(max, src[i].Count);
       }
-      return num;
+      return max;
     }
 
     public static void Set(int size, byte[] buf, int off, int idx, uint val)
@@ -886,18 +886,18 @@ namespace IxtaDor
 
     public static void Set(int size, byte[] buf, int bit, uint val)
     {
-      int num = bit & 7;
-      int num2 = bit >> 3;
-      int num3;
-      for (int i = 0; i < size; i += num3, val >>= num3, num = 0, num2++)
+      int pos = bit & 7;
+      int idx = bit >> 3;
+      int len;
+      for (int i = 0; i < size; i += len, val >>= len, pos = 0, idx++)
       {
-        num3 = size - i;
-        if (num3 > 8 - num)
+        len = size - i;
+        if (len > 8 - pos)
         {
-          num3 = 8 - num;
+          len = 8 - pos;
         }
         // Only the bits of this piece change, and the rest of each byte is kept.
-        buf[num2] = Set(buf[num2], num, num3, (byte)val);
+        buf[idx] = Set(buf[idx], pos, len, (byte)val);
       }
     }
 

@@ -31,9 +31,9 @@ namespace msclr.interop
             Module1.md((void*)_ptr);
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 Destroy();
             }
@@ -88,9 +88,9 @@ namespace msclr.interop
             }
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 Destroy();
             }
@@ -136,11 +136,11 @@ namespace msclr.interop
             }
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
             // Only the explicit dispose path walks the list. During finalization each node is left
             // to its own finalizer.
-            if (A_0)
+            if (disposing)
             {
                 DisposeCleanUpList();
             }
