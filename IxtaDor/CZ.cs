@@ -453,7 +453,7 @@ namespace IxtaDor {
 		public static byte[] Repaint() {
 			byte[] bc = new byte[]
 			{
-				0xCD, CMD_Repaint, 0x00,    // CALL cmd
+				CALL, CMD_Repaint, 0x00,    // CALL cmd
 			};
 			return bc;
 		}
@@ -751,16 +751,16 @@ namespace IxtaDor {
 			string p = "";
 			string s;
 			int len;
-			LOG($"CP/M ファンクションコール C=" + mR[1]);
-			if (mR[1] == 0) { // P_TERMCPM 関数0
+			LOG($"CP/M ファンクションコール C=" + mR[R_C]);
+			if (mR[R_C] == 0) { // P_TERMCPM 関数0
 				PC = 0; // ウォームブート
-			} else if (mR[1] == 1) { // C_READ 関数1
+			} else if (mR[R_C] == 1) { // C_READ 関数1
 				ConsoleKeyInfo info;
 				ConsoleKey key;
 				info = Console.ReadKey(true); // 入力されたキーを表示しない
 				key = info.Key;
 				mR[R_A] = (byte)info.KeyChar;
-			} else if (mR[1] == 2) { // C_WRITE 関数2
+			} else if (mR[R_C] == 2) { // C_WRITE 関数2
 				char c;
 				LOG("mR[ R_E ]=" + (mR[R_E]));
 				if (mSJIS[0] != 0) {
@@ -777,7 +777,7 @@ namespace IxtaDor {
 					c = (char)mR[R_E];
 					Console.Write($"{c}");
 				}
-			} else if (mR[1] == 9) { // C_WRITESTR 関数9
+			} else if (mR[R_C] == 9) { // C_WRITESTR 関数9
 				int z;
 				z = mR[R_E] | (mR[R_D] << 8);
 				LOG($"コンソール文字列出力 DE=0x{z:X04}");
@@ -788,13 +788,13 @@ namespace IxtaDor {
 				LOG($"len={len}");
 				s = System.Text.Encoding.GetEncoding("Shift_JIS").GetString(mMem, z, len);
 				Console.Write(s);
-			} else if (mR[1] == 14) { // C_SELDSK 関数14
+			} else if (mR[R_C] == 14) { // C_SELDSK 関数14
 				mDefDrv = mR[R_E];
-			} else if (mR[1] == 25) { // ドライブ番号 関数25
+			} else if (mR[R_C] == 25) { // ドライブ番号 関数25
 				mR[R_A] = mDefDrv;
 			} else {
 				byte b;
-				b = mR[1];
+				b = mR[R_C];
 				Console.WriteLine("★★★★TODO★★★★ CP/M ファンクションコール C=0x" + b.ToString("X02"));
 			}
 		}

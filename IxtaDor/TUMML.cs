@@ -218,7 +218,7 @@ public partial class TUMML {
     public static byte[] GetDataB( ushort[][] pa, int volume, Dictionary<int, byte[]> form, Dictionary<int, byte[]> shape, Dictionary<int, byte[]> henvelope ) {	
         List<byte> ls = new List<byte>();
         int l = pa.Length;
-        int bgmTempo = 120;
+        int bgmTempo = TEMPO;
         // The starting level for every voice is 0x2000 until a V command arrives.
         int[] formNo = new int[ l ]; for( int i = 0; i < l; i++ ) formNo[ i ] = 0x2000;
         int[] waveNo = new int[ l ];
@@ -372,7 +372,7 @@ public partial class TUMML {
 				       ptr[i]++;
 			   	       continue;
 			       }
-			       if( c != 0xff ) {
+			       if( c != MC_R ) {
 			       int mh = waveNo[i]; // 波形の種類
 				   // The pitch step is recomputed only at the start of the note or when a full
 				   // waveform cycle completes. The cycle position n is then wrapped back by 1.

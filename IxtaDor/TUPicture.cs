@@ -2,7 +2,6 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 
 namespace IxtaDor {
-	using GTYPE = System.Int32;
 	public class TUPicture {
 		/// <summary>
 		/// The header is 10 bytes: a 5-byte tag, a type byte, then width and height as
@@ -260,7 +259,7 @@ namespace IxtaDor {
 			}
 		}
 		public TUPicture(int width, int height, byte type) {
-			mHed = new byte[10];
+			mHed = new byte[HEADER];
 			mHed[0] = 0x54;	// T
 			mHed[1] = 0x55;	// U
 			mHed[2] = 0x50;	// P
@@ -390,7 +389,7 @@ namespace IxtaDor {
 			} else {
 				// With an index present, the stored value is a slot number and is replaced by the
 				// 12-bit color it names.
-				ret = (ushort)(mIndex[(GTYPE)bgr]);
+				ret = (ushort)(mIndex[bgr]);
 			}
 			return ret;
 		}
@@ -575,7 +574,7 @@ namespace IxtaDor {
 				ushort bgr) {
 			if (CountIndex != 0) {
 				// Converts a 12-bit color to its index slot before storing it.
-				bgr = mIndexColor[(GTYPE)bgr];
+				bgr = mIndexColor[bgr];
 			}
 			mColor.set(
 				bindex(bx, by),
