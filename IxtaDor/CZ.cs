@@ -742,8 +742,7 @@ namespace IxtaDor {
 		/// <returns></returns>
 		public UInt16 addObj(Object obj) {
 			mObj.Add(obj);
-			var i = (UInt16)(mObj.Count - 1);
-			return i;
+			return (UInt16)(mObj.Count - 1);
 		}
 
 		public void cpmfc() {
@@ -923,8 +922,7 @@ namespace IxtaDor {
 			}
 			wk = new byte[len];
 			Buffer.BlockCopy(mMem, PC + mR[R_A], wk, 0, len);
-			var stringResult = System.Text.Encoding.UTF8.GetString(wk);
-			return stringResult;
+			return System.Text.Encoding.UTF8.GetString(wk);
 		}
 		[return: MarshalAs(UnmanagedType.U1)]
 		public bool cmd(byte[] list, int org) {

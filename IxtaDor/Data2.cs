@@ -123,8 +123,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (byte[])(mData.Buffer);
-                return ret;
+                return mData.Buffer;
             }
         }
 
@@ -142,12 +141,11 @@ namespace IxtaDor
             {
                 // There is no bounds check, so an x of Width or more reads from the next row
                 // rather than failing.
-                var ret = (uint)(mData[y * mWidth + x]);
-                return ret;
+                return mData[y * mWidth + x];
             }
             set
             {
-                mData[y * mWidth + x] = (uint)value;
+                mData[y * mWidth + x] = value;
             }
         }
 

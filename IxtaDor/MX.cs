@@ -39,8 +39,7 @@ namespace IxtaDor {
         /// Each call adds another label at 50,50, and earlier labels stay.
         /// </summary>
         public static void PRINT(string s) {
-            Label ms = null;
-            ms = new Label();
+            Label ms = new Label();
             ms.Font = new Font("MS Gothic", 9, FontStyle.Regular, GraphicsUnit.Pixel);
             ms.Text = s;
             ms.Left = 50;

@@ -131,10 +131,7 @@ namespace IxtaDor {
 		}
 		public uint getPixel32(int x,
 				int y) {
-			uint ret;
-			uint temp = this[y, x];
-			ret = temp;
-			return ret;
+			return this[y, x];
 		}
 	}
 }

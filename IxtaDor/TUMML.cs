@@ -190,7 +190,7 @@ public partial class TUMML {
     }
     public static byte[] GetDataT( string sa, int volume ) {
         // Commas separate the voices. Each part becomes one channel of the mix.
-        string msml = sa; string[] smml = msml.Split(',');
+        string[] smml = sa.Split(',');
         byte[] data = GetData( smml, volume );
         return data;
     }

@@ -36,12 +36,11 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (uint)(getPixel(x, y));
-                return ret;
+                return getPixel(x, y);
             }
             set
             {
-                setPixel(x, y, (uint)value);
+                setPixel(x, y, value);
             }
         }
         ///<param name="value">
@@ -52,8 +51,7 @@ namespace IxtaDor
             [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                var ret = (bool)(mAlphaTest);
-                return ret;
+                return mAlphaTest;
             }
             [param: MarshalAs(UnmanagedType.U1)]
             set
@@ -70,8 +68,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (byte[])(mBA.Buffer);
-                return ret;
+                return mBA.Buffer;
             }
         }
 
@@ -79,24 +76,21 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mBA.Depth);
-                return ret;
+                return mBA.Depth;
             }
         }
         public int Width
         {
             get
             {
-                var ret = (mWidth);
-                return ret;
+                return mWidth;
             }
         }
         public int Height
         {
             get
             {
-                var ret = (mHeight);
-                return ret;
+                return mHeight;
             }
         }
 
@@ -183,14 +177,12 @@ namespace IxtaDor
             {
                 buf = ToByte(ide.getPixels());
             }
-            var ret = (TURawImage)(new TURawImage((int)ide.width, (int)ide.height, new BitArray((int)(ide.width * ide.height), depth, buf)));
-            return ret;
+            return new TURawImage((int)ide.width, (int)ide.height, new BitArray((int)(ide.width * ide.height), depth, buf));
         }
 
         public static TURawImage CreateFromTUPicture(TUPicture tup)
         {
-            var ret = (TURawImage)(new TURawImage((int)tup.Width, (int)tup.Height, tup.createBitArray()));
-            return ret;
+            return new TURawImage(tup.Width, tup.Height, tup.createBitArray());
         }
 
         /// <summary>
@@ -838,14 +830,12 @@ namespace IxtaDor
 
         public byte getA(int x, int y)
         {
-            var ret = (GetA(getPixel(x, y), mBA.Depth));
-            return ret;
+            return GetA(getPixel(x, y), mBA.Depth);
         }
 
         public byte[] getBuffer()
         {
-            var ret = (byte[])(mBA.Buffer);
-            return ret;
+            return mBA.Buffer;
         }
 
         /// <summary>
@@ -858,8 +848,7 @@ namespace IxtaDor
 
         public byte getB(int x, int y)
         {
-            var ret = (GetB(getPixel(x, y), mBA.Depth));
-            return ret;
+            return GetB(getPixel(x, y), mBA.Depth);
         }
 
         /// <summary>
@@ -872,8 +861,7 @@ namespace IxtaDor
 
         public byte getG(int x, int y)
         {
-            var ret = (GetG(getPixel(x, y), mBA.Depth));
-            return ret;
+            return GetG(getPixel(x, y), mBA.Depth);
         }
 
         /// <summary>
@@ -886,8 +874,7 @@ namespace IxtaDor
 
         public byte getR(int x, int y)
         {
-            var ret = (GetR(getPixel(x, y), mBA.Depth));
-            return ret;
+            return GetR(getPixel(x, y), mBA.Depth);
         }
 
         /// <summary>

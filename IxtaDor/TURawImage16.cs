@@ -43,8 +43,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (Uint16Array)(mBuf);
-                return ret;
+                return mBuf;
             }
         }
 
@@ -56,8 +55,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mWidth);
-                return ret;
+                return mWidth;
             }
         }
 
@@ -69,8 +67,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mHeight);
-                return ret;
+                return mHeight;
             }
         }
     }
