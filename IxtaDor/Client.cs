@@ -314,65 +314,49 @@ namespace IxtaDor
 		// BG_setX
 		//
 		public static byte[] BG_setX(ushort idx, float val)
-		{	byte[] ary;
-			ary = BG_setFloat(idx, 0, val);
-			return ary;
+		{	return BG_setFloat(idx, 0, val);
 		}
 		//
 		// BG_setY
 		//
 		public static byte[] BG_setY(ushort idx, float val)
-		{	byte[] ary;
-			ary = BG_setFloat(idx, 1, val);
-			return ary;
+		{	return BG_setFloat(idx, 1, val);
 		}
 		//
 		// BG_setWidth
 		//
 		public static byte[] BG_setWidth(ushort idx, float val)
-		{	byte[] ary;
-			ary = BG_setFloat(idx, 2, val);
-			return ary;
+		{	return BG_setFloat(idx, 2, val);
 		}
 		//
 		// BG_setHeight
 		//
 		public static byte[] BG_setHeight(ushort idx, float val)
-		{	byte[] ary;
-			ary = BG_setFloat(idx, 3, val);
-			return ary;
+		{	return BG_setFloat(idx, 3, val);
 		}
 		//
 		// BG_setXBX
 		//
 		public static byte[] BG_setXBX(float val)
-		{	byte[] ary;
-			ary = BG_setFloatBX(0, val);
-			return ary;
+		{	return BG_setFloatBX(0, val);
 		}
 		//
 		// BG_setYBX
 		//
 		public static byte[] BG_setYBX(float val)
-		{	byte[] ary;
-			ary = BG_setFloatBX(1, val);
-			return ary;
+		{	return BG_setFloatBX(1, val);
 		}
 		//
 		// BG_setWidthBX
 		//
 		public static byte[] BG_setWidthBX(float val)
-		{	byte[] ary;
-			ary = BG_setFloatBX(2, val);
-			return ary;
+		{	return BG_setFloatBX(2, val);
 		}
 		//
 		// BG_setHeightBX
 		//
 		public static byte[] BG_setHeightBX(float val)
-		{	byte[] ary;
-			ary = BG_setFloatBX(3, val);
-			return ary;
+		{	return BG_setFloatBX(3, val);
 		}
 		//
 		public static byte[] BG_setFloat(ushort idx, int p, float val)
@@ -1528,63 +1512,49 @@ namespace IxtaDor
 		//
 		public ushort createArray(byte[] buf)
 		{	mObj.Add(buf);
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		//
 		// createBG
 		//
 		public ushort createBG(int pritile)
 		{	mObj.Add(new BG((PriTile)mObj[pritile]));
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		////////////////////////////////////////////////////////////////
 		// createPrimitiveRect
 		////////////////////////////////////////////////////////////////
 		public ushort createPrimitiveRect(GU.Format format)
 		{	mObj.Add(Primitive.CreateRect(format));
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		////////////////////////////////////////////////////////////////
 		// createWaveData_MML
 		////////////////////////////////////////////////////////////////
 		public ushort createWaveData_MML(string[] sa, int volume)
 		{	mObj.Add(TUMML.GetData(sa, volume));
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		////////////////////////////////////////////////////////////////
 		// createPriStr
 		////////////////////////////////////////////////////////////////
 		public ushort createPriStr(string s, int texfont, float x, float y, uint fabgr, uint sabgr, uint babgr)
 		{	mObj.Add(PriStr.Create(s, (TexFont)mObj[texfont], x, y, fabgr, sabgr, babgr));
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		////////////////////////////////////////////////////////////////
 		// createRawImageFromBitmap
 		////////////////////////////////////////////////////////////////
 		public ushort createRawImageFromBitmap(Bitmap bm, int depth)
 		{	mObj.Add(TURawImage.CreateFromBitmap(bm, depth));
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		////////////////////////////////////////////////////////////////
 		// createRawImageFromJSImageDataEx
 		////////////////////////////////////////////////////////////////
 		public ushort createRawImageFromJSImageDataEx(JSImageDataEx ide, int depth)
 		{	mObj.Add(TURawImage.CreateFromJSImageDataEx(ide, depth));
-			ushort idx;
-			idx = (ushort)(mObj.Count - 1);
-			return idx;
+			return (ushort)(mObj.Count - 1);
 		}
 		////////////////////////////////////////////////////////////////
 		// createTexFont

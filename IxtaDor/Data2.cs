@@ -362,8 +362,7 @@ namespace IxtaDor
                 }
                 iy++;
             }
-            System.Collections.Generic.List<BitArray> ret = l;
-            return ret;
+            return l;
         }
 
         /// <summary>

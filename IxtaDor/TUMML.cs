@@ -191,12 +191,10 @@ public partial class TUMML {
     public static byte[] GetDataT( string sa, int volume ) {
         // Commas separate the voices. Each part becomes one channel of the mix.
         string[] smml = sa.Split(',');
-        byte[] data = GetData( smml, volume );
-        return data;
+        return GetData( smml, volume );
     }
     public static byte[] GetDataT( string sa ) {
-        byte[] data = GetDataT( sa, 256 );
-        return data;
+        return GetDataT( sa, 256 );
     }
     // MMLからバイナリに変換
     public static byte[] GetData( string[] sa, int volume ) {
@@ -208,12 +206,10 @@ public partial class TUMML {
         for( int i = 0; i < l; i++ ) {
             pa[i] = ToData( sa[i], form, shape, henvelope );
         }
-        byte[] data = GetDataB( pa, volume, form, shape, henvelope );
-        return data;
+        return GetDataB( pa, volume, form, shape, henvelope );
     }
     public static byte[] GetData( string[] sa ) {
-        byte[] data = GetData( sa, 256 );
-        return data;
+        return GetData( sa, 256 );
     }
     public static byte[] GetDataB( ushort[][] pa, int volume, Dictionary<int, byte[]> form, Dictionary<int, byte[]> shape, Dictionary<int, byte[]> henvelope ) {	
         List<byte> ls = new List<byte>();
@@ -441,20 +437,17 @@ public partial class TUMML {
             }
 
         }
-        byte[] ba = ls.ToArray();
-        return ba;
+        return ls.ToArray();
     }
 
     public static byte[] GetDataB( ushort[][] pa, int volume ) {
         Dictionary<int, byte[]> form = GetFormA();
         Dictionary<int, byte[]> shape = GetShape();
         Dictionary<int, byte[]> henvelope = GetHenvelope();
-        byte[] data = GetDataB( pa, volume, form, shape, henvelope );
-        return data;
+        return GetDataB( pa, volume, form, shape, henvelope );
     }
     public static byte[] GetDataB( ushort[][] pa ) {
-        byte[] data = GetDataB( pa, 256 );
-        return data;
+        return GetDataB( pa, 256 );
     }
 
     // バイナリからバイナリに変換
@@ -716,13 +709,11 @@ public partial class TUMML {
                 data.Add( (ushort)( MC_HAT ));
             }
         }
-        ushort[] pa = data.ToArray();
-        return pa;
+        return data.ToArray();
     }
 
     public static ushort[] ToData( string mml ) {
-        ushort[] pa = ToData( mml, GetFormA(), GetShape(), GetHenvelope() );
-        return pa;
+        return ToData( mml, GetFormA(), GetShape(), GetHenvelope() );
     }
  
     // tempoコマンドによりMMLのデータを改変する。BGMのテンポに対してのパートのテンポの比率で音源データが変化してしまうことに対する対策。
