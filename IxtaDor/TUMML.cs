@@ -190,13 +190,11 @@ public partial class TUMML {
     }
     public static byte[] GetDataT( string sa, int volume ) {
         // Commas separate the voices. Each part becomes one channel of the mix.
-        string msml = sa; string[] smml = msml.Split(',');
-        byte[] data = GetData( smml, volume );
-        return data;
+        string[] smml = sa.Split(',');
+        return GetData( smml, volume );
     }
     public static byte[] GetDataT( string sa ) {
-        byte[] data = GetDataT( sa, 256 );
-        return data;
+        return GetDataT( sa, 256 );
     }
     // MMLからバイナリに変換
     public static byte[] GetData( string[] sa, int volume ) {
@@ -208,17 +206,15 @@ public partial class TUMML {
         for( int i = 0; i < l; i++ ) {
             pa[i] = ToData( sa[i], form, shape, henvelope );
         }
-        byte[] data = GetDataB( pa, volume, form, shape, henvelope );
-        return data;
+        return GetDataB( pa, volume, form, shape, henvelope );
     }
     public static byte[] GetData( string[] sa ) {
-        byte[] data = GetData( sa, 256 );
-        return data;
+        return GetData( sa, 256 );
     }
     public static byte[] GetDataB( ushort[][] pa, int volume, Dictionary<int, byte[]> form, Dictionary<int, byte[]> shape, Dictionary<int, byte[]> henvelope ) {	
         List<byte> ls = new List<byte>();
         int l = pa.Length;
-        int bgmTempo = 120;
+        int bgmTempo = TEMPO;
         // The starting level for every voice is 0x2000 until a V command arrives.
         int[] formNo = new int[ l ]; for( int i = 0; i < l; i++ ) formNo[ i ] = 0x2000;
         int[] waveNo = new int[ l ];
@@ -372,7 +368,7 @@ public partial class TUMML {
 				       ptr[i]++;
 			   	       continue;
 			       }
-			       if( c != 0xff ) {
+			       if( c != MC_R ) {
 			       int mh = waveNo[i]; // 波形の種類
 				   // The pitch step is recomputed only at the start of the note or when a full
 				   // waveform cycle completes. The cycle position n is then wrapped back by 1.
@@ -441,20 +437,17 @@ public partial class TUMML {
             }
 
         }
-        byte[] ba = ls.ToArray();
-        return ba;
+        return ls.ToArray();
     }
 
     public static byte[] GetDataB( ushort[][] pa, int volume ) {
         Dictionary<int, byte[]> form = GetFormA();
         Dictionary<int, byte[]> shape = GetShape();
         Dictionary<int, byte[]> henvelope = GetHenvelope();
-        byte[] data = GetDataB( pa, volume, form, shape, henvelope );
-        return data;
+        return GetDataB( pa, volume, form, shape, henvelope );
     }
     public static byte[] GetDataB( ushort[][] pa ) {
-        byte[] data = GetDataB( pa, 256 );
-        return data;
+        return GetDataB( pa, 256 );
     }
 
     // バイナリからバイナリに変換
@@ -716,13 +709,11 @@ public partial class TUMML {
                 data.Add( (ushort)( MC_HAT ));
             }
         }
-        ushort[] pa = data.ToArray();
-        return pa;
+        return data.ToArray();
     }
 
     public static ushort[] ToData( string mml ) {
-        ushort[] pa = ToData( mml, GetFormA(), GetShape(), GetHenvelope() );
-        return pa;
+        return ToData( mml, GetFormA(), GetShape(), GetHenvelope() );
     }
  
     // tempoコマンドによりMMLのデータを改変する。BGMのテンポに対してのパートのテンポの比率で音源データが変化してしまうことに対する対策。

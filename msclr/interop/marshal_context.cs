@@ -31,9 +31,9 @@ namespace msclr.interop
             Module1.md((void*)_ptr);
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 Destroy();
             }
@@ -69,8 +69,7 @@ namespace msclr.interop
         /// </summary>
         public wchar_context_node(char** _to_object, string _from_object)
         {
-            IntPtr ip = Marshal.StringToHGlobalUni(_from_object);
-            _ip = ip;
+            _ip = Marshal.StringToHGlobalUni(_from_object);
             *_to_object = (char*)_ip.ToPointer();
         }
 
@@ -88,9 +87,9 @@ namespace msclr.interop
             }
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
-            if (A_0)
+            if (disposing)
             {
                 Destroy();
             }
@@ -136,11 +135,11 @@ namespace msclr.interop
             }
         }
 
-        protected virtual void Dispose(bool A_0)
+        protected virtual void Dispose(bool disposing)
         {
             // Only the explicit dispose path walks the list. During finalization each node is left
             // to its own finalizer.
-            if (A_0)
+            if (disposing)
             {
                 DisposeCleanUpList();
             }
