@@ -35,7 +35,7 @@ namespace MELVOTRO
             mTexRow = texrow;
             mTexID = texid;
             createBufTCN(true, false, false);
-            bufferDataRect((int)column * row);
+            bufferDataRect(column * row);
 
             int i, j, counter = 0;
             float ix = (float)1 / texclm;
@@ -43,7 +43,7 @@ namespace MELVOTRO
             for (j = 0; j < row; j++)
                 for (i = 0; i < column; i++)
                 {
-                    setRect(counter, (float)width * i, (float)height * j, width, height, 0, 0, ix, iy);
+                    setRect(counter, width * i, (float)height * j, width, height, 0, 0, ix, iy);
                     counter++;
                 }
         }
@@ -52,13 +52,13 @@ namespace MELVOTRO
         /// width or height.
         /// </summary>
         public void addXY(float x, float y) {
-            mX += x;if (mX >= (float)mColumn * mWidth) mX -= mColumn * mWidth; else if (mX < 0) mX += mColumn * mWidth;
-            mY += y;if (mY >= (float)mRow * mHeight) mY -= mRow * mHeight; else if (mY < 0) mY += mRow * mHeight;
+            mX += x;if (mX >= mColumn * mWidth) mX -= mColumn * mWidth; else if (mX < 0) mX += mColumn * mWidth;
+            mY += y;if (mY >= mRow * mHeight) mY -= mRow * mHeight; else if (mY < 0) mY += mRow * mHeight;
         }
         public void setXY(float x, float y)
         {
-            mX = x;if (mX >= (float)mColumn * mWidth) mX -= mColumn * mWidth; else if (mX < 0) mX += mColumn * mWidth;
-            mY = y;if (mY >= (float)mRow * mHeight) mY -= mRow * mHeight; else if (mY < 0) mY += mRow * mHeight;
+            mX = x;if (mX >= mColumn * mWidth) mX -= mColumn * mWidth; else if (mX < 0) mX += mColumn * mWidth;
+            mY = y;if (mY >= mRow * mHeight) mY -= mRow * mHeight; else if (mY < 0) mY += mRow * mHeight;
         }
         public void setViewport(int x, int y, int width, int height)
         {

@@ -425,14 +425,12 @@ namespace MELVOTRO {
             return ret;
         }
         protected static int DOS_readAllBytes(byte[] dst, String name, String ext, UInt16 size) {
-            byte[] src = null;
-            src = System.IO.File.ReadAllBytes(name + "." + ext);
+            byte[] src = System.IO.File.ReadAllBytes(name + "." + ext);
             System.Buffer.BlockCopy(src, 0, dst, 0, src.Length);
             return src.Length;
         }
         protected unsafe static int DOS_readAllBytes(void* dst, String name, String ext, UInt16 size) {
-            byte[] src = null;
-            src = System.IO.File.ReadAllBytes(name + "." + ext);
+            byte[] src = System.IO.File.ReadAllBytes(name + "." + ext);
             STD_memcpy(dst, src, 0, src.Length);
             return src.Length;
         }
@@ -711,8 +709,7 @@ namespace MELVOTRO {
             return ret;
         }
         protected bool STD_scanStick() {
-            bool ret = STD_scanStick(true);
-            return ret;
+            return STD_scanStick(true);
         }
         /// <summary>
         /// Ages each stick counter once per scan: a held counter counts up from 1 and stops at 127,
@@ -969,7 +966,6 @@ namespace MELVOTRO {
         /// 30, which is 127.
         /// </summary>
         protected static uint V8_MSXtoARGB8888(byte clr) {
-            uint ret;
             ushort sclr_0, sclr_1;
             byte ter_r, ter_g, ter_b, ter_a;
             sclr_1 = V8_sMSXColor[clr & 15];
@@ -978,8 +974,7 @@ namespace MELVOTRO {
             ter_g = (byte)((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) * 255 / 30);
             ter_b = (byte)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) * 255 / 30);
             ter_a = (byte)(((sclr_1 & 15) + (sclr_0 & 15)) * 255 / 30);
-            ret = ((uint)ter_a << 24) + ((uint)ter_r << 16) + ((uint)ter_g << 8) + (uint)ter_b;
-            return ret;
+            return ((uint)ter_a << 24) + ((uint)ter_r << 16) + ((uint)ter_g << 8) + (uint)ter_b;
         }
         protected void V8_addClr(byte clr, int length) {
             ushort sclr_0, sclr_1;

@@ -29,8 +29,7 @@ namespace MELVOTRO
 
 		public static int getAttribLocation(uint program, string name)
 		{
-			var ret = GL.getAttribLocation(program, Encoding.ASCII.GetBytes(name));
-			return ret;
+			return GL.getAttribLocation(program, Encoding.ASCII.GetBytes(name));
 		}
 
 		/// <summary>
@@ -39,12 +38,10 @@ namespace MELVOTRO
 		/// </summary>
 		public static int getUniformLocation(uint program, string name)
 		{
-			byte[] cname = null;
-			cname = Encoding.ASCII.GetBytes(name);
+			byte[] cname = Encoding.ASCII.GetBytes(name);
 			// Array.Resize fills the new last byte with zero, which is the terminator.
 			Array.Resize(ref cname, cname.Length + 1);
-			int ret = GL.getUniformLocation(program, cname);
-			return ret;
+			return GL.getUniformLocation(program, cname);
 		}
 
 		public static void shaderSource(uint shader, string source)
@@ -54,10 +51,8 @@ namespace MELVOTRO
 
 		public static BitmapData LockBits(Bitmap bm)
 		{
-			BitmapData ret;
 			Rectangle rect = new Rectangle(0, 0, bm.Width, bm.Height);
-			ret = bm.LockBits(rect, ImageLockMode.ReadOnly, bm.PixelFormat);
-			return ret;
+			return bm.LockBits(rect, ImageLockMode.ReadOnly, bm.PixelFormat);
 		}
 
 		/// <summary>
@@ -66,20 +61,17 @@ namespace MELVOTRO
 		/// </summary>
 		public static string attachShaderSource(uint program, uint type, string source)
 		{
-			string ret = GL.attachShaderSource(program, type, Encoding.ASCII.GetBytes(source));
-			return ret;
+			return GL.attachShaderSource(program, type, Encoding.ASCII.GetBytes(source));
 		}
 
 		public static string attachShaderSourceFragment(uint program, string source)
 		{
-			string ret = GL.attachShaderSource(program, UCL.GL.GL_FRAGMENT_SHADER, Encoding.ASCII.GetBytes(source));
-			return ret;
+			return GL.attachShaderSource(program, UCL.GL.GL_FRAGMENT_SHADER, Encoding.ASCII.GetBytes(source));
 		}
 
 		public static string attachShaderSourceVertex(uint program, string source)
 		{
-			string ret = GL.attachShaderSource(program, UCL.GL.GL_VERTEX_SHADER, Encoding.ASCII.GetBytes(source));
-			return ret;
+			return GL.attachShaderSource(program, UCL.GL.GL_VERTEX_SHADER, Encoding.ASCII.GetBytes(source));
 		}
 
 		public static void bufferSubDataArray<T>(long offset, T[] data)
@@ -145,10 +137,8 @@ namespace MELVOTRO
 		/// </summary>
 		public static unsafe void texImage2D(Bitmap bm)
 		{
-			BitmapData bmd = null;
-			bmd = GL.LockBits(bm);
-			var sc0 = bmd.Scan0;
-			Module1.glTexImage2D(UCL.GL.GL_TEXTURE_2D, 0, UCL.GL.GL_RGBA, bm.Width, bm.Height, 0, UCL.GL.GL_BGRA, UCL.GL.GL_UNSIGNED_BYTE, sc0.ToPointer());
+			BitmapData bmd = GL.LockBits(bm);
+			Module1.glTexImage2D(UCL.GL.GL_TEXTURE_2D, 0, UCL.GL.GL_RGBA, bm.Width, bm.Height, 0, UCL.GL.GL_BGRA, UCL.GL.GL_UNSIGNED_BYTE, bmd.Scan0.ToPointer());
 			// Unlock only after glTexImage2D returns, because OpenGL reads straight from Scan0.
 			bm.UnlockBits(bmd);
 		}
@@ -166,10 +156,8 @@ namespace MELVOTRO
 
 		public static unsafe void texSubImage2D(int x, int y, Bitmap bm)
 		{
-			BitmapData bmd = null;
-			bmd = GL.LockBits(bm);
-			var sc0 = bmd.Scan0;
-			Module1.glTexSubImage2D(UCL.GL.GL_TEXTURE_2D, 0, x, y, bm.Width, bm.Height, UCL.GL.GL_BGRA, UCL.GL.GL_UNSIGNED_BYTE, sc0.ToPointer());
+			BitmapData bmd = GL.LockBits(bm);
+			Module1.glTexSubImage2D(UCL.GL.GL_TEXTURE_2D, 0, x, y, bm.Width, bm.Height, UCL.GL.GL_BGRA, UCL.GL.GL_UNSIGNED_BYTE, bmd.Scan0.ToPointer());
 			bm.UnlockBits(bmd);
 		}
 
@@ -178,10 +166,7 @@ namespace MELVOTRO
 		/// </summary>
 		public static Matrix4x4 createMatrix4x4(float[] src)
 		{
-			Matrix4x4 ret;
-			Matrix4x4 dst = new Matrix4x4(src[0], src[1], src[2], src[3], src[4], src[5], src[6], src[7], src[8], src[9], src[10], src[11], src[12], src[13], src[14], src[15]);
-			ret = dst;
-			return ret;
+			return new Matrix4x4(src[0], src[1], src[2], src[3], src[4], src[5], src[6], src[7], src[8], src[9], src[10], src[11], src[12], src[13], src[14], src[15]);
 		}
 
 		/// <summary>
@@ -194,7 +179,6 @@ namespace MELVOTRO
 			{
 				dst = new float[16];
 			}
-			float[] ret;
 			Vector3 eye;
 			Vector3 center;
 			Vector3 up = new Vector3(upX, upY, upZ);
@@ -219,14 +203,12 @@ namespace MELVOTRO
 			dst[13] = t.M42;
 			dst[14] = t.M43;
 			dst[15] = t.M44;
-			ret = dst;
-			return ret;
+			return dst;
 		}
 
 		public static float[] lookAt(float eyeX, float eyeY, float eyeZ, float centerX, float centerY, float centerZ, float upX, float upY, float upZ)
 		{
-			var ret = GL.lookAt(eyeX, eyeY, eyeZ, centerX, centerY, centerZ, upX, upY, upZ, null);
-			return ret;
+			return GL.lookAt(eyeX, eyeY, eyeZ, centerX, centerY, centerZ, upX, upY, upZ, null);
 		}
 
 		/// <summary>
@@ -239,7 +221,6 @@ namespace MELVOTRO
 			{
 				dst = new float[16];
 			}
-			float[] ret;
 			Matrix4x4 m1 = GL.createMatrix4x4(val1);
 			var t = System.Numerics.Matrix4x4.Multiply(GL.createMatrix4x4(val2), m1);
 			dst[0] = t.M11;
@@ -258,14 +239,12 @@ namespace MELVOTRO
 			dst[13] = t.M42;
 			dst[14] = t.M43;
 			dst[15] = t.M44;
-			ret = dst;
-			return ret;
+			return dst;
 		}
 
 		public static float[] multiply(float[] val1, float[] val2)
 		{
-			var ret = GL.multiply(val1, val2, null);
-			return ret;
+			return GL.multiply(val1, val2, null);
 		}
 
 		public static float[] ortho(float left, float right, float bottom, float top, float zNear, float zFar, float[] dst)
@@ -274,7 +253,6 @@ namespace MELVOTRO
 			{
 				dst = new float[16];
 			}
-			float[] ret;
 			var t = System.Numerics.Matrix4x4.CreateOrthographicOffCenter(left, right, bottom, top, zNear, zFar);
 			dst[0] = t.M11;
 			dst[1] = t.M12;
@@ -292,14 +270,12 @@ namespace MELVOTRO
 			dst[13] = t.M42;
 			dst[14] = t.M43;
 			dst[15] = t.M44;
-			ret = dst;
-			return ret;
+			return dst;
 		}
 
 		public static float[] ortho(float left, float right, float bottom, float top, float zNear, float zFar)
 		{
-			var ret = GL.ortho(left, right, bottom, top, zNear, zFar, null);
-			return ret;
+			return GL.ortho(left, right, bottom, top, zNear, zFar, null);
 		}
 
 		public static float[] perspective(float fovy, float aspect, float zNear, float zFar, float[] dst)
@@ -308,7 +284,6 @@ namespace MELVOTRO
 			{
 				dst = new float[16];
 			}
-			float[] ret;
 			// fovy is in degrees and converted to radians, e.g. 90 becomes about 1.5708.
 			var t = System.Numerics.Matrix4x4.CreatePerspectiveFieldOfView((float)(fovy * (double)(float)Math.PI / 180), aspect, zNear, zFar);
 			dst[0] = t.M11;
@@ -327,14 +302,12 @@ namespace MELVOTRO
 			dst[13] = t.M42;
 			dst[14] = t.M43;
 			dst[15] = t.M44;
-			ret = dst;
-			return ret;
+			return dst;
 		}
 
 		public static float[] perspective(float fovy, float aspect, float zNear, float zFar)
 		{
-			var ret = GL.perspective(fovy, aspect, zNear, zFar, null);
-			return ret;
+			return GL.perspective(fovy, aspect, zNear, zFar, null);
 		}
 
 		/// <summary>

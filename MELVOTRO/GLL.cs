@@ -29,8 +29,7 @@ namespace MELVOTRO
 		/// </summary>
 		public static void attachShaderSource(uint prog, string vert, string frag)
 		{
-			string msg = null;
-			msg = GL.attachShaderSourceVertex(prog, vert);
+			string msg = GL.attachShaderSourceVertex(prog, vert);
 			if ((msg != null))
 			{
 				Console.WriteLine(("えらー[" + msg + "]"));
@@ -59,18 +58,15 @@ namespace MELVOTRO
 		/// </summary>
 		public static uint enableProgram(string vert, string frag)
 		{
-			uint ret;
 			GLL.createProgramAttach(vert, frag);
 			GL.linkProgram(GLL.sProg);
 			GL.useProgram(GLL.sProg);
-			ret = GLL.sProg;
-			return ret;
+			return GLL.sProg;
 		}
 
 		public static int getUniformLocation(string name)
 		{
-			var ret = GL.getUniformLocation(GLL.sProg, name);
-			return ret;
+			return GL.getUniformLocation(GLL.sProg, name);
 		}
 
 		public static void uniformLocation4fv(string name, int count, float[] val)

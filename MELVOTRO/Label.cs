@@ -19,12 +19,11 @@ namespace MELVOTRO
 
 		public Label(float x, float y, string s, float width, float height, uint fc, uint bc)
 		{
-			Bitmap bm = null;
 			this.mStr = s;
 			this.mHeight = height;
 			this.mFC = fc;
 			this.mBC = bc;
-			bm = this.getBitmap();
+			Bitmap bm = this.getBitmap();
 			this.createBufTCN(true, false, false);
 			this.bufferDataRect(1);
 			// The bitmap width is divided by mTexMag back to draw units and scaled by
@@ -41,12 +40,11 @@ namespace MELVOTRO
 
 		public Label(float x, float y, string s, float height, uint fc, uint bc)
 		{
-			Bitmap bm = null;
 			this.mStr = s;
 			this.mHeight = height;
 			this.mFC = fc;
 			this.mBC = bc;
-			bm = this.getBitmap();
+			Bitmap bm = this.getBitmap();
 			this.createBufTCN(true, false, false);
 			this.bufferDataRect(1);
 			this.setRect(0, x, y, (float)((double)bm.Width / MELVOTRO.Label.mTexMag), height, 0.0f, 0.0f, 1.0f, 1.0f);
@@ -68,13 +66,11 @@ namespace MELVOTRO
 
 		public Bitmap getBitmap()
 		{
-			Bitmap ret;
 			Color bg = Color.FromArgb((int)this.mBC);
 			Color fg = Color.FromArgb((int)this.mFC);
 			Bitmap bm = WL.getBitmap(this.mStr, (float)((double)this.mHeight * MELVOTRO.Label.mTexMag), fg, bg);
 			GC.KeepAlive(this);
-			ret = bm;
-			return ret;
+			return bm;
 		}
 
 		public void setColor(uint fc, uint bc)
@@ -98,14 +94,13 @@ namespace MELVOTRO
 		/// </summary>
 		public void setText(string s)
 		{
-			Bitmap bm = null;
 			if (s == null)
 			{
 				GC.KeepAlive(this);
 				return;
 			}
 			this.mStr = s;
-			bm = this.getBitmap();
+			Bitmap bm = this.getBitmap();
 			this.setRect(0, this.mPX, this.mPY, (float)((double)bm.Width / MELVOTRO.Label.mTexMag), this.mHeight, 0.0f, 0.0f, 1.0f, 1.0f);
 			this.mTex.image2D(bm.Width, bm.Height);
 			this.mTex.subImage2D(0, 0, bm);

@@ -8,7 +8,7 @@ namespace MELVOTRO
         /// </summary>
         public void setBCD(uint bcd)
         {
-            for (int i = (int)mKeta - 1; i >= 0; i--)
+            for (int i = mKeta - 1; i >= 0; i--)
             {
                 setNum((byte)i, (byte)(bcd & 0xF));
                 bcd >>= 4;

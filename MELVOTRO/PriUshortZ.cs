@@ -31,10 +31,10 @@ namespace MELVOTRO
             mZenkaku = zenkaku;
 
             createBufTCN(true, false, false);
-            bufferDataRect((int)keta);
+            bufferDataRect(keta);
             if(!mZenkaku) mWidth /= 2;
             // Every cell starts on the first 1/16 slot of the texture, which is digit 0.
-            for (int i = 0; i < keta; i++) setRect(i, x + i * mWidth, y, mWidth, height, 0.0f, 0.0f, (float)0.0625f, 1.0f);
+            for (int i = 0; i < keta; i++) setRect(i, x + i * mWidth, y, mWidth, height, 0.0f, 0.0f, 0.0625f, 1.0f);
             MELVOTRO.Texture tc = null;
             if (mZenkaku)
             {
@@ -53,11 +53,11 @@ namespace MELVOTRO
             mZenkaku = zenkaku;
 
             createBufTCN(true, false, false);
-            bufferDataRect((int)keta);
+            bufferDataRect(keta);
             // Full-width cells are square; half-width cells are half as wide as they are tall.
             mWidth = height;
             if (!mZenkaku) mWidth /= 2;
-            for (int i = 0; i < keta; i++) setRect(i, x + i * mWidth, y, mWidth, height, 0.0f, 0.0f, (float)0.0625f, 1.0f);
+            for (int i = 0; i < keta; i++) setRect(i, x + i * mWidth, y, mWidth, height, 0.0f, 0.0f, 0.0625f, 1.0f);
             MELVOTRO.Texture tc = null;
             if (mZenkaku)
             {
@@ -97,7 +97,7 @@ namespace MELVOTRO
         /// </summary>
         public void setVal(ushort val)
         {
-            for (int i = (int)mKeta - 1; i >= 0; i--)
+            for (int i = mKeta - 1; i >= 0; i--)
             {
                 setNum((byte)i, (byte)(val%10));
                 val /= 10;

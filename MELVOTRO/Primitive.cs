@@ -29,24 +29,21 @@ namespace MELVOTRO
 		{
 			Primitive.sAtrClr = GL.getAttribLocation(GLL.sProg, name);
 			GL.enableVertexAttribArray(Primitive.sAtrClr);
-			var ret = Primitive.sAtrClr;
-			return ret;
+			return Primitive.sAtrClr;
 		}
 
 		public static int EnableAtrPos(string name)
 		{
 			Primitive.sAtrPos = GL.getAttribLocation(GLL.sProg, name);
 			GL.enableVertexAttribArray(Primitive.sAtrPos);
-			var ret = Primitive.sAtrPos;
-			return ret;
+			return Primitive.sAtrPos;
 		}
 
 		public static int EnableAtrTex(string name)
 		{
 			Primitive.sAtrTex = GL.getAttribLocation(GLL.sProg, name);
 			GL.enableVertexAttribArray(Primitive.sAtrTex);
-			var ret = Primitive.sAtrTex;
-			return ret;
+			return Primitive.sAtrTex;
 		}
 
 		public static void VertexAttribPointerClr()
@@ -228,7 +225,7 @@ namespace MELVOTRO
 			while ((i < this.mCount))
 			{
 				this.setRectPXY(i, (float)((double)this.mPX + dx), (float)((double)this.mPY + dy));
-				i = (int)(i + 1);
+				i++;
 			}
 		}
 

@@ -20,11 +20,9 @@ namespace MELVOTRO
 		/// </summary>
 		public static ushort AddList(PrimitiveEx pe)
 		{
-			ushort ret;
 			ushort i = (ushort)PrimitiveEx.sDrawList.Count;
 			PrimitiveEx.sDrawList.Add(pe);
-			ret = i;
-			return ret;
+			return i;
 		}
 
 		public static void Clear()
@@ -49,7 +47,7 @@ namespace MELVOTRO
 				{
 					PrimitiveEx.sDrawList[i].draw();
 				}
-				i = (int)(i + 1);
+				i++;
 			}
 			GL.swapBuffers();
 		}
@@ -69,13 +67,11 @@ namespace MELVOTRO
 		/// </summary>
 		public int addChild(PrimitiveEx pe)
 		{
-			int ret;
 			int i = this.mChild.Count;
 			pe.move(this.mPX, this.mPY);
 			this.mChild.Add(pe);
 			GC.KeepAlive(this);
-			ret = i;
-			return ret;
+			return i;
 		}
 
 		/// <summary>
@@ -96,7 +92,7 @@ namespace MELVOTRO
 			while ((i < this.mChild.Count))
 			{
 				this.mChild[i].draw();
-				i = (int)(i + 1);
+				i++;
 			}
 			GC.KeepAlive(this);
 		}

@@ -17,7 +17,7 @@ namespace MELVOTRO
             mPH = ph;
             mTexID = texid;
             createBufTCN(true, false, false);
-            bufferDataRect((int)clm * row);
+            bufferDataRect(clm * row);
         }
         private byte mClm;
         private byte mRow;

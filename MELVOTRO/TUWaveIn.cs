@@ -180,8 +180,7 @@ namespace MELVOTRO
             prepare(1);
             buffer(0);
             buffer(1);
-            uint u = start();
-            return u;
+            return start();
         }
         public IntPtr[] mData;
     }

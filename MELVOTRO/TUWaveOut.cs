@@ -14,9 +14,8 @@ namespace MELVOTRO
         }
         static public byte[] CreateSquare(float f, int ms,short volume)
         {
-            byte[] buf = null;
             // Bytes per ms times ms; for 200 ms this is 44100 * 2 * 200 / 1000 = 17640 bytes.
-            buf = new byte[SAMPLE_SEC * BIT_SAMPLE / 8 * ms / 1000];
+            byte[] buf = new byte[SAMPLE_SEC * BIT_SAMPLE / 8 * ms / 1000];
             for (int i = 0; i < buf.Length/2; i++)
             {
                 // Integer division of elapsed half-periods, taken mod 2, gives 0 or 1, mapped to
@@ -70,15 +69,13 @@ namespace MELVOTRO
         }
         public uint play(int idx, byte[] buf)
         {
-            uint u = play(idx, buf, 0, (uint)buf.Length);
-            return u;
+            return play(idx, buf, 0, (uint)buf.Length);
 
         }
 
         public uint setVolume(UInt16 val)
         {
-            uint u = setVolumeLR(val, val);
-            return u;
+            return setVolumeLR(val, val);
         }
         unsafe public uint setVolumeLR(UInt16 left,UInt16 right)
         {

@@ -10,7 +10,7 @@ namespace MELVOTRO
         /// 16 half-width cells, each fsize/2 wide, so a digit n sits at u = n/16, matching the 1/16
         /// slots PriUshortZ uses.
         /// </summary>
-        public TexIntH(int fsize, uint fc, uint bc) : base((int)fsize * 8, (int)fsize)
+        public TexIntH(int fsize, uint fc, uint bc) : base(fsize * 8, fsize)
         {
             GL.texParameterFilter(GL.filter.LINEAR);
             Color color1, color2;

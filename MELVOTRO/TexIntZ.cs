@@ -10,7 +10,7 @@ namespace MELVOTRO
         /// 16 full-width cells, each fsize wide: ten digits plus six full-width spaces fill the
         /// row, so digit n sits at u = n/16.
         /// </summary>
-        public TexIntZ(int fsize, uint fc, uint bc) : base((int)fsize * 16, (int)fsize)
+        public TexIntZ(int fsize, uint fc, uint bc) : base(fsize * 16, fsize)
         {
             GL.texParameterFilter(GL.filter.LINEAR);
             Color color1, color2;

@@ -136,7 +136,6 @@ namespace MELVOTRO
 		{
 			int k;
 			float dx;
-			Bitmap ret = null;
 			Bitmap bmp = null;
 			Graphics gra = null;
 			if (s == null)
@@ -167,14 +166,12 @@ namespace MELVOTRO
 				}
 			}
 			gra.Dispose();
-			ret = bmp;
-			return ret;
+			return bmp;
 		}
 
 		public static Bitmap getBitmap(string s, float height, Color fc)
 		{
-			var ret = WL.getBitmap(s, height, fc, Color.Empty);
-			return ret;
+			return WL.getBitmap(s, height, fc, Color.Empty);
 		}
 	}
 }
