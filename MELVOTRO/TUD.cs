@@ -332,7 +332,7 @@ namespace MELVOTRO
 		public static byte getColorFormat(uint argb)
 		{
 			byte num = getColorFormat_main((byte)argb);
-			argb = argb >> (int)(checked((byte)8));
+			argb = argb >> 8;
 			byte num2;
 			if ( (int)num > (int)getColorFormat_main((byte)argb) )
 			{
@@ -343,7 +343,7 @@ namespace MELVOTRO
 				num2 = getColorFormat_main((byte)argb);
 			}
 			byte b = num2;
-			argb = argb >> (int)(checked((byte)8));
+			argb = argb >> 8;
 			byte num3;
 			if ( (int)b > (int)getColorFormat_main((byte)argb) )
 			{
@@ -354,7 +354,7 @@ namespace MELVOTRO
 				num3 = getColorFormat_main((byte)argb);
 			}
 			byte b2 = num3;
-			argb = argb >> (int)(checked((byte)8));
+			argb = argb >> 8;
 			byte num4;
 			if ( (int)b2 > (int)getColorFormat_main((byte)argb) )
 			{
@@ -474,8 +474,7 @@ namespace MELVOTRO
 			{
 				b = (byte)(bitDepth | 4);
 			}
-			byte result = b;
-			return result;
+			return b;
 		}
 
 		/// <summary>
@@ -519,8 +518,7 @@ namespace MELVOTRO
 				'='
 			};
 			text = text.Trim(trimChars);
-			string result = text;
-			return result;
+			return text;
 		}
 
 		public static byte[] fromText(string src)
@@ -532,8 +530,7 @@ namespace MELVOTRO
 			{
 				src += "=";
 			}
-			byte[] result = Convert.FromBase64String(src);
-			return result;
+			return Convert.FromBase64String(src);
 		}
 
 
@@ -580,8 +577,7 @@ namespace MELVOTRO
 			num += (uint)((argb4444 >> 4 & 15) * 17);
 			num = num << 8;
 			num += (uint)((uint)(argb4444 & 15) * 17);
-			uint result = num;
-			return result;
+			return num;
 		}
 
 		//--------
@@ -596,8 +592,7 @@ namespace MELVOTRO
 			num += (uint)((argb2222 >> 2 & 3) * 85);
 			num = num << 8;
 			num += (uint)((uint)(argb2222 & 3) * 85);
-			uint result = num;
-			return result;
+			return num;
 		}
 
 		//--------
@@ -612,8 +607,7 @@ namespace MELVOTRO
 			num += (uint)((argb1111 >> 1 & 1) * 255);
 			num = num << 8;
 			num += (uint)((uint)(argb1111 & 1) * 255);
-			uint result = num;
-			return result;
+			return num;
 		}
 
 
@@ -623,19 +617,18 @@ namespace MELVOTRO
 		/// </summary>
 		public static byte to27(uint argb8888)
 		{
-			byte b = (byte)((byte)((argb8888 & 255u) / 64u));
+			byte b = (byte)((argb8888 & 255u) / 64u);
 			b = (byte)(b - (b >> 1));
 			byte b2 = b;
-			argb8888 = argb8888 >> (int)(checked((uint)8));
-			b = (byte)((byte)((argb8888 & 255u) / 64u));
+			argb8888 = argb8888 >> 8;
+			b = (byte)((argb8888 & 255u) / 64u);
 			b = (byte)(b - (b >> 1));
 			b2 = (byte)(b2 + b * 9u);
-			argb8888 = argb8888 >> (int)(checked((uint)8));
-			b = (byte)((byte)((argb8888 & 255u) / 64u));
+			argb8888 = argb8888 >> 8;
+			b = (byte)((argb8888 & 255u) / 64u);
 			b = (byte)(b - (b >> 1));
 			b2 = (byte)(b2 + b * 3u);
-			byte result = b2;
-			return result;
+			return b2;
 		}
 
 		/// <summary>
@@ -645,11 +638,11 @@ namespace MELVOTRO
 		public static byte toMSX1(uint argb8888)
 		{
 			int num = (int)argb8888 & 255;
-			argb8888 = argb8888 >> (int)(checked((byte)8));
+			argb8888 = argb8888 >> 8;
 			int num2 = (int)argb8888 & 255;
-			argb8888 = argb8888 >> (int)(checked((byte)8));
+			argb8888 = argb8888 >> 8;
 			int num3 = (int)argb8888 & 255;
-			argb8888 = argb8888 >> (int)(checked((byte)8));
+			argb8888 = argb8888 >> 8;
 			int num4 = (int)argb8888;
 			byte result;
 			if ( num4 < 128 )
@@ -692,12 +685,11 @@ namespace MELVOTRO
 		public static byte toGRB332(uint argb8888)
 		{
 			byte b = (byte)(((argb8888 & 255u) * 6u / 255u + 1u) / 2u);
-			argb8888 = argb8888 >> (int)(checked((uint)8));
+			argb8888 = argb8888 >> 8;
 			b = (byte)((int)b + (int)((argb8888 & 255u) * 14u / 255u + 1u) / 2 * 32);
-			argb8888 = argb8888 >> (int)(checked((uint)8));
+			argb8888 = argb8888 >> 8;
 			b = (byte)((int)b + (int)((argb8888 & 255u) * 14u / 255u + 1u) / 2 * 4);
-			byte result = b;
-			return result;
+			return b;
 		}
 		
 		/// <summary>
@@ -888,8 +880,7 @@ namespace MELVOTRO
 			uint* ptr = (uint*)bitmapData.Scan0;
 			array = getTUDot_main(ptr , type , bm.Width , bm.Height , cmplv);
 			bm.UnlockBits(bitmapData);
-			byte[] result = array;
-			return result;
+			return array;
 		}
 
 		//--------
@@ -929,10 +920,8 @@ namespace MELVOTRO
 		//--------
 		public static int getHeader(string s , sbyte c1 , sbyte c2)
 		{
-			byte[] bytes = null;
-			bytes = Encoding.ASCII.GetBytes(s);
-			int num = getHeader(bytes , c1 , c2);
-			return num;
+			byte[] bytes = Encoding.ASCII.GetBytes(s);
+			return getHeader(bytes , c1 , c2);
 		}
 
 		//--------
@@ -1026,8 +1015,7 @@ namespace MELVOTRO
 			num += ((argb1 & 16711680u) + (argb2 & 16711680u) >> 1 & 16711680u);
 			num += ((argb1 & 65280u) + (argb2 & 65280u) >> 1 & 65280u);
 			num += ((argb1 & 255u) + (argb2 & 255u) >> 1 & 255u);
-			uint result = num;
-			return result;
+			return num;
 		}
 
 		//--------
@@ -1090,8 +1078,7 @@ namespace MELVOTRO
 
 		public static unsafe int diff(uint abgr1 , uint abgr2)
 		{
-			int result = diff(abgr1 , abgr2 , null);
-			return result;
+			return diff(abgr1 , abgr2 , null);
 		}
 
 		//--------
@@ -1424,18 +1411,17 @@ namespace MELVOTRO
 			{
 				b = (byte)((int)b + 1);
 			}
-			rgb888 = rgb888 >> (int)(checked((byte)8));
+			rgb888 = rgb888 >> 8;
 			if ( (rgb888 & 255u) >= 128u )
 			{
 				b = (byte)((int)b + 4);
 			}
-			rgb888 = rgb888 >> (int)(checked((byte)8));
+			rgb888 = rgb888 >> 8;
 			if ( (rgb888 & 255u) >= 128u )
 			{
 				b = (byte)((int)b + 2);
 			}
-			byte result = b;
-			return result;
+			return b;
 		}
 
 		//--------
@@ -1463,14 +1449,13 @@ namespace MELVOTRO
 		public static ushort toARGB4444(uint argb)
 		{
 			ushort num = (ushort)(((argb & 255u) + 8u) / 17u);
-			argb = argb >> (int)(checked((byte)8));
+			argb = argb >> 8;
 			num += (ushort)(((ushort)(argb & 255u) + 8) / 17 << 4);
-			argb = argb >> (int)(checked((byte)8));
+			argb = argb >> 8;
 			num += (ushort)(((ushort)(argb & 255u) + 8) / 17 << 8);
-			argb = argb >> (int)(checked((byte)8));
+			argb = argb >> 8;
 			num += (ushort)(((ushort)(argb & 255u) + 8) / 17 << 12);
-			ushort result = num;
-			return result;
+			return num;
 		}
 
 		//--------
@@ -1479,14 +1464,13 @@ namespace MELVOTRO
 		public static byte toARGB2222(uint argb)
 		{
 			byte b = (byte)(((argb & 255u) + 42u) / 85u);
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 42u) / 85u) << (int)checked((byte)2));
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 42u) / 85u) << (int)checked((byte)4));
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 42u) / 85u) << (int)checked((byte)6));
-			byte result = b;
-			return result;
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 42u) / 85u) << 2);
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 42u) / 85u) << 4);
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 42u) / 85u) << 6);
+			return b;
 		}
 
 		//--------
@@ -1495,14 +1479,13 @@ namespace MELVOTRO
 		public static byte toAGRB1111(uint argb)
 		{
 			byte b = (byte)(((argb & 255u) + 127u) / 255u);
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 127u) / 255u) << (int)checked((byte)2));
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 127u) / 255u) << (int)checked((byte)1));
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 127u) / 255u) << (int)checked((byte)3));
-			byte result = b;
-			return result;
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 127u) / 255u) << 2);
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 127u) / 255u) << 1);
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 127u) / 255u) << 3);
+			return b;
 		}
 
 		//--------
@@ -1511,14 +1494,13 @@ namespace MELVOTRO
 		public static byte toARGB1111(uint argb)
 		{
 			byte b = (byte)(((argb & 255u) + 127u) / 255u);
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 127u) / 255u) << (int)checked((byte)1));
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 127u) / 255u) << (int)checked((byte)2));
-			argb = argb >> (int)(checked((byte)8));
-			b += (byte)((((argb & 255u) + 127u) / 255u) << (int)checked((byte)3));
-			byte result = b;
-			return result;
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 127u) / 255u) << 1);
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 127u) / 255u) << 2);
+			argb = argb >> 8;
+			b += (byte)((((argb & 255u) + 127u) / 255u) << 3);
+			return b;
 		}
 
 		//--------
@@ -1568,13 +1550,13 @@ namespace MELVOTRO
 				{
 					dst[(ca)] = (byte)(num5);
 					ca++;
-					num5 = num5 >> (int)(checked((byte)8));
+					num5 = num5 >> 8;
 					dst[(ca)] = (byte)(num5);
 					ca++;
-					num5 = num5 >> (int)(checked((byte)8));
+					num5 = num5 >> 8;
 					dst[(ca)] = (byte)(num5);
 					ca++;
-					num5 = num5 >> (int)(checked((byte)8));
+					num5 = num5 >> 8;
 					dst[(ca)] = (byte)(num5);
 					ca++;
 				}
@@ -1585,7 +1567,7 @@ namespace MELVOTRO
 						num5 = (uint)toARGB4444(num5);
 						dst[(ca)] = (byte)(num5);
 						ca++;
-						num5 = num5 >> (int)(checked((byte)8));
+						num5 = num5 >> 8;
 						dst[(ca)] = (byte)(num5);
 						ca++;
 					}
@@ -1605,7 +1587,7 @@ namespace MELVOTRO
 							num5 = (uint)toARGB1111(num5);
 							if ( (i & 1) != 0 )
 							{
-								dst[(ca)] = (byte)((long)(dst[(ca)]) | (long)((ulong)(num5 << (int)checked((byte)4))));
+								dst[(ca)] = (byte)((long)(dst[(ca)]) | (long)((ulong)(num5 << 4)));
 								ca++;
 							}
 							else
@@ -1722,13 +1704,13 @@ namespace MELVOTRO
 				{
 					array2[(num7)] = (byte)(num15);
 					num7++;
-					num15 = num15 >> (int)(checked((byte)8));
+					num15 = num15 >> 8;
 					array2[(num7)] = (byte)(num15);
 					num7++;
-					num15 = num15 >> (int)(checked((byte)8));
+					num15 = num15 >> 8;
 					array2[(num7)] = (byte)(num15);
 					num7++;
-					num15 = num15 >> (int)(checked((byte)8));
+					num15 = num15 >> 8;
 					array2[(num7)] = (byte)(num15);
 					num7++;
 				}
@@ -1737,7 +1719,7 @@ namespace MELVOTRO
 					num15 = (uint)toARGB4444(num15);
 					array2[(num7)] = (byte)(num15);
 					num7++;
-					num15 = num15 >> (int)(checked((byte)8));
+					num15 = num15 >> 8;
 					array2[(num7)] = (byte)(num15);
 					num7++;
 				}
