@@ -309,9 +309,9 @@ namespace MELVOTRO
                     LEN[i]++;
                     
                     // Macros
-                    if(code>0x60)
+                    if(code>MC_R)
                     {
-                        if(code==(byte)0x7E)
+                        if(code==MC_T)
                         {
                             // T Tempo,Set
                             tempo=data[LEN[i]];
@@ -319,7 +319,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x73)
+                        if(code==MC_T2)
                         {
                             // T(TUMML2) Tempo,Set
                             tempo|=(int)data[LEN[i]]<<8;
@@ -327,7 +327,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7D)
+                        if(code==MC_ATM)
                         {
                             // @ Voice,Set
                             FRM[i]=data[LEN[i]];
@@ -335,7 +335,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7C)
+                        if(code==MC_V)
                         {
                             // V Volume
                             if (TUMML_VER == 1)
@@ -351,7 +351,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x72)
+                        if(code==MC_DT)
                         {
                             // @D Detune
                             ATM[i]=(sbyte)data[LEN[i]];
@@ -359,7 +359,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x70)
+                        if(code==MC_K)
                         {
                             // K Volume depth
                             VDEP[i]=data[LEN[i]];
@@ -367,7 +367,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x71)
+                        if(code==MC_Q)
                         {
                             // Q only
                             VOLT[i]=data[LEN[i]];
@@ -375,7 +375,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x6D)
+                        if(code==MC_QD)
                         {
                             // @Q only
                             VOLM[i]=data[LEN[i]];
@@ -383,7 +383,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7B)
+                        if(code==MC_S)
                         {
                             // S only
                             HTY[i]=data[LEN[i]];
@@ -391,7 +391,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7A)
+                        if(code==MC_ML)
                         {
                             // M low
                             PW[i]=data[LEN[i]];
@@ -399,7 +399,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x79)
+                        if(code==MC_MH)
                         {
                             // M high
                             PW[i]|=(int)data[LEN[i]]<<8;
@@ -407,14 +407,14 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x78)
+                        if(code==MC_AND)
                         {
                             // & Ignore
                             LEN[i]++;
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x77)
+                        if(code==MC_H)
                         {
                             // H only
                             HSEL[i]=data[LEN[i]];
@@ -422,7 +422,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x76)
+                        if(code==MC_NL)
                         {
                             // N low
                             PH[i]=data[LEN[i]];
@@ -430,7 +430,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x75)
+                        if(code==MC_NH)
                         {
                             // N high
                             PH[i]|=(int)data[LEN[i]]<<8;
@@ -438,14 +438,14 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x74)
+                        if(code==MC_HAT)
                         {
                             // ^ Ignore
                             LEN[i]++;
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x6F)
+                        if(code==MC_RS)
                         {
                             // Repeat Start
                             int nindex=0;
@@ -457,7 +457,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x6E)
+                        if(code==MC_RE)
                         {
                             // Repeat End
                             if(OREN[0,i]==0)
@@ -523,8 +523,8 @@ namespace MELVOTRO
                         POW[i]=POW2[i];
                         POW2[i]=0;
                     }
-                    if((LEN[i]<pa[i].Length && pa[i][LEN[i]]==0x78)
-                    || (LEN[i]<pa[i].Length && pa[i][LEN[i]]==0x74))
+                    if((LEN[i]<pa[i].Length && pa[i][LEN[i]]==MC_AND)
+                    || (LEN[i]<pa[i].Length && pa[i][LEN[i]]==MC_HAT))
                     {
                         // Next note is
                         // & (slur)
@@ -567,7 +567,7 @@ namespace MELVOTRO
                         if(shape[HTY[i]].Length<=WFRM[i]){WFRM[i]=WFRM[i]-4;if(WFRM[i]<0)WFRM[i]=0;}
                     }
                     int o=OCCT[i];
-                    if(o==0x60)
+                    if(o==MC_R)
                     {
                         // r
                         NPOW[i]=0;
