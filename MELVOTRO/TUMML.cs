@@ -667,14 +667,14 @@ namespace MELVOTRO
         }
         public static byte[] GetDataBM(byte[] bm)
         {
-            int bmindex,jj;
-            byte kkk;
-            sbyte mmm;
-            byte[] nn;
+            int bmindex,size;
+            byte key;
+            sbyte kind;
+            byte[] table;
             byte[][] pa;
             Dictionary<int, byte[]> form, shape, henvelope;
 
-            form = null; shape = null; henvelope = null;nn=null;
+            form = null; shape = null; henvelope = null;table=null;
             
             bmindex=0;
             byte plen   =bm[bmindex];bmindex++;
@@ -696,29 +696,29 @@ namespace MELVOTRO
 
             while(bmindex<bm.Length)
             {
-                mmm=(sbyte)bm[bmindex];bmindex++;
-                kkk=(byte)(bm[bmindex]);bmindex++;
+                kind=(sbyte)bm[bmindex];bmindex++;
+                key=(byte)(bm[bmindex]);bmindex++;
 
-                jj=(byte)(bm[bmindex]);bmindex++;
-                jj|=(int)(bm[bmindex]<<8);bmindex++;
+                size=(byte)(bm[bmindex]);bmindex++;
+                size|=(int)(bm[bmindex]<<8);bmindex++;
                 
-                nn=new byte[jj];
-                Buffer.BlockCopy(bm,bmindex,nn,0,jj);
+                table=new byte[size];
+                Buffer.BlockCopy(bm,bmindex,table,0,size);
                 
-                if(mmm==(sbyte)'F')
+                if(kind==(sbyte)'F')
                 {
-                    form[kkk]=nn;
+                    form[key]=table;
                 }
-                if(mmm==(sbyte)'S')
+                if(kind==(sbyte)'S')
                 {
-                    shape[kkk]=nn;
+                    shape[key]=table;
                 }
-                if(mmm==(sbyte)'H')
+                if(kind==(sbyte)'H')
                 {
-                    henvelope[kkk]=nn;
+                    henvelope[key]=table;
                 }
 
-                bmindex+=jj;
+                bmindex+=size;
             }
             return GetDataB(pa,256,form,shape,henvelope);
         }
@@ -810,11 +810,11 @@ namespace MELVOTRO
             
             r=new List<byte>();
             
-            int m,organized,k,j,i,q,len,l,sum,lt,tkey,prvby;
+            int m,prevLen,k,j,i,q,len,l,lt,tkey;
             
             int defaultlen=192/4;
             
-            organized=0;
+            prevLen=0;
             
             byte fmagn,hmagn,smagn;
             
@@ -829,15 +829,15 @@ namespace MELVOTRO
                     {
                         // @D Set Detune
                         mdat=mdat.Substring(1);
-                        tkey=NumberOfDigits(mdat);
+                        int nd=NumberOfDigits(mdat);
                         
-                        if(tkey>0)
+                        if(nd>0)
                         {
-                            int st=int.Parse(mdat.Substring(0,tkey));
+                            int st=int.Parse(mdat.Substring(0,nd));
                             
                             st=(byte)st;
                             
-                            mdat=mdat.Substring(tkey);
+                            mdat=mdat.Substring(nd);
                             
                             r.Add((byte)MC_DT);
                             r.Add((byte)st   );
@@ -891,13 +891,13 @@ namespace MELVOTRO
                     {
                         // @V Set Volume
                         mdat=mdat.Substring(1);
-                        sum=NumberOfDigits(mdat);
+                        int nd=NumberOfDigits(mdat);
                         
-                        if(sum>0)
+                        if(nd>0)
                         {
-                            fmagn=(byte)int.Parse(mdat.Substring(0,sum));
+                            fmagn=(byte)int.Parse(mdat.Substring(0,nd));
                             
-                            mdat=mdat.Substring(sum);
+                            mdat=mdat.Substring(nd);
                             r.Add((byte)MC_V);
                             r.Add(fmagn);
                         }
@@ -976,9 +976,9 @@ namespace MELVOTRO
                         }
                     }
                     lt=GetLen(mdat,defaultlen);
-                    if(organized!=lt || cmplv==0)
+                    if(prevLen!=lt || cmplv==0)
                     {
-                        organized=lt;
+                        prevLen=lt;
                         r.Add((byte)(o*12+tkey));
                         for(;lt>=255;lt-=255)r.Add(255);
                         r.Add((byte)lt          );
@@ -993,13 +993,13 @@ namespace MELVOTRO
                 if(n=='H')
                 {
                     // H Select henvelope
-                    prvby=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(prvby>0)
+                    if(nd>0)
                     {
-                        hmagn=(byte)int.Parse(mdat.Substring(0,prvby));
+                        hmagn=(byte)int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(prvby);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_H);
                         r.Add((byte)hmagn);
@@ -1009,13 +1009,13 @@ namespace MELVOTRO
                 if(n=='K')
                 {
                     // K Set volume depth
-                    sum=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(sum>0)
+                    if(nd>0)
                     {
-                        smagn=(byte)int.Parse(mdat.Substring(0,sum));
+                        smagn=(byte)int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(sum);
+                        mdat=mdat.Substring(nd);
                         r.Add((byte)MC_K);
                         r.Add((byte)smagn);
                     }
@@ -1043,14 +1043,14 @@ namespace MELVOTRO
                     
                     if(q>0)
                     {
-                        int mfreg=int.Parse(mdat.Substring(0,q));
+                        int val=int.Parse(mdat.Substring(0,q));
                         
                         mdat=mdat.Substring(q);
                         
                         r.Add((byte)MC_ML);
-                        r.Add((byte)(mfreg&0xFF   ));
+                        r.Add((byte)(val&0xFF   ));
                         r.Add((byte)MC_MH);
-                        r.Add((byte)(mfreg>> 8));
+                        r.Add((byte)(val>> 8));
                     }
                 }
                 
@@ -1061,14 +1061,14 @@ namespace MELVOTRO
                     
                     if(q>0)
                     {
-                        int mfreg=int.Parse(mdat.Substring(0,q));
+                        int val=int.Parse(mdat.Substring(0,q));
                         
                         mdat=mdat.Substring(q);
                         
                         r.Add((byte)MC_NL);
-                        r.Add((byte)(mfreg&0xFF   ));
+                        r.Add((byte)(val&0xFF   ));
                         r.Add((byte)MC_NH);
-                        r.Add((byte)(mfreg>> 8));
+                        r.Add((byte)(val>> 8));
                     }
                 }
                 
@@ -1087,12 +1087,12 @@ namespace MELVOTRO
                     
                     if(m>0)
                     {
-                        int gh=int.Parse(mdat.Substring(0,m));
+                        int val=int.Parse(mdat.Substring(0,m));
                         
                         mdat=mdat.Substring(m);
                         
                         r.Add((byte)MC_Q);
-                        r.Add((byte)gh   );
+                        r.Add((byte)val   );
                     }
                 }
                 
@@ -1100,9 +1100,9 @@ namespace MELVOTRO
                 {
                     // Rest
                     len=GetLen(mdat,defaultlen);
-                    if(organized!=len || cmplv==0)
+                    if(prevLen!=len || cmplv==0)
                     {
-                        organized=len;
+                        prevLen=len;
                         r.Add((byte)MC_R);
                         for(;len>=255;len-=255)r.Add(255);
                         r.Add((byte)len );
@@ -1116,30 +1116,30 @@ namespace MELVOTRO
                 if(n=='S')
                 {
                     // S Set waveform shape
-                    int pn=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(pn>0)
+                    if(nd>0)
                     {
-                        int qf;
+                        int val;
                         
-                        qf=int.Parse(mdat.Substring(0,pn));
+                        val=int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(pn);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_S);
-                        r.Add((byte)qf);
+                        r.Add((byte)val);
                     }
                 }
                 
                 if(n=='T')
                 {
                     // T Set tempo
-                    int yu=NumberOfDigits(mdat);
-                    if(yu>0)
+                    int nd=NumberOfDigits(mdat);
+                    if(nd>0)
                     {
-                        int e=int.Parse(mdat.Substring(0,yu));
+                        int e=int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(yu);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_T);
                         r.Add((byte)(e&0xFF   ));
@@ -1151,17 +1151,17 @@ namespace MELVOTRO
                 if(n=='V')
                 {
                     // V Set volume
-                    int yo=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(yo>0)
+                    if(nd>0)
                     {
-                        int kd;
-                        kd=int.Parse(mdat.Substring(0,yo));
+                        int val;
+                        val=int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(yo);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_V);
-                        r.Add((byte)(kd*8));
+                        r.Add((byte)(val*8));
                     }
                 }
                 // & slur
