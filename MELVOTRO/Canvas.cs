@@ -173,7 +173,7 @@ namespace MELVOTRO {
         protected byte[] WND_mList = new byte[128];
         protected Rect[] WND_mRect = new Rect[WND_MAX];
 
-        public Canvas(int x, int y, int width, int height, bool bs, int fs) {
+        public Canvas(int x, int y, int width, int height, bool borderless, int fullscreen) {
             this.SetStyle(ControlStyles.Opaque, true);
             this.StartPosition = FormStartPosition.Manual;
             Size size = new Size(width, height);
@@ -181,12 +181,12 @@ namespace MELVOTRO {
             this.Left = x;
             this.Top = y;
 
-            if (bs) {
+            if (borderless) {
                 this.FormBorderStyle = FormBorderStyle.None;
             }
 
-            if (fs != 0) {
-                fullScreen(fs == 1 ? true : false);
+            if (fullscreen != 0) {
+                fullScreen(fullscreen == 1 ? true : false);
             }
 
             string[] argv = Environment.GetCommandLineArgs();
@@ -842,11 +842,11 @@ namespace MELVOTRO {
 
             TXT_mLen = len;
             for (i = 0; i < len; i++) {
-                int puss = i << 2;
-                TXT_mList[puss + 0] = axyi[0];
-                TXT_mList[puss + 1] = axyi[1];
-                TXT_mList[puss + 2] = axyi[2];
-                TXT_mList[puss + 3] = (byte)PrimitiveEx.sDrawList.Count;
+                int ofs = i << 2;
+                TXT_mList[ofs + 0] = axyi[0];
+                TXT_mList[ofs + 1] = axyi[1];
+                TXT_mList[ofs + 2] = axyi[2];
+                TXT_mList[ofs + 3] = (byte)PrimitiveEx.sDrawList.Count;
                 c = axyi[0] >> 1;
                 // 表示設定
                 bool vis = ((axyi[0] & 1) != 0) && ((WND_mList[TXT_mWnd[i] * 8] & 1) != 0) ? true : false;
@@ -915,13 +915,13 @@ namespace MELVOTRO {
         }
         protected void TXT_renew(byte idx) {
             int wndIdx;
-            int puss = idx * 4;
+            int ofs = idx * 4;
 
             wndIdx = TXT_mWnd[idx] << 3;
 
             // Text coordinates are relative to the window's resolved position, in bytes 6 and 7 of
             // its record, so TXT_renew must run after WND_resize.
-            TXT_setMXY(idx, (byte)(TXT_mList[puss + 1] + WND_mList[wndIdx + 6]), (byte)(TXT_mList[puss + 2] + WND_mList[wndIdx + 7]));
+            TXT_setMXY(idx, (byte)(TXT_mList[ofs + 1] + WND_mList[wndIdx + 6]), (byte)(TXT_mList[ofs + 2] + WND_mList[wndIdx + 7]));
         }
         protected void TXT_renew() {
             int i;
@@ -1135,29 +1135,29 @@ namespace MELVOTRO {
         }
         protected void WND_resize(int idx) {
 
-            int puss = idx << 3;
+            int ofs = idx << 3;
 
-            if (WND_mList[puss + 3] == 0 || WND_mList[puss+4]==0)
+            if (WND_mList[ofs + 3] == 0 || WND_mList[ofs+4]==0)
                 return;
 
-            int typ = WND_mList[puss] >> 1;
-            WND_mList[puss + 6] = WND_mList[puss + 1];
-            WND_mList[puss + 7] = WND_mList[puss + 2];
+            int typ = WND_mList[ofs] >> 1;
+            WND_mList[ofs + 6] = WND_mList[ofs + 1];
+            WND_mList[ofs + 7] = WND_mList[ofs + 2];
 
             // Types whose low two bits are 1 are right-aligned. Type 10 is centred on both axes
             // and overrides that. Positions are in text cells and the byte cast wraps if the
             // window is larger than the area.
             switch (typ & 3) {
-                case 1: WND_mList[puss + 6] = (byte)(WND_mWidth - WND_mList[puss + 3]); break;
+                case 1: WND_mList[ofs + 6] = (byte)(WND_mWidth - WND_mList[ofs + 3]); break;
             }
             switch (typ) {
                 case 10:
-                    WND_mList[puss + 6] = (byte)((WND_mWidth - WND_mList[puss + 3]) >> 1);
-                    WND_mList[puss + 7] = (byte)((WND_mHeight - WND_mList[puss + 4]) >> 1);
+                    WND_mList[ofs + 6] = (byte)((WND_mWidth - WND_mList[ofs + 3]) >> 1);
+                    WND_mList[ofs + 7] = (byte)((WND_mHeight - WND_mList[ofs + 4]) >> 1);
                     break;
             }
 
-            WND_mRect[idx].setPXY(WND_mList[puss + 6] * TXT_MW, WND_mList[puss + 7] * TXT_MH);
+            WND_mRect[idx].setPXY(WND_mList[ofs + 6] * TXT_MW, WND_mList[ofs + 7] * TXT_MH);
             GC.KeepAlive(this);
         }
     }

@@ -68,8 +68,8 @@ namespace MELVOTRO
       public static byte[] PSG_createBGM()
       {
          byte[] bgm = null;
-         int samp = 256;
-         bgm = TUMML.GetDataB(PSG_mPA, samp); 
+         int vol = 256;
+         bgm = TUMML.GetDataB(PSG_mPA, vol); 
          return bgm;
       }
 
@@ -147,12 +147,12 @@ namespace MELVOTRO
       {
          uint sn;
          byte seNum;
-         byte[][] bgmData = null;
+         byte[][] seData = null;
          UInt16 loopLen;
 
-         int samp = 256;
+         int vol = 256;
 
-         if (samp <= 0)
+         if (vol <= 0)
          {
             return;
          }
@@ -183,16 +183,16 @@ namespace MELVOTRO
          }
          loopLen = *val; val++;
          loopLen += (UInt16)(*val << 8); val++;
-         bgmData = new byte[1][];
+         seData = new byte[1][];
 
-         bgmData[0] = new byte[loopLen];
+         seData[0] = new byte[loopLen];
          for (sn = 0; sn < loopLen; sn++)
          {
-            bgmData[0][sn] = *(val + sn);
+            seData[0][sn] = *(val + sn);
          } // s
 
          mWoSE.reset();
-         mWoSE.playDB(TUMML.GetDataB(bgmData, samp)); 
+         mWoSE.playDB(TUMML.GetDataB(seData, vol)); 
 
       } // PSG_setPSE
 
@@ -218,10 +218,10 @@ namespace MELVOTRO
 
          // Unlike PSG_setPSE, the value passed depends on the master volume; at the default -3 it
          // is (−3 + 7) × 40 = 160, and at -7 it is 0.
-         int samp = (PSG_mMasterVol + 7) * 40;
+         int vol = (PSG_mMasterVol + 7) * 40;
 
          // １回だけ再生
-         mWoSE.playDB(TUMML.GetDataB(SeData, samp));
+         mWoSE.playDB(TUMML.GetDataB(SeData, vol));
 
       } //PSG_setSE
 
