@@ -1,4 +1,3 @@
-using SystemCLR = System;
 using System;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
