@@ -84,13 +84,6 @@ namespace MELVOTRO
         {
             Dictionary<int,byte[]>form=null;
             byte[] form0,form1,form2,form3,form4,form5,form8;
-            form0=null;
-            form1=null;
-            form2=null;
-            form3=null;
-            form4=null;
-            form5=null;
-            form8=null;
 
             form=new Dictionary<int, byte[]>();
  
@@ -149,10 +142,6 @@ namespace MELVOTRO
         {
             Dictionary<int, byte[]> shape=null;
             byte[] shape0,shape1,shape2;
-            shape=null;
-            shape0=null;
-            shape1=null;
-            shape2=null;
             
             shape=new Dictionary<int, byte[]>();
 
@@ -182,11 +171,6 @@ namespace MELVOTRO
             byte[] henvelope;
             Dictionary<int, byte[]> henvelope1=new Dictionary<int,byte[]>();
             byte[] henvelope0,henvelope2,henvelope3;
-            henvelope=null;
-            henvelope3=null;
-            henvelope2=null;
-            henvelope0=null;
-            henvelope=null;
             henvelope0=new byte[2]{0x80,0x80};
             henvelope1[0]=henvelope0;
             
@@ -212,10 +196,6 @@ namespace MELVOTRO
             Dictionary<int, byte[]> form,shape,henvelope;
             byte[][] pa;
             
-            form=null;
-            henvelope=null;
-            shape=null;
-            pa=null;
             
             form=GetFormA();
             shape=GetShape();
@@ -613,8 +593,7 @@ namespace MELVOTRO
                                 if(henvelope[HSEL[i]].Length<=HEN[i]){HEN[i]=HEN[i]-4;if(HEN[i]<0)HEN[i]=0;}
                             }
                         }
-                        byte[] m=null;
-                        m=form[FRM[i]];
+                        byte[] m=form[FRM[i]];
                         double dd=((double)NPOW[i])*m.Length;
                         int ii=((int)dd)%m.Length;
 
@@ -674,8 +653,6 @@ namespace MELVOTRO
             byte[][] pa;
             Dictionary<int, byte[]> form, shape, henvelope;
 
-            form = null; shape = null; henvelope = null;table=null;
-            
             bmindex=0;
             byte plen   =bm[bmindex];bmindex++;
             pa=new byte[plen][];
