@@ -967,27 +967,27 @@ namespace MELVOTRO {
         /// </summary>
         protected static uint V8_MSXtoARGB8888(byte clr) {
             ushort sclr_0, sclr_1;
-            byte ter_r, ter_g, ter_b, ter_a;
+            byte r, g, b, a;
             sclr_1 = V8_sMSXColor[clr & 15];
             sclr_0 = V8_sMSXColor[clr >> 4];
-            ter_r = (byte)(((sclr_1 >> 12) + (sclr_0 >> 12)) * 255 / 30);
-            ter_g = (byte)((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) * 255 / 30);
-            ter_b = (byte)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) * 255 / 30);
-            ter_a = (byte)(((sclr_1 & 15) + (sclr_0 & 15)) * 255 / 30);
-            return ((uint)ter_a << 24) + ((uint)ter_r << 16) + ((uint)ter_g << 8) + (uint)ter_b;
+            r = (byte)(((sclr_1 >> 12) + (sclr_0 >> 12)) * 255 / 30);
+            g = (byte)((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) * 255 / 30);
+            b = (byte)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) * 255 / 30);
+            a = (byte)(((sclr_1 & 15) + (sclr_0 & 15)) * 255 / 30);
+            return ((uint)a << 24) + ((uint)r << 16) + ((uint)g << 8) + (uint)b;
         }
         protected void V8_addClr(byte clr, int length) {
             ushort sclr_0, sclr_1;
-            float ter_r, ter_g, ter_b, ter_a;
+            float r, g, b, a;
             sclr_1 = V8_sMSXColor[clr & 15];
             sclr_0 = V8_sMSXColor[clr >> 4];
             // Divides by 31 rather than 30 as V8_MSXtoARGB8888 does, so full white comes out as
             // about 0.97, not 1.0.
-            ter_r = (float)((((sclr_1 >> 12) + (sclr_0 >> 12)) / 31.0));
-            ter_g = (float)(((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) / 31.0));
-            ter_b = (float)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) / 31.0);
-            ter_a = (float)(((sclr_1 & 15) + (sclr_0 & 15)) / 31.0);
-            V8_addClrRGBA(ter_r, ter_g, ter_b, ter_a, length);
+            r = (float)((((sclr_1 >> 12) + (sclr_0 >> 12)) / 31.0));
+            g = (float)(((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) / 31.0));
+            b = (float)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) / 31.0);
+            a = (float)(((sclr_1 & 15) + (sclr_0 & 15)) / 31.0);
+            V8_addClrRGBA(r, g, b, a, length);
         }
         protected void V8_addClrRGBA(float r, float g, float b, float a, int length) {
             while (length-- != 0) {
