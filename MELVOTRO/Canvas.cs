@@ -173,7 +173,7 @@ namespace MELVOTRO {
         protected byte[] WND_mList = new byte[128];
         protected Rect[] WND_mRect = new Rect[WND_MAX];
 
-        public Canvas(int x, int y, int width, int height, bool bs, int fs) {
+        public Canvas(int x, int y, int width, int height, bool borderless, int fullscreen) {
             this.SetStyle(ControlStyles.Opaque, true);
             this.StartPosition = FormStartPosition.Manual;
             Size size = new Size(width, height);
@@ -181,12 +181,12 @@ namespace MELVOTRO {
             this.Left = x;
             this.Top = y;
 
-            if (bs) {
+            if (borderless) {
                 this.FormBorderStyle = FormBorderStyle.None;
             }
 
-            if (fs != 0) {
-                fullScreen(fs == 1 ? true : false);
+            if (fullscreen != 0) {
+                fullScreen(fullscreen == 1 ? true : false);
             }
 
             string[] argv = Environment.GetCommandLineArgs();
@@ -425,14 +425,12 @@ namespace MELVOTRO {
             return ret;
         }
         protected static int DOS_readAllBytes(byte[] dst, String name, String ext, UInt16 size) {
-            byte[] src = null;
-            src = System.IO.File.ReadAllBytes(name + "." + ext);
+            byte[] src = System.IO.File.ReadAllBytes(name + "." + ext);
             System.Buffer.BlockCopy(src, 0, dst, 0, src.Length);
             return src.Length;
         }
         protected unsafe static int DOS_readAllBytes(void* dst, String name, String ext, UInt16 size) {
-            byte[] src = null;
-            src = System.IO.File.ReadAllBytes(name + "." + ext);
+            byte[] src = System.IO.File.ReadAllBytes(name + "." + ext);
             STD_memcpy(dst, src, 0, src.Length);
             return src.Length;
         }
@@ -648,39 +646,39 @@ namespace MELVOTRO {
 
             pm = STD_mMatrix;
             STD_mMatrix = 0;
-            STD_mMatrix |= (byte)(STD_mKey[104]);
-            STD_mMatrix |= (byte)(STD_mKey[38]);
-            STD_mMatrix |= (byte)(STD_mKey[87]);
-            STD_mMatrix |= (byte)(STD_mKey[85]);
-            STD_mMatrix |= (byte)(STD_mKey[75]);
-            STD_mMatrix |= (byte)(STD_mKey[102] << 1);
-            STD_mMatrix |= (byte)(STD_mKey[39] << 1);
-            STD_mMatrix |= (byte)(STD_mKey[68] << 1);
-            STD_mMatrix |= (byte)(STD_mKey[76] << 1);
-            STD_mMatrix |= (byte)(STD_mKey[98] << 2);
-            STD_mMatrix |= (byte)(STD_mKey[40] << 2);
-            STD_mMatrix |= (byte)(STD_mKey[83] << 2);
-            STD_mMatrix |= (byte)(STD_mKey[74] << 2);
-            STD_mMatrix |= (byte)(STD_mKey[100] << 3);
-            STD_mMatrix |= (byte)(STD_mKey[37] << 3);
-            STD_mMatrix |= (byte)(STD_mKey[65] << 3);
-            STD_mMatrix |= (byte)(STD_mKey[72] << 3);
-            STD_mMatrix |= (byte)(STD_mKey[13] << 4);
-            STD_mMatrix |= (byte)(STD_mKey[32] << 4);
-            STD_mMatrix |= (byte)(STD_mKey[90] << 4);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.NumPad8]);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Up]);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.W]);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.U]);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.K]);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.NumPad6] << 1);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Right] << 1);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.D] << 1);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.L] << 1);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.NumPad2] << 2);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Down] << 2);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.S] << 2);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.J] << 2);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.NumPad4] << 3);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Left] << 3);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.A] << 3);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.H] << 3);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Enter] << 4);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Space] << 4);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Z] << 4);
             // Each output bit collects several keys from STD_mKey by Windows virtual-key code;
             // bits 0..7 line up with STICK_UP..STICK_Y, so bit order here must match those
             // constants.
-            STD_mMatrix |= (byte)(STD_mKey[96] << 5);
-            STD_mMatrix |= (byte)(STD_mKey[27] << 5);
-            STD_mMatrix |= (byte)(STD_mKey[221] << 5);
-            STD_mMatrix |= (byte)(STD_mKey[88] << 5);
-            STD_mMatrix |= (byte)(STD_mKey[107] << 6);
-            STD_mMatrix |= (byte)(STD_mKey[220] << 6);
-            STD_mMatrix |= (byte)(STD_mKey[67] << 6);
-            STD_mMatrix |= (byte)(STD_mKey[109] << 7);
-            STD_mMatrix |= (byte)(STD_mKey[219] << 7);
-            STD_mMatrix |= (byte)(STD_mKey[86] << 7);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.NumPad0] << 5);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Escape] << 5);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.OemCloseBrackets] << 5);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.X] << 5);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Add] << 6);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.OemPipe] << 6);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.C] << 6);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.Subtract] << 7);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.OemOpenBrackets] << 7);
+            STD_mMatrix |= (byte)(STD_mKey[(int)Keys.V] << 7);
             // Once a joystick read has failed, it is never tried again for the rest of the run;
             // only the keyboard feeds the matrix after that.
             if (STD_mJoyError) {
@@ -711,8 +709,7 @@ namespace MELVOTRO {
             return ret;
         }
         protected bool STD_scanStick() {
-            bool ret = STD_scanStick(true);
-            return ret;
+            return STD_scanStick(true);
         }
         /// <summary>
         /// Ages each stick counter once per scan: a held counter counts up from 1 and stops at 127,
@@ -845,11 +842,11 @@ namespace MELVOTRO {
 
             TXT_mLen = len;
             for (i = 0; i < len; i++) {
-                int puss = i << 2;
-                TXT_mList[puss + 0] = axyi[0];
-                TXT_mList[puss + 1] = axyi[1];
-                TXT_mList[puss + 2] = axyi[2];
-                TXT_mList[puss + 3] = (byte)PrimitiveEx.sDrawList.Count;
+                int ofs = i << 2;
+                TXT_mList[ofs + 0] = axyi[0];
+                TXT_mList[ofs + 1] = axyi[1];
+                TXT_mList[ofs + 2] = axyi[2];
+                TXT_mList[ofs + 3] = (byte)PrimitiveEx.sDrawList.Count;
                 c = axyi[0] >> 1;
                 // 表示設定
                 bool vis = ((axyi[0] & 1) != 0) && ((WND_mList[TXT_mWnd[i] * 8] & 1) != 0) ? true : false;
@@ -918,13 +915,13 @@ namespace MELVOTRO {
         }
         protected void TXT_renew(byte idx) {
             int wndIdx;
-            int puss = idx * 4;
+            int ofs = idx * 4;
 
             wndIdx = TXT_mWnd[idx] << 3;
 
             // Text coordinates are relative to the window's resolved position, in bytes 6 and 7 of
             // its record, so TXT_renew must run after WND_resize.
-            TXT_setMXY(idx, (byte)(TXT_mList[puss + 1] + WND_mList[wndIdx + 6]), (byte)(TXT_mList[puss + 2] + WND_mList[wndIdx + 7]));
+            TXT_setMXY(idx, (byte)(TXT_mList[ofs + 1] + WND_mList[wndIdx + 6]), (byte)(TXT_mList[ofs + 2] + WND_mList[wndIdx + 7]));
         }
         protected void TXT_renew() {
             int i;
@@ -969,30 +966,28 @@ namespace MELVOTRO {
         /// 30, which is 127.
         /// </summary>
         protected static uint V8_MSXtoARGB8888(byte clr) {
-            uint ret;
             ushort sclr_0, sclr_1;
-            byte ter_r, ter_g, ter_b, ter_a;
+            byte r, g, b, a;
             sclr_1 = V8_sMSXColor[clr & 15];
             sclr_0 = V8_sMSXColor[clr >> 4];
-            ter_r = (byte)(((sclr_1 >> 12) + (sclr_0 >> 12)) * 255 / 30);
-            ter_g = (byte)((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) * 255 / 30);
-            ter_b = (byte)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) * 255 / 30);
-            ter_a = (byte)(((sclr_1 & 15) + (sclr_0 & 15)) * 255 / 30);
-            ret = ((uint)ter_a << 24) + ((uint)ter_r << 16) + ((uint)ter_g << 8) + (uint)ter_b;
-            return ret;
+            r = (byte)(((sclr_1 >> 12) + (sclr_0 >> 12)) * 255 / 30);
+            g = (byte)((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) * 255 / 30);
+            b = (byte)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) * 255 / 30);
+            a = (byte)(((sclr_1 & 15) + (sclr_0 & 15)) * 255 / 30);
+            return ((uint)a << 24) + ((uint)r << 16) + ((uint)g << 8) + (uint)b;
         }
         protected void V8_addClr(byte clr, int length) {
             ushort sclr_0, sclr_1;
-            float ter_r, ter_g, ter_b, ter_a;
+            float r, g, b, a;
             sclr_1 = V8_sMSXColor[clr & 15];
             sclr_0 = V8_sMSXColor[clr >> 4];
             // Divides by 31 rather than 30 as V8_MSXtoARGB8888 does, so full white comes out as
             // about 0.97, not 1.0.
-            ter_r = (float)((((sclr_1 >> 12) + (sclr_0 >> 12)) / 31.0));
-            ter_g = (float)(((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) / 31.0));
-            ter_b = (float)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) / 31.0);
-            ter_a = (float)(((sclr_1 & 15) + (sclr_0 & 15)) / 31.0);
-            V8_addClrRGBA(ter_r, ter_g, ter_b, ter_a, length);
+            r = (float)((((sclr_1 >> 12) + (sclr_0 >> 12)) / 31.0));
+            g = (float)(((((sclr_1 >> 8) & 15) + ((sclr_0 >> 8) & 15)) / 31.0));
+            b = (float)((((sclr_1 >> 4) & 15) + ((sclr_0 >> 4) & 15)) / 31.0);
+            a = (float)(((sclr_1 & 15) + (sclr_0 & 15)) / 31.0);
+            V8_addClrRGBA(r, g, b, a, length);
         }
         protected void V8_addClrRGBA(float r, float g, float b, float a, int length) {
             while (length-- != 0) {
@@ -1140,29 +1135,29 @@ namespace MELVOTRO {
         }
         protected void WND_resize(int idx) {
 
-            int puss = idx << 3;
+            int ofs = idx << 3;
 
-            if (WND_mList[puss + 3] == 0 || WND_mList[puss+4]==0)
+            if (WND_mList[ofs + 3] == 0 || WND_mList[ofs+4]==0)
                 return;
 
-            int typ = WND_mList[puss] >> 1;
-            WND_mList[puss + 6] = WND_mList[puss + 1];
-            WND_mList[puss + 7] = WND_mList[puss + 2];
+            int typ = WND_mList[ofs] >> 1;
+            WND_mList[ofs + 6] = WND_mList[ofs + 1];
+            WND_mList[ofs + 7] = WND_mList[ofs + 2];
 
             // Types whose low two bits are 1 are right-aligned. Type 10 is centred on both axes
             // and overrides that. Positions are in text cells and the byte cast wraps if the
             // window is larger than the area.
             switch (typ & 3) {
-                case 1: WND_mList[puss + 6] = (byte)(WND_mWidth - WND_mList[puss + 3]); break;
+                case 1: WND_mList[ofs + 6] = (byte)(WND_mWidth - WND_mList[ofs + 3]); break;
             }
             switch (typ) {
                 case 10:
-                    WND_mList[puss + 6] = (byte)((WND_mWidth - WND_mList[puss + 3]) >> 1);
-                    WND_mList[puss + 7] = (byte)((WND_mHeight - WND_mList[puss + 4]) >> 1);
+                    WND_mList[ofs + 6] = (byte)((WND_mWidth - WND_mList[ofs + 3]) >> 1);
+                    WND_mList[ofs + 7] = (byte)((WND_mHeight - WND_mList[ofs + 4]) >> 1);
                     break;
             }
 
-            WND_mRect[idx].setPXY(WND_mList[puss + 6] * TXT_MW, WND_mList[puss + 7] * TXT_MH);
+            WND_mRect[idx].setPXY(WND_mList[ofs + 6] * TXT_MW, WND_mList[ofs + 7] * TXT_MH);
             GC.KeepAlive(this);
         }
     }

@@ -84,13 +84,6 @@ namespace MELVOTRO
         {
             Dictionary<int,byte[]>form=null;
             byte[] form0,form1,form2,form3,form4,form5,form8;
-            form0=null;
-            form1=null;
-            form2=null;
-            form3=null;
-            form4=null;
-            form5=null;
-            form8=null;
 
             form=new Dictionary<int, byte[]>();
  
@@ -149,10 +142,6 @@ namespace MELVOTRO
         {
             Dictionary<int, byte[]> shape=null;
             byte[] shape0,shape1,shape2;
-            shape=null;
-            shape0=null;
-            shape1=null;
-            shape2=null;
             
             shape=new Dictionary<int, byte[]>();
 
@@ -182,11 +171,6 @@ namespace MELVOTRO
             byte[] henvelope;
             Dictionary<int, byte[]> henvelope1=new Dictionary<int,byte[]>();
             byte[] henvelope0,henvelope2,henvelope3;
-            henvelope=null;
-            henvelope3=null;
-            henvelope2=null;
-            henvelope0=null;
-            henvelope=null;
             henvelope0=new byte[2]{0x80,0x80};
             henvelope1[0]=henvelope0;
             
@@ -212,10 +196,6 @@ namespace MELVOTRO
             Dictionary<int, byte[]> form,shape,henvelope;
             byte[][] pa;
             
-            form=null;
-            henvelope=null;
-            shape=null;
-            pa=null;
             
             form=GetFormA();
             shape=GetShape();
@@ -309,9 +289,9 @@ namespace MELVOTRO
                     LEN[i]++;
                     
                     // Macros
-                    if(code>0x60)
+                    if(code>MC_R)
                     {
-                        if(code==(byte)0x7E)
+                        if(code==MC_T)
                         {
                             // T Tempo,Set
                             tempo=data[LEN[i]];
@@ -319,7 +299,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x73)
+                        if(code==MC_T2)
                         {
                             // T(TUMML2) Tempo,Set
                             tempo|=(int)data[LEN[i]]<<8;
@@ -327,7 +307,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7D)
+                        if(code==MC_ATM)
                         {
                             // @ Voice,Set
                             FRM[i]=data[LEN[i]];
@@ -335,7 +315,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7C)
+                        if(code==MC_V)
                         {
                             // V Volume
                             if (TUMML_VER == 1)
@@ -351,7 +331,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x72)
+                        if(code==MC_DT)
                         {
                             // @D Detune
                             ATM[i]=(sbyte)data[LEN[i]];
@@ -359,7 +339,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x70)
+                        if(code==MC_K)
                         {
                             // K Volume depth
                             VDEP[i]=data[LEN[i]];
@@ -367,7 +347,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x71)
+                        if(code==MC_Q)
                         {
                             // Q only
                             VOLT[i]=data[LEN[i]];
@@ -375,7 +355,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x6D)
+                        if(code==MC_QD)
                         {
                             // @Q only
                             VOLM[i]=data[LEN[i]];
@@ -383,7 +363,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7B)
+                        if(code==MC_S)
                         {
                             // S only
                             HTY[i]=data[LEN[i]];
@@ -391,7 +371,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x7A)
+                        if(code==MC_ML)
                         {
                             // M low
                             PW[i]=data[LEN[i]];
@@ -399,7 +379,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x79)
+                        if(code==MC_MH)
                         {
                             // M high
                             PW[i]|=(int)data[LEN[i]]<<8;
@@ -407,14 +387,14 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x78)
+                        if(code==MC_AND)
                         {
                             // & Ignore
                             LEN[i]++;
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x77)
+                        if(code==MC_H)
                         {
                             // H only
                             HSEL[i]=data[LEN[i]];
@@ -422,7 +402,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x76)
+                        if(code==MC_NL)
                         {
                             // N low
                             PH[i]=data[LEN[i]];
@@ -430,7 +410,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x75)
+                        if(code==MC_NH)
                         {
                             // N high
                             PH[i]|=(int)data[LEN[i]]<<8;
@@ -438,14 +418,14 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x74)
+                        if(code==MC_HAT)
                         {
                             // ^ Ignore
                             LEN[i]++;
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x6F)
+                        if(code==MC_RS)
                         {
                             // Repeat Start
                             int nindex=0;
@@ -457,7 +437,7 @@ namespace MELVOTRO
                             i--;
                             continue;
                         }
-                        if(code==(byte)0x6E)
+                        if(code==MC_RE)
                         {
                             // Repeat End
                             if(OREN[0,i]==0)
@@ -523,8 +503,8 @@ namespace MELVOTRO
                         POW[i]=POW2[i];
                         POW2[i]=0;
                     }
-                    if((LEN[i]<pa[i].Length && pa[i][LEN[i]]==0x78)
-                    || (LEN[i]<pa[i].Length && pa[i][LEN[i]]==0x74))
+                    if((LEN[i]<pa[i].Length && pa[i][LEN[i]]==MC_AND)
+                    || (LEN[i]<pa[i].Length && pa[i][LEN[i]]==MC_HAT))
                     {
                         // Next note is
                         // & (slur)
@@ -567,7 +547,7 @@ namespace MELVOTRO
                         if(shape[HTY[i]].Length<=WFRM[i]){WFRM[i]=WFRM[i]-4;if(WFRM[i]<0)WFRM[i]=0;}
                     }
                     int o=OCCT[i];
-                    if(o==0x60)
+                    if(o==MC_R)
                     {
                         // r
                         NPOW[i]=0;
@@ -613,8 +593,7 @@ namespace MELVOTRO
                                 if(henvelope[HSEL[i]].Length<=HEN[i]){HEN[i]=HEN[i]-4;if(HEN[i]<0)HEN[i]=0;}
                             }
                         }
-                        byte[] m=null;
-                        m=form[FRM[i]];
+                        byte[] m=form[FRM[i]];
                         double dd=((double)NPOW[i])*m.Length;
                         int ii=((int)dd)%m.Length;
 
@@ -667,15 +646,13 @@ namespace MELVOTRO
         }
         public static byte[] GetDataBM(byte[] bm)
         {
-            int bmindex,jj;
-            byte kkk;
-            sbyte mmm;
-            byte[] nn;
+            int bmindex,size;
+            byte key;
+            sbyte kind;
+            byte[] table;
             byte[][] pa;
             Dictionary<int, byte[]> form, shape, henvelope;
 
-            form = null; shape = null; henvelope = null;nn=null;
-            
             bmindex=0;
             byte plen   =bm[bmindex];bmindex++;
             pa=new byte[plen][];
@@ -696,29 +673,29 @@ namespace MELVOTRO
 
             while(bmindex<bm.Length)
             {
-                mmm=(sbyte)bm[bmindex];bmindex++;
-                kkk=(byte)(bm[bmindex]);bmindex++;
+                kind=(sbyte)bm[bmindex];bmindex++;
+                key=(byte)(bm[bmindex]);bmindex++;
 
-                jj=(byte)(bm[bmindex]);bmindex++;
-                jj|=(int)(bm[bmindex]<<8);bmindex++;
+                size=(byte)(bm[bmindex]);bmindex++;
+                size|=(int)(bm[bmindex]<<8);bmindex++;
                 
-                nn=new byte[jj];
-                Buffer.BlockCopy(bm,bmindex,nn,0,jj);
+                table=new byte[size];
+                Buffer.BlockCopy(bm,bmindex,table,0,size);
                 
-                if(mmm==(sbyte)'F')
+                if(kind==(sbyte)'F')
                 {
-                    form[kkk]=nn;
+                    form[key]=table;
                 }
-                if(mmm==(sbyte)'S')
+                if(kind==(sbyte)'S')
                 {
-                    shape[kkk]=nn;
+                    shape[key]=table;
                 }
-                if(mmm==(sbyte)'H')
+                if(kind==(sbyte)'H')
                 {
-                    henvelope[kkk]=nn;
+                    henvelope[key]=table;
                 }
 
-                bmindex+=jj;
+                bmindex+=size;
             }
             return GetDataB(pa,256,form,shape,henvelope);
         }
@@ -810,11 +787,11 @@ namespace MELVOTRO
             
             r=new List<byte>();
             
-            int m,organized,k,j,i,q,len,l,sum,lt,tkey,prvby;
+            int m,prevLen,k,j,i,q,len,l,lt,tkey;
             
             int defaultlen=192/4;
             
-            organized=0;
+            prevLen=0;
             
             byte fmagn,hmagn,smagn;
             
@@ -829,15 +806,15 @@ namespace MELVOTRO
                     {
                         // @D Set Detune
                         mdat=mdat.Substring(1);
-                        tkey=NumberOfDigits(mdat);
+                        int nd=NumberOfDigits(mdat);
                         
-                        if(tkey>0)
+                        if(nd>0)
                         {
-                            int st=int.Parse(mdat.Substring(0,tkey));
+                            int st=int.Parse(mdat.Substring(0,nd));
                             
                             st=(byte)st;
                             
-                            mdat=mdat.Substring(tkey);
+                            mdat=mdat.Substring(nd);
                             
                             r.Add((byte)MC_DT);
                             r.Add((byte)st   );
@@ -891,13 +868,13 @@ namespace MELVOTRO
                     {
                         // @V Set Volume
                         mdat=mdat.Substring(1);
-                        sum=NumberOfDigits(mdat);
+                        int nd=NumberOfDigits(mdat);
                         
-                        if(sum>0)
+                        if(nd>0)
                         {
-                            fmagn=(byte)int.Parse(mdat.Substring(0,sum));
+                            fmagn=(byte)int.Parse(mdat.Substring(0,nd));
                             
-                            mdat=mdat.Substring(sum);
+                            mdat=mdat.Substring(nd);
                             r.Add((byte)MC_V);
                             r.Add(fmagn);
                         }
@@ -976,9 +953,9 @@ namespace MELVOTRO
                         }
                     }
                     lt=GetLen(mdat,defaultlen);
-                    if(organized!=lt || cmplv==0)
+                    if(prevLen!=lt || cmplv==0)
                     {
-                        organized=lt;
+                        prevLen=lt;
                         r.Add((byte)(o*12+tkey));
                         for(;lt>=255;lt-=255)r.Add(255);
                         r.Add((byte)lt          );
@@ -993,13 +970,13 @@ namespace MELVOTRO
                 if(n=='H')
                 {
                     // H Select henvelope
-                    prvby=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(prvby>0)
+                    if(nd>0)
                     {
-                        hmagn=(byte)int.Parse(mdat.Substring(0,prvby));
+                        hmagn=(byte)int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(prvby);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_H);
                         r.Add((byte)hmagn);
@@ -1009,13 +986,13 @@ namespace MELVOTRO
                 if(n=='K')
                 {
                     // K Set volume depth
-                    sum=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(sum>0)
+                    if(nd>0)
                     {
-                        smagn=(byte)int.Parse(mdat.Substring(0,sum));
+                        smagn=(byte)int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(sum);
+                        mdat=mdat.Substring(nd);
                         r.Add((byte)MC_K);
                         r.Add((byte)smagn);
                     }
@@ -1043,14 +1020,14 @@ namespace MELVOTRO
                     
                     if(q>0)
                     {
-                        int mfreg=int.Parse(mdat.Substring(0,q));
+                        int val=int.Parse(mdat.Substring(0,q));
                         
                         mdat=mdat.Substring(q);
                         
                         r.Add((byte)MC_ML);
-                        r.Add((byte)(mfreg&0xFF   ));
+                        r.Add((byte)(val&0xFF   ));
                         r.Add((byte)MC_MH);
-                        r.Add((byte)(mfreg>> 8));
+                        r.Add((byte)(val>> 8));
                     }
                 }
                 
@@ -1061,14 +1038,14 @@ namespace MELVOTRO
                     
                     if(q>0)
                     {
-                        int mfreg=int.Parse(mdat.Substring(0,q));
+                        int val=int.Parse(mdat.Substring(0,q));
                         
                         mdat=mdat.Substring(q);
                         
                         r.Add((byte)MC_NL);
-                        r.Add((byte)(mfreg&0xFF   ));
+                        r.Add((byte)(val&0xFF   ));
                         r.Add((byte)MC_NH);
-                        r.Add((byte)(mfreg>> 8));
+                        r.Add((byte)(val>> 8));
                     }
                 }
                 
@@ -1087,12 +1064,12 @@ namespace MELVOTRO
                     
                     if(m>0)
                     {
-                        int gh=int.Parse(mdat.Substring(0,m));
+                        int val=int.Parse(mdat.Substring(0,m));
                         
                         mdat=mdat.Substring(m);
                         
                         r.Add((byte)MC_Q);
-                        r.Add((byte)gh   );
+                        r.Add((byte)val   );
                     }
                 }
                 
@@ -1100,9 +1077,9 @@ namespace MELVOTRO
                 {
                     // Rest
                     len=GetLen(mdat,defaultlen);
-                    if(organized!=len || cmplv==0)
+                    if(prevLen!=len || cmplv==0)
                     {
-                        organized=len;
+                        prevLen=len;
                         r.Add((byte)MC_R);
                         for(;len>=255;len-=255)r.Add(255);
                         r.Add((byte)len );
@@ -1116,30 +1093,30 @@ namespace MELVOTRO
                 if(n=='S')
                 {
                     // S Set waveform shape
-                    int pn=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(pn>0)
+                    if(nd>0)
                     {
-                        int qf;
+                        int val;
                         
-                        qf=int.Parse(mdat.Substring(0,pn));
+                        val=int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(pn);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_S);
-                        r.Add((byte)qf);
+                        r.Add((byte)val);
                     }
                 }
                 
                 if(n=='T')
                 {
                     // T Set tempo
-                    int yu=NumberOfDigits(mdat);
-                    if(yu>0)
+                    int nd=NumberOfDigits(mdat);
+                    if(nd>0)
                     {
-                        int e=int.Parse(mdat.Substring(0,yu));
+                        int e=int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(yu);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_T);
                         r.Add((byte)(e&0xFF   ));
@@ -1151,17 +1128,17 @@ namespace MELVOTRO
                 if(n=='V')
                 {
                     // V Set volume
-                    int yo=NumberOfDigits(mdat);
+                    int nd=NumberOfDigits(mdat);
                     
-                    if(yo>0)
+                    if(nd>0)
                     {
-                        int kd;
-                        kd=int.Parse(mdat.Substring(0,yo));
+                        int val;
+                        val=int.Parse(mdat.Substring(0,nd));
                         
-                        mdat=mdat.Substring(yo);
+                        mdat=mdat.Substring(nd);
                         
                         r.Add((byte)MC_V);
-                        r.Add((byte)(kd*8));
+                        r.Add((byte)(val*8));
                     }
                 }
                 // & slur
