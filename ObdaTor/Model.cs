@@ -118,8 +118,8 @@ namespace ObdaTor {
 		/// used.
 		/// </summary>
 		public void createFromBin(byte[] bin,int idx,String filename,TexAtlas atl){
-			List<float> cr;
-			List<int> cg;
+			List<float> positions;
+			List<int> posCounts;
 			mPrim = new PrimitiveEx();
 			float[] roi = null;
 			// With an atlas, the bitmap is added to the shared atlas and its returned offset is
@@ -131,124 +131,124 @@ namespace ObdaTor {
 				roi = atl.add(UT.ReadBitmap(filename));
 			}
 			//'[scale][num_0][?][29]'
-			float cs = (float)Math.Pow(2.0,(sbyte)bin[idx++]);
+			float scale = (float)Math.Pow(2.0,(sbyte)bin[idx++]);
 			// The part count is stored little-endian in two bytes, so a model has at most 65535
 			// parts.
 			int num_0 = bin[idx++];
 			num_0 |= bin[idx++] << 8;
 			//'[?][29][0p][data...][1][x]...'
-			cr = new List<float>();
-			cg = new List<int>();
-			byte cw = bin[idx++];
-			byte cx = bin[idx++];
+			positions = new List<float>();
+			posCounts = new List<int>();
+			byte posLead = bin[idx++];
+			byte posType = bin[idx++];
 			for( int i=0; i<num_0; i++ ){
 				// Each part stores its vertex count in one byte; times three floats, then times
 				// four bytes, so 10 vertices take 120 bytes.
 				int num_1 = bin[idx++];
 				num_1 *= 3;//x,y,z
-				cg.Add(num_1);
-				float[] cd = new float[num_1];
+				posCounts.Add(num_1);
+				float[] partPos = new float[num_1];
 				num_1 <<= 2;//4byte
 				Buffer.BlockCopy(
 					bin,idx,
-					cd,0,
+					partPos,0,
 					num_1
 				);
-				for( int j=0;j<cd.Length;j++ ){
-					cd[j] = (float)((double)cd[j] * (double)cs);
+				for( int j=0;j<partPos.Length;j++ ){
+					partPos[j] = (float)((double)partPos[j] * (double)scale);
 				}
-				cr.AddRange(
-					cd
+				positions.AddRange(
+					partPos
 				);
 				idx += num_1;
 			}
-			mPrim.setPosition(cr.ToArray());
+			mPrim.setPosition(positions.ToArray());
 			//'[p]'
-			List<byte> pc = new List<byte>();
-			byte cy = bin[idx++];
-			byte cz = bin[idx++];
-			// Two bytes per part: a count byte that is skipped and the flag byte kept in pc.
+			List<byte> normalFlags = new List<byte>();
+			byte norLead = bin[idx++];
+			byte norType = bin[idx++];
+			// Two bytes per part: a count byte that is skipped and the flag byte kept in normalFlags.
 			for( int i=0; i<num_0; i++ ){
-				int da = bin[idx++];
-				byte db = bin[idx];
-				pc.Add(db);
+				int flagCount = bin[idx++];
+				byte flag = bin[idx];
+				normalFlags.Add(flag);
 				++idx;
 			}
 			//'[2][5]...'
-			List<uint> co = new List<uint>();
-			byte cu = bin[idx++];
-			byte ct2 = bin[idx++];
+			List<uint> colors = new List<uint>();
+			byte colLead = bin[idx++];
+			byte colType = bin[idx++];
 			for( int i=0; i<num_0; i++ ){
 				// The color count per part is in uints, so the byte length is four times that.
 				int num_2 = bin[idx++];
-				uint[] cp = new uint[num_2];
+				uint[] partColors = new uint[num_2];
 				num_2 <<= 2;//4byte
 				Buffer.BlockCopy(
 					bin,idx,
-					cp,0,
+					partColors,0,
 					num_2
 				);
-				co.AddRange(
-					cp
+				colors.AddRange(
+					partColors
 				);
 				idx += num_2;
 			}
 			mPrim.createColor();
-			mPrim.setColor(co.ToArray());
+			mPrim.setColor(colors.ToArray());
 			//'[3][29]...'
-			List<float> cq = new List<float>();
-			byte cv = bin[idx++];
-			byte dc = bin[idx++];
+			List<float> texcoords = new List<float>();
+			byte texLead = bin[idx++];
+			byte texType = bin[idx++];
 			for( int i=0; i<num_0; i++ ){
 				// Texture coordinates are stored in pixels and turned into 0 to 1 by the texture
 				// size, so 64 over a 256 wide texture gives 0.25. With an atlas this is the atlas
 				// size.
 				int num_3 = bin[idx++];
-				float[] ce = new float[num_3];
+				float[] partTex = new float[num_3];
 				num_3 <<= 2;//4byte
 				Buffer.BlockCopy(
 					bin,idx,
-					ce,0,
+					partTex,0,
 					num_3
 				);
-				for( int j=0; j<ce.Length; j+=2 ){
-					ce[j] /= (float)mTex.mWidth;
-					ce[j+1] /= (float)mTex.mHeight;
+				for( int j=0; j<partTex.Length; j+=2 ){
+					partTex[j] /= (float)mTex.mWidth;
+					partTex[j+1] /= (float)mTex.mHeight;
 				}
 				if( roi != null ){
-					for( int j=0; j<ce.Length; j+=2 ){
-						ce[j] += roi[0];
-						ce[j+1] += roi[1];
+					for( int j=0; j<partTex.Length; j+=2 ){
+						partTex[j] += roi[0];
+						partTex[j+1] += roi[1];
 					}
 				}
-				cq.AddRange(
-					ce
+				texcoords.AddRange(
+					partTex
 				);
 				idx += num_3;
 			}
 			mPrim.createTexCoord();
-			mPrim.setTexCoord(cq.ToArray());
+			mPrim.setTexCoord(texcoords.ToArray());
 			//'[4][num_4][num_3]...'
-			byte df = bin[idx++];
-			byte dd = bin[idx++];
+			byte indLead = bin[idx++];
+			byte indType = bin[idx++];
 			// The index count is a little-endian ushort and each index takes two bytes.
 			ushort num_4 = bin[idx++];
 			num_4 |= (ushort)(bin[idx++] << 8);
-			ushort[] ch = new ushort[num_4];
+			ushort[] indices = new ushort[num_4];
 			Buffer.BlockCopy(
 				bin,idx,
-				ch,0,
+				indices,0,
 				num_4 << 1
 			);
 			idx += num_4 << 1;
-			mPrim.setIndices(ch);
+			mPrim.setIndices(indices);
 			// A part whose flag is 0 gets zero normals, which the lit shaders read as unlit with
 			// full brightness.
 			mPrim.createNormal();
 			int num_4b = 0,offset = 0;
-			for( int i=0; i<pc.Count; i++ ){
-				num_4b = cg[i];
-				if( pc[i] == 0 )
+			for( int i=0; i<normalFlags.Count; i++ ){
+				num_4b = posCounts[i];
+				if( normalFlags[i] == 0 )
 					mPrim.setNormal(new float[num_4b],offset);
 				offset += num_4b;
 			}
