@@ -18,8 +18,8 @@ namespace ObdaTor {
 		public Label(float x, float y, float z, string text){
 			mFont = new Font("MS Gothic", 32.0f, FontStyle.Regular, GraphicsUnit.Pixel);
 			mRenew = true;
-			mFore = (ValueType)(Color.White);
-			mBack = (ValueType)(Color.FromArgb(0, 0, 0, 0));
+			mFore = Color.White;
+			mBack = Color.FromArgb(0, 0, 0, 0);
 			try {
 				mX = x;
 				mY = y;

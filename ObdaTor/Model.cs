@@ -83,7 +83,7 @@ namespace ObdaTor {
 			//'[5]'
 			int idx = 5;
 			byte len_tex = bin[idx++];
-			String str_tex = Encoding.UTF8.GetString(bin,idx,(int)(len_tex));
+			String str_tex = Encoding.UTF8.GetString(bin,idx,len_tex);
 			idx += len_tex;
 			//'[tex_len][TEXTURE_NAME][scale][num_0][0][29]'
 			createFromBin(bin,idx,str_tex,atl);
@@ -107,7 +107,7 @@ namespace ObdaTor {
 			//'[5]'
 			int idx = 5;
 			byte len_tex = bin[idx++];
-			String str_tex = Path.Combine(mDir,Encoding.UTF8.GetString(bin,idx,(int)(len_tex)));
+			String str_tex = Path.Combine(mDir,Encoding.UTF8.GetString(bin,idx,len_tex));
 			idx += len_tex;
 			//'[tex_len][TEXTURE_NAME][scale][num_0][0][29]'
 			createFromBin(bin,idx,str_tex,atl);

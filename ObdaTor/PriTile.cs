@@ -39,6 +39,6 @@ namespace ObdaTor {
 		/// pnct 9 sets bit 1 (texture coordinates) and bit 8.
 		/// </summary>
 		public PriTile(int clm, int row):
-			this(clm, row, (byte) 9) {}
+			this(clm, row, 9) {}
 	}
 }

@@ -17,7 +17,7 @@ namespace ObdaTor {
 		/// <summary>
 		/// One handle per slot, indexed by the slot constants; 0 means no buffer.
 		/// </summary>
-		public uint[] mBuf = new uint[(int)INDICES+1];
+		public uint[] mBuf = new uint[INDICES+1];
 
 		public int mCInd;
 		public uint mMode = GL.TRIANGLES;
@@ -50,10 +50,10 @@ namespace ObdaTor {
 			// Normals are derived from positions and indices before upload. No texture buffer is
 			// created here, so slot TEXCOORD stays 0.
 			float[] nor=TUGL.CreateNormal(pos, ind);
-			pr.mBuf[(int)COLOR]=TUGL.CreateBufferData(GL.ARRAY_BUFFER, clr, GL.STATIC_DRAW);
-			pr.mBuf[(int)NORMAL]=TUGL.CreateBufferData(GL.ARRAY_BUFFER, nor, GL.STATIC_DRAW);
-			pr.mBuf[(int)POSITION]=TUGL.CreateBufferData(GL.ARRAY_BUFFER, pos, GL.STATIC_DRAW);
-			pr.mBuf[(int)INDICES]=TUGL.CreateBufferData(GL.ELEMENT_ARRAY_BUFFER, ind, GL.STATIC_DRAW);
+			pr.mBuf[COLOR]=TUGL.CreateBufferData(GL.ARRAY_BUFFER, clr, GL.STATIC_DRAW);
+			pr.mBuf[NORMAL]=TUGL.CreateBufferData(GL.ARRAY_BUFFER, nor, GL.STATIC_DRAW);
+			pr.mBuf[POSITION]=TUGL.CreateBufferData(GL.ARRAY_BUFFER, pos, GL.STATIC_DRAW);
+			pr.mBuf[INDICES]=TUGL.CreateBufferData(GL.ELEMENT_ARRAY_BUFFER, ind, GL.STATIC_DRAW);
 			pr.mCInd=ind.Length;
 			return pr;
 		}	
@@ -83,7 +83,7 @@ namespace ObdaTor {
 		}
 
 		public void bufferSubColor<T>(ulong offset, T[] data) {
-			bufferSubData((int)COLOR, offset, data);
+			bufferSubData(COLOR, offset, data);
 		}
 
 		public virtual void bufferSubData<T>(int bt, ulong offset, T[] data) {
@@ -92,11 +92,11 @@ namespace ObdaTor {
 		}
 
 		public void bufferSubNormal<T>(ulong offset, T[] data) {
-			bufferSubData((int)NORMAL, offset, data);
+			bufferSubData(NORMAL, offset, data);
 		}
 
 		public void bufferSubPosition<T>(ulong offset, T[] data) {
-			bufferSubData((int)POSITION, offset, data);
+			bufferSubData(POSITION, offset, data);
 		}
 
 		public void bufferSubTexCoord<T>(ulong offset, T[] data) {
@@ -112,7 +112,7 @@ namespace ObdaTor {
 		}
 
 		public void createBufferColor<T>(T[] data, uint usage) {
-			createBufferData((int)COLOR, data, usage);
+			createBufferData(COLOR, data, usage);
 		}
 
 		public void createBufferColor<T>(T[] data) {
@@ -120,7 +120,7 @@ namespace ObdaTor {
 		}
 
 		public void createBufferColor(ulong size, uint usage) {
-			createBuffer((int)COLOR, GL.ARRAY_BUFFER, size, usage);
+			createBuffer(COLOR, GL.ARRAY_BUFFER, size, usage);
 		}
 
 		public void createBufferColor(ulong size) {
@@ -136,7 +136,7 @@ namespace ObdaTor {
 		}
 
 		public void createBufferIndices<T>(T[] data, uint usage) {
-			createBufferData((int)INDICES, data, usage);
+			createBufferData(INDICES, data, usage);
 			mCInd=data.Length;
 		}
 
@@ -145,7 +145,7 @@ namespace ObdaTor {
 		}
 
 		public void createBufferNormal<T>(T[] data, uint usage) {
-			createBufferData((int)NORMAL, data, usage);
+			createBufferData(NORMAL, data, usage);
 		}
 
 		public void createBufferNormal<T>(T[] data) {
@@ -153,7 +153,7 @@ namespace ObdaTor {
 		}
 
 		public void createBufferPosition<T>(T[] data, uint usage) {
-			createBufferData((int)POSITION, data, usage);
+			createBufferData(POSITION, data, usage);
 		}
 
 		public void createBufferPosition<T>(T[] data) {
@@ -180,11 +180,11 @@ namespace ObdaTor {
 			// Bits 0 to 3 of mPNCT match the slots TEXCOORD, COLOR, NORMAL and POSITION, so bit i
 			// selects mBuf[i]. Each selected buffer is bound before atr.enableVertex(i) runs for
 			// it.
-			for(int i=0; i<(int)INDICES; ++i)	if((atr.mPNCT&(1<<i))!=0) {
+			for(int i=0; i<INDICES; ++i)	if((atr.mPNCT&(1<<i))!=0) {
 				GL.BindBuffer(GL.ARRAY_BUFFER, mBuf[i]);
 				atr.enableVertex(i);
 			}
-			GL.BindBuffer(GL.ELEMENT_ARRAY_BUFFER, mBuf[(int)INDICES]);
+			GL.BindBuffer(GL.ELEMENT_ARRAY_BUFFER, mBuf[INDICES]);
 			// Indices are always read as 16-bit values, so index data must be ushort; mCInd counts
 			// indices, not bytes.
 			GL.DrawElements(mMode, mCInd, GL.UNSIGNED_SHORT, 0);

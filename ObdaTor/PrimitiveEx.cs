@@ -101,7 +101,7 @@ namespace ObdaTor {
 			int i, p3 = 0;
 			// The vertex count and the start of the new indices must be read before addData grows
 			// the arrays.
-			if (mData[3] != null) p3 = (int) (mData[3].length / 3);
+			if (mData[3] != null) p3 = mData[3].length / 3;
 			int st = 0;
 			if (mData[4] != null) st = mData[4].length;
 
@@ -306,7 +306,7 @@ namespace ObdaTor {
 
 		public void createRectZ(float x, float y, float z, float width, float height)
 		{
-			this.createRectZ(x, y, z, width, height, (byte) 8);
+			this.createRectZ(x, y, z, width, height, 8);
 		}
 
 		public void createRectangler(float x, float y, float z, float lx, float ly, float lz)
