@@ -308,7 +308,7 @@ namespace ObdaTor {
 			
 			mPrim.draw(atr);
 		}
-		public void @add(Model a){
+		public void add(Model a){
 			mPrim.add(a.mPrim);
 		}
 		/// <summary>

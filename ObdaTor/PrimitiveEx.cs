@@ -155,15 +155,15 @@ namespace ObdaTor {
 			// are marked for creation on the next draw.
 			p.dg[3] = 2;
 			p.dg[4] = 2;
-			if (p.mData[0].@length != 0) {
+			if (p.mData[0].length != 0) {
 				p.dg[0] = 2;
 			}
 
-			if (p.mData[1].@length != 0) {
+			if (p.mData[1].length != 0) {
 				p.dg[1] = 2;
 			}
 
-			if (p.mData[2].@length != 0) {
+			if (p.mData[2].length != 0) {
 				p.dg[2] = 2;
 			}
 
@@ -235,12 +235,12 @@ namespace ObdaTor {
 
 		public void createColor()
 		{
-			this.createBuffer<uint>(1, this.mData[3].@length / 3);
+			this.createBuffer<uint>(1, this.mData[3].length / 3);
 		}
 
 		public void createTexCoord()
 		{
-			this.createBuffer<float>(0, this.mData[3].@length / 3 * 2);
+			this.createBuffer<float>(0, this.mData[3].length / 3 * 2);
 		}
 
 		public void createNormal()
@@ -396,7 +396,7 @@ namespace ObdaTor {
 			int p;
 			uint[] ary = null;
 			// One packed colour per vertex, with vertices taken as positions/3.
-			ary = new uint[this.mData[3].@length / 3];
+			ary = new uint[this.mData[3].length / 3];
 			for (p = 0; p < ary.Length; p = p + 1) {
 				ary[p] = abgr;
 			}
@@ -425,7 +425,7 @@ namespace ObdaTor {
 				this.mData[bt] = new TypedArrayBuffer<T>(data);
 				dg[bt] = 2;
 			}
-			else if (mData[bt].@length < offset + data.Length) {
+			else if (mData[bt].length < offset + data.Length) {
 				this.mData[bt].resize(offset + data.Length);
 				this.mData[bt].set(data, offset);
 				dg[bt] = 2;
