@@ -26,7 +26,7 @@ namespace ObdaTor {
 						add(pri);
 					}
 				}
-				ind = (ushort[])mData[4].ary();
+				ind = (ushort[])mData[INDICES].ary();
 				for(i=0; i < 12 && i < ind.Length; i++) {
 					Console.Write(" "+ind[i]);
 				}

@@ -8,13 +8,13 @@ namespace ObdaTor {
 		/// Slots by index: 0 texture coordinates, 1 colours, 2 normals, 3 positions (x,y,z), 4
 		/// ushort indices.
 		/// </summary>
-		protected ArrayBuffer[] mData = new ArrayBuffer[5];
+		protected ArrayBuffer[] mData = new ArrayBuffer[TYPE_MAX];
 
 		/// <summary>
 		/// Per-slot upload state read by draw: 0 clean, 2 needs a new GPU buffer, 1 needs its
 		/// existing buffer refilled.
 		/// </summary>
-		protected byte[] dg = new byte[5];
+		protected byte[] dg = new byte[TYPE_MAX];
 
 		public static T[] CreateNormal<T>(ArrayBuffer pos, ArrayBuffer ind)
 		{
@@ -101,18 +101,18 @@ namespace ObdaTor {
 			int i, p3 = 0;
 			// The vertex count and the start of the new indices must be read before addData grows
 			// the arrays.
-			if (mData[3] != null) p3 = mData[3].length / 3;
+			if (mData[POSITION] != null) p3 = mData[POSITION].length / 3;
 			int st = 0;
-			if (mData[4] != null) st = mData[4].length;
+			if (mData[INDICES] != null) st = mData[INDICES].length;
 
 			// If this primitive lacks a slot, it takes p's buffer object itself, so the index
 			// shift below would also change p.
-			addData(0, p);
-			addData(1, p);
-			addData(2, p);
-			addData(3, p);
-			addData(4, p);
-			int bt = 4;
+			addData(TEXCOORD, p);
+			addData(COLOR, p);
+			addData(NORMAL, p);
+			addData(POSITION, p);
+			addData(INDICES, p);
+			int bt = INDICES;
 			this.mCInd = mData[bt].length;
 			ushort[] ind = (ushort[]) mData[bt].ary();
 			// Only the appended indices are shifted; the earlier ones already point at this
@@ -145,7 +145,7 @@ namespace ObdaTor {
 			PrimitiveEx p = null;
 			p = new PrimitiveEx();
 			int bt;
-			for (bt = 0; bt < 5; bt++) {
+			for (bt = 0; bt < TYPE_MAX; bt++) {
 				// Every slot must be non-null here, or this call throws.
 				p.mData[bt] = mData[bt].clone();
 			}
@@ -153,18 +153,18 @@ namespace ObdaTor {
 			p.mCInd = mCInd;
 			// The clone has no GPU buffers of its own, so positions, indices and non-empty slots
 			// are marked for creation on the next draw.
-			p.dg[3] = 2;
-			p.dg[4] = 2;
-			if (p.mData[0].length != 0) {
-				p.dg[0] = 2;
+			p.dg[POSITION] = 2;
+			p.dg[INDICES] = 2;
+			if (p.mData[TEXCOORD].length != 0) {
+				p.dg[TEXCOORD] = 2;
 			}
 
-			if (p.mData[1].length != 0) {
-				p.dg[1] = 2;
+			if (p.mData[COLOR].length != 0) {
+				p.dg[COLOR] = 2;
 			}
 
-			if (p.mData[2].length != 0) {
-				p.dg[2] = 2;
+			if (p.mData[NORMAL].length != 0) {
+				p.dg[NORMAL] = 2;
 			}
 
 			return p;
@@ -225,7 +225,7 @@ namespace ObdaTor {
 		public void createBufferColor()
 		{
 			createColor();
-			createBufferColor((ulong) (this.mData[1].byteLength));
+			createBufferColor((ulong) (this.mData[COLOR].byteLength));
 		}
 
 		public void createBuffer<T>(int bt, int len)
@@ -235,24 +235,24 @@ namespace ObdaTor {
 
 		public void createColor()
 		{
-			this.createBuffer<uint>(1, this.mData[3].length / 3);
+			this.createBuffer<uint>(COLOR, this.mData[POSITION].length / 3);
 		}
 
 		public void createTexCoord()
 		{
-			this.createBuffer<float>(0, this.mData[3].length / 3 * 2);
+			this.createBuffer<float>(TEXCOORD, this.mData[POSITION].length / 3 * 2);
 		}
 
 		public void createNormal()
 		{
-			this.setData(2, CreateNormal<float>(this.mData[3], this.mData[4]));
+			this.setData(NORMAL, CreateNormal<float>(this.mData[POSITION], this.mData[INDICES]));
 		}
 
 		public void createBufferTexCoord()
 		{
 			this.createTexCoord();
 			// The byte size is 2 floats of 4 bytes per vertex, i.e. vertices*8.
-			this.createBufferTexCoord((ulong) (this.mData[3].length / 3 * 8));
+			this.createBufferTexCoord((ulong) (this.mData[POSITION].length / 3 * 8));
 		}
 
 		/// <summary>
@@ -278,12 +278,12 @@ namespace ObdaTor {
 					v1 = -1.0f;
 				}
 
-				this.setData(0, PrimitiveEx.Rect2(0.0f, v2, 1.0f, v1));
+				this.setData(TEXCOORD, PrimitiveEx.Rect2(0.0f, v2, 1.0f, v1));
 			}
 
 			if ((pnct & 2) != 0) {
 				cl = new uint[4] {uint.MaxValue, uint.MaxValue, uint.MaxValue, uint.MaxValue};
-				this.setData<uint>(1, cl);
+				this.setData<uint>(COLOR, cl);
 			}
 
 			// Mirroring moves the origin to the top edge and makes height negative, so the corners
@@ -293,9 +293,9 @@ namespace ObdaTor {
 				height = -height;
 			}
 
-			this.setData(3, PrimitiveEx.RectZ(x, y, z, width, height));
+			this.setData(POSITION, PrimitiveEx.RectZ(x, y, z, width, height));
 			ind = new ushort[] {0, 1, 2, 2, 1, 3};
-			this.setData(4, ind);
+			this.setData(INDICES, ind);
 			this.mCInd = ind.Length;
 		}
 
@@ -313,7 +313,7 @@ namespace ObdaTor {
 		{
 			int i;
 			ushort[] ind = null;
-			this.setData(3, PrimitiveEx.Rectangler(x, y, z, lx, ly, lz));
+			this.setData(POSITION, PrimitiveEx.Rectangler(x, y, z, lx, ly, lz));
 			ind = new ushort[36];
 			for (i = 0; i < 6; i++) {
 				ind[i * 6 + 0] = (ushort) (i * 4);
@@ -324,13 +324,13 @@ namespace ObdaTor {
 				ind[i * 6 + 5] = (ushort) (i * 4 + 3);
 			}
 
-			this.setData(4, ind);
+			this.setData(INDICES, ind);
 		}
 
 		public override void draw(Attrib atr)
 		{
 			int i;
-			for (i = 0; i < 5; i++) {
+			for (i = 0; i < TYPE_MAX; i++) {
 				if (dg[i] == 0) continue;
 				// A slot without a buffer is created from its data; otherwise the whole slot is
 				// uploaded again, whatever its dirty value.
@@ -353,7 +353,7 @@ namespace ObdaTor {
 				height = -height;
 			}
 
-			this.setData(3, PrimitiveEx.RectZ(x, y, z, width, height));
+			this.setData(POSITION, PrimitiveEx.RectZ(x, y, z, width, height));
 		}
 
 		public void renewRectZ(float x, float y, float z, float width, float height)
@@ -368,7 +368,7 @@ namespace ObdaTor {
 			Ary.Vector3 v;
 			// ar is in half-turns: 1 means pi radians (180 degrees), 0.5 a quarter turn.
 			Ary.Matrix4x4 m = Ary.Matrix4x4.CreateRotationZ((float) (ar * Math.PI));
-			buf = (float[]) (mData[3].ary());
+			buf = (float[]) (mData[POSITION].ary());
 			for (p = 0; p < buf.Length; p = p + 3) {
 				v = new Ary.Vector3(buf[p], buf[p + 1], buf[p + 2]);
 				Ary.Vector3 t = Ary.Vector3.Transform(v, m);
@@ -378,12 +378,12 @@ namespace ObdaTor {
 			}
 
 			// The bit is OR'd in so an earlier value of 2 (buffer not yet created) is kept.
-			dg[3] = (byte) (dg[3] | 1);
+			dg[POSITION] = (byte) (dg[POSITION] | 1);
 		}
 
 		public void setColor(uint[] data, int offset)
 		{
-			this.setData(1, data, offset);
+			this.setData(COLOR, data, offset);
 		}
 
 		public void setColor(uint[] data)
@@ -396,17 +396,17 @@ namespace ObdaTor {
 			int p;
 			uint[] ary = null;
 			// One packed colour per vertex, with vertices taken as positions/3.
-			ary = new uint[this.mData[3].length / 3];
+			ary = new uint[this.mData[POSITION].length / 3];
 			for (p = 0; p < ary.Length; p = p + 1) {
 				ary[p] = abgr;
 			}
 
-			this.setData(1, ary);
+			this.setData(COLOR, ary);
 		}
 
 		public void setIndices(ushort[] data, int offset)
 		{
-			this.setData(4, data, offset);
+			this.setData(INDICES, data, offset);
 		}
 
 		public void setIndices(ushort[] data)
@@ -420,7 +420,7 @@ namespace ObdaTor {
 		/// </summary>
 		public void setData<T>(int bt, T[] data, int offset)
 		{
-			if (bt == 4) this.mCInd = data.Length;
+			if (bt == INDICES) this.mCInd = data.Length;
 			if (this.mData[bt] == null) {
 				this.mData[bt] = new TypedArrayBuffer<T>(data);
 				dg[bt] = 2;
@@ -448,7 +448,7 @@ namespace ObdaTor {
 
 		public void setNormal(float[] data, int offset)
 		{
-			this.setData(2, data, offset);
+			this.setData(NORMAL, data, offset);
 		}
 
 		public void setNormal(float[] data)
@@ -458,7 +458,7 @@ namespace ObdaTor {
 
 		public void setPosition(float[] data, int offset)
 		{
-			this.setData(3, data, offset);
+			this.setData(POSITION, data, offset);
 		}
 
 		public void setPosition(float[] data)
@@ -468,7 +468,7 @@ namespace ObdaTor {
 
 		public void setTexCoord(float[] data, int offset)
 		{
-			this.setData(0, data, offset);
+			this.setData(TEXCOORD, data, offset);
 		}
 
 		public void setTexCoord(float[] data)
@@ -480,14 +480,14 @@ namespace ObdaTor {
 		{
 			int p;
 			float[] vtx = null;
-			vtx = (float[]) (mData[3].ary());
+			vtx = (float[]) (mData[POSITION].ary());
 			for (p = 0; p < vtx.Length; p = p + 3) {
 				vtx[p + 0] = (vtx[p + 0] * x);
 				vtx[p + 1] = (vtx[p + 1] * y);
 				vtx[p + 2] = (vtx[p + 2] * z);
 			}
 
-			dg[3] = (byte) (dg[3] | 1);
+			dg[POSITION] = (byte) (dg[POSITION] | 1);
 		}
 
 		public void scale(float x, float y)
@@ -499,14 +499,14 @@ namespace ObdaTor {
 		{
 			int p;
 			float[] vtx = null;
-			vtx = (float[]) (mData[3].ary());
+			vtx = (float[]) (mData[POSITION].ary());
 			for (p = 0; p < vtx.Length; p = p + 3) {
 				vtx[p + 0] = (vtx[p + 0] + x);
 				vtx[p + 1] = (vtx[p + 1] + y);
 				vtx[p + 2] = (vtx[p + 2] + z);
 			}
 
-			dg[3] = (byte) (dg[3] | 1);
+			dg[POSITION] = (byte) (dg[POSITION] | 1);
 		}
 	}
 }

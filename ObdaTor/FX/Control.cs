@@ -136,11 +136,9 @@ namespace ObdaTor.FX {
 			}
 		}
 		protected void rectZ(){
-			// Offset 3 is passed on the assumption that it selects the position attribute of the
-			// quad's vertex layout.
-			this.mPri.bufferSubData( 3, 0, PrimitiveEx.RectZ( this.Left, this.Top, 0, this.Width, this.Height ) );
+			this.mPri.bufferSubData( Primitive.POSITION, 0, PrimitiveEx.RectZ( this.Left, this.Top, 0, this.Width, this.Height ) );
 			if( this.mPBack != null ){
-                this.mPBack.bufferSubData( 3, 0, PrimitiveEx.RectZ( this.Left, this.Top, 0, this.Width, this.Height ) );
+                this.mPBack.bufferSubData( Primitive.POSITION, 0, PrimitiveEx.RectZ( this.Left, this.Top, 0, this.Width, this.Height ) );
 			}
 		}
 		protected virtual void renewTexture(){
