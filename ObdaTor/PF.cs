@@ -22,9 +22,8 @@ namespace ObdaTor {
                 ;
                 sGraphics.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAlias;
             }  
-	        DP.Graphics ret = sGraphics
+	        return sGraphics
             ;
-            return ret;
         }
 
         public static uint[] GetABGR8888FromGrayScale(byte[] src){
@@ -35,9 +34,8 @@ namespace ObdaTor {
 		        // Gray becomes alpha over white; for example 0x80 gives 0x80FFFFFF.
 		        result[i] = ((uint)src[i]<<24) | 0x00ffffff;
             }
-            uint[] ret = result
+            return result
             ;
-            return ret;
         }
 
         public static DP.Bitmap GetBitmap(string s, DP.Font font, System.ValueType color, System.ValueType backcolor){
@@ -76,14 +74,13 @@ namespace ObdaTor {
         }
 
         public static DP.Bitmap GetBitmap(string s, DP.Font font, System.ValueType color){
-            DP.Bitmap ret = PF.GetBitmap(
+            return PF.GetBitmap(
                  s
                 , font
                 , color
                 , null
 	        )
             ;
-            return ret;
         }
 
         public static byte[] GetData(DP.Bitmap bm){
@@ -96,9 +93,8 @@ namespace ObdaTor {
             result = new byte[n];
             System.Runtime.InteropServices.Marshal.Copy(bmd.Scan0, result, 0, n);
             bm.UnlockBits(bmd);
-            byte[] ret = result
+            return result
             ;
-            return ret;
         }
 
         public static byte[] GetGrayScale(DP.Bitmap bm, int width){
@@ -122,33 +118,29 @@ namespace ObdaTor {
                     );
                 }
             }
-            byte[] ret = result
+            return result
             ;
-            return ret;
         }
 
         public static byte[] GetGrayScale(DP.Bitmap bm){
-            byte[] ret = PF.GetGrayScale(
+            return PF.GetGrayScale(
                 bm
                 ,bm.Width
             )
             ;
-            return ret;
         }
 
         /// <summary>
         /// Locks in the bitmap's own pixel format; the caller must call UnlockBits.
         /// </summary>
         public static DP.Imaging.BitmapData LockBits(DP.Bitmap bm){
-	        DP.Imaging.BitmapData ret;
 	        DP.Rectangle r = new DP.Rectangle(0,0,bm.Width,bm.Height)
             ;
-            ret = bm.LockBits(
+            return bm.LockBits(
 	            r
 	            ,DP.Imaging.ImageLockMode.ReadOnly
 	            ,bm.PixelFormat
             );
-            return ret;
         }
 
         /// <summary>
@@ -157,14 +149,12 @@ namespace ObdaTor {
         public static void Init(WF.Form form, int width, int height){
             sWidth = width;
             sHeight = height;
-            DP.Size newClientSize = new DP.Size(width, height)
+            form.ClientSize = new DP.Size(width, height)
                 ;
-            form.ClientSize = newClientSize;
 	        GL.Init(form.Handle);
         }
 
         public static DP.Size Measure(string s, DP.Font font){
-	        DP.Size ret;
 	        // Maximum bounds keep measurement from wrapping or clipping the text.
 	        DP.Size size = new DP.Size(
                 int.MaxValue
@@ -172,14 +162,13 @@ namespace ObdaTor {
             )
             ;
 
-            ret = WF.TextRenderer.MeasureText(
+            return WF.TextRenderer.MeasureText(
                 PF.GetGraphics()
                 ,s
                 ,font
                 ,size
                 ,PF.TEXT_FORMAT
             );
-            return ret;
         }
 
     }

@@ -18,8 +18,7 @@ namespace ObdaTor {
 
 		public static T[] CreateNormal<T>(ArrayBuffer pos, ArrayBuffer ind)
 		{
-			var buf = (T[]) (object) TUGL.CreateNormal((float[]) pos.ary(), (ushort[]) ind.ary());
-			return buf;
+			return (T[]) (object) TUGL.CreateNormal((float[]) pos.ary(), (ushort[]) ind.ary());
 		}
 
 		/// <summary>
@@ -28,26 +27,22 @@ namespace ObdaTor {
 		/// </summary>
 		public static float[] Rect2(float x, float y, float width, float height)
 		{
-			float[] re = null;
-			re = new float[] {
+			return new float[] {
 				x, y,
 				x + width, y,
 				x, y + height,
 				x + width, y + height
 			};
-			return re;
 		}
 
 		public static float[] RectZ(float x, float y, float z, float width, float height)
 		{
-			float[] re = null;
-			re = new float[] {
+			return new float[] {
 				x, y, z,
 				x + width, y, z,
 				x, y + height, z,
 				x + width, y + height, z
 			};
-			return re;
 		}
 
 		/// <summary>
@@ -56,8 +51,7 @@ namespace ObdaTor {
 		/// </summary>
 		public static float[] Rectangler(float x, float y, float z, float lx, float ly, float lz)
 		{
-			float[] re = null;
-			re = new float[] {
+			return new float[] {
 				x, y, z + lz,
 				x + lx, y, z + lz,
 				x, y + ly, z + lz,
@@ -87,8 +81,6 @@ namespace ObdaTor {
 				x, y + ly, z,
 				x + lx, y, z,
 				x + lx, y + ly, z};
-
-			return re;
 		}
 
 		/// <summary>

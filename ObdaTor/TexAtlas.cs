@@ -23,11 +23,9 @@ namespace ObdaTor {
 
 		public float[] add(Bitmap bm) {
 			int c, i, r = 0;
-			float[] t = null;
 			int p;
 			List<int> x = null;
 			List<int> w = null;
-			t = null;
 			c = 0;
 			r = 0;
 			for (i = 0; i < mLineHeight.Count; i++) {
@@ -66,9 +64,8 @@ namespace ObdaTor {
 			texSubImage2D(c, r, bm);
 			// Returns the top-left corner as a fraction of the current atlas size, e.g. x 64 in a
 			// 256-wide atlas gives 0.25.
-			t = new float[] {
+			return new float[] {
 				(float)c/(float)mWidth, (float)r/(float)mHeight};
-			return t;
 		}
 	}
 }

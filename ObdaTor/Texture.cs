@@ -39,8 +39,7 @@ namespace ObdaTor {
 		}
 
 		public static Texture CreateFromImage(Bitmap bm) {
-			var ret = new Texture(bm);
-			return ret;
+			return new Texture(bm);
 		}
 
 		public void bind() {

@@ -14,25 +14,22 @@ namespace ObdaTor {
         /// </summary>
         public virtual int byteLength{
             get{
-	            int ret = BYTES_PER_ELEMENT * this.length
+	            return BYTES_PER_ELEMENT * this.length
                 ;
-                return ret;
             }
         }
 
         public virtual int length{
             get{
-	            int ret = this.mData.Length
+	            return this.mData.Length
                 ;
-                return ret;
             }
         }
 
         public T this[int idx]{
             get{
-	            T ret = this.mData[idx]
+	            return this.mData[idx]
                 ;
-                return ret;
             }
             set{
                 this.mData[idx] = value;
@@ -65,17 +62,15 @@ namespace ObdaTor {
         }
 
         public virtual System.Array ary(){
-	        System.Array ret = this.mData
+	        return this.mData
             ;
-            return ret;
         }
 
         public virtual ArrayBuffer clone(){
-	        ArrayBuffer ret = new TypedArrayBuffer<T>(
+	        return new TypedArrayBuffer<T>(
                  UT.DeepClone<T>(this.mData)
             )
             ;
-            return ret;
         }
 
         public virtual void resize(int newSize){
@@ -104,12 +99,11 @@ namespace ObdaTor {
 
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
         public virtual bool set(ArrayBuffer ab){
-	        bool ret = this.set(
+	        return this.set(
                 ab
                 ,0
             )
             ;
-            return ret;
         }
 
         [return: System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)]
