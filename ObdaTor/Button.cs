@@ -93,21 +93,21 @@ namespace ObdaTor {
 		
 		public void setTexCoord(){
 			float[] t = null;
-			float u;
+			float v;
 
-			// v is the right edge and u the bottom edge of this state's image in the atlas, found
+			// u is the right edge and v the bottom edge of this state's image in the atlas, found
 			// by adding the button size over the atlas size; a 64-wide button in a 1024-wide atlas
 			// spans 0.0625.
-			float v = (float)(mTexCoord[mStatus][0] + (double)mWidth / mTexAtlas.mWidth);
-			u = (float)(mTexCoord[mStatus][1] + (double)mHeight / mTexAtlas.mHeight);
+			float u = (float)(mTexCoord[mStatus][0] + (double)mWidth / mTexAtlas.mWidth);
+			v = (float)(mTexCoord[mStatus][1] + (double)mHeight / mTexAtlas.mHeight);
 
 			// Top rows take the larger v, so the quad's top corners sample the bottom of the atlas
 			// image, which keeps the text upright when drawn.
 			t = new float[] {
-				mTexCoord[mStatus][0], u, // 左上
-				v, u, // 右上
+				mTexCoord[mStatus][0], v, // 左上
+				u, v, // 右上
 				mTexCoord[mStatus][0], mTexCoord[mStatus][1], // 左下
-				v, mTexCoord[mStatus][1] // 右下
+				u, mTexCoord[mStatus][1] // 右下
 			};
 			setTexCoord(t, 0);
 
