@@ -22,11 +22,11 @@ namespace ObdaTor {
 		public int mCInd;
 		public uint mMode = GL.TRIANGLES;
 
-		private void de() {
-			df();
+		private void destructor() {
+			finalizer();
 		}
 
-		private void df() {
+		private void finalizer() {
 			releaseBuffer();
 		}
 		
@@ -34,9 +34,9 @@ namespace ObdaTor {
 		protected virtual void Dispose(bool disposing) {
 			// Both branches end in releaseBuffer.
 			if(disposing)
-				de();
+				destructor();
 			else
-				df();
+				finalizer();
 		}
 
 		public void Dispose() {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using Ary = System.Numerics;
+using Numerics = System.Numerics;
 
 namespace ObdaTor {
 	public partial class PrimitiveEx : Primitive {
@@ -357,13 +357,13 @@ namespace ObdaTor {
 		{
 			int p;
 			float[] buf = null;
-			Ary.Vector3 v;
+			Numerics.Vector3 v;
 			// ar is in half-turns: 1 means pi radians (180 degrees), 0.5 a quarter turn.
-			Ary.Matrix4x4 m = Ary.Matrix4x4.CreateRotationZ((float) (ar * Math.PI));
+			Numerics.Matrix4x4 m = Numerics.Matrix4x4.CreateRotationZ((float) (ar * Math.PI));
 			buf = (float[]) (mData[POSITION].ary());
 			for (p = 0; p < buf.Length; p = p + 3) {
-				v = new Ary.Vector3(buf[p], buf[p + 1], buf[p + 2]);
-				Ary.Vector3 t = Ary.Vector3.Transform(v, m);
+				v = new Numerics.Vector3(buf[p], buf[p + 1], buf[p + 2]);
+				Numerics.Vector3 t = Numerics.Vector3.Transform(v, m);
 				buf[p + 0] = t.X;
 				buf[p + 1] = t.Y;
 				buf[p + 2] = t.Z;

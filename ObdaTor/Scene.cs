@@ -75,24 +75,24 @@ public class Scene {// draw polygon with Shadow.
         }
         
        	// Only form senders are supported; the cast throws otherwise.
-       	Form sender2 = (Form)sender;
+       	Form form = (Form)sender;
         // Models take precedence: primitives are drawn only when mModel is empty, and primitives
         // are always shadowed.
         if( mModel.Length > 0){
             if( mShadow ){
-                Shadow.DrawModel( mProgD, mProgM, mWidth, mHeight, sender2.ClientSize.Width, sender2.ClientSize.Height, mFrameBuffer, mCR, mCG, mCB, mCA,
+                Shadow.DrawModel( mProgD, mProgM, mWidth, mHeight, form.ClientSize.Width, form.ClientSize.Height, mFrameBuffer, mCR, mCG, mCB, mCA,
                                   mModel, mDAtr, mAtrb, "uIMatrix", mMVP );
             }else{
                 // Non-shadow path: one pass straight to the window with the simple lit program.
                 mProgN.use();
-                GL.Viewport( 0, 0, sender2.ClientSize.Width, sender2.ClientSize.Height );
+                GL.Viewport( 0, 0, form.ClientSize.Width, form.ClientSize.Height );
                 GL.ClearColor( mCR, mCG, mCB, mCA );
                 GL.ClearDepth( 1.0 );
                 GL.Clear( GL.COLOR_BUFFER_BIT | GL.DEPTH_BUFFER_BIT );
                 Model.DrawLocation( mModel, mAtrN, mProgN.mUniLoc["uIMatrix"], mMVP );
             }
         }else{
-            Shadow.DrawPrim( mProgD, mProgM, mWidth, mHeight, sender2.ClientSize.Width, sender2.ClientSize.Height, mFrameBuffer, mCR, mCG, mCB, mCA,
+            Shadow.DrawPrim( mProgD, mProgM, mWidth, mHeight, form.ClientSize.Width, form.ClientSize.Height, mFrameBuffer, mCR, mCG, mCB, mCA,
                              mPrim, mDAtr, mAtrb, "uIMatrix", mMVP );
         }
         
