@@ -108,8 +108,8 @@ public class Scene {// draw polygon with Shadow.
         mProgM	= Shadow.GetProgram( 1 );
         mProgN	= Shadow.GetProgram( 2 );
            	
-        // The second argument counts floats per vertex: 8 for the depth program, 15 for the
-        // others.
+        // The second argument is the PNCT bits: 8 (position only) for the depth program, 15 (texcoord,
+        // color, normal and position) for the others.
         mDAtr	= new Attrib( mProgD.mID, 8 );
         mAtrb	= new Attrib( mProgM.mID, 15 );
         mAtrN	= new Attrib( mProgN.mID, 15 );
