@@ -70,7 +70,6 @@ namespace ObdaTor {
 		}
 
 		public Primitive() {
-			return;
 		}
 
 		public virtual void bufferData<T>(int bt, T[] data, uint usage) {

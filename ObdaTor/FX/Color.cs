@@ -14,7 +14,7 @@ namespace ObdaTor.FX {
 		public byte B { get {return (byte)((mABGR >> 16) & 0xFF);} }
 
 		public Color( byte r, byte g, byte b, byte a ){
-			mABGR = (uint)((uint)a << 24 | (uint)b << 16 | (uint)g << 8 | r);
+			mABGR = (uint)a << 24 | (uint)b << 16 | (uint)g << 8 | r;
 		}
 		
 		public static Color FromArgb( int a, int r, int g, int b ){
