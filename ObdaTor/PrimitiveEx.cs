@@ -90,12 +90,12 @@ namespace ObdaTor {
 		/// </summary>
 		public void add(PrimitiveEx p)
 		{
-			int i, p3 = 0;
+			int i, vertexCount = 0;
 			// The vertex count and the start of the new indices must be read before addData grows
 			// the arrays.
-			if (mData[POSITION] != null) p3 = mData[POSITION].length / 3;
-			int st = 0;
-			if (mData[INDICES] != null) st = mData[INDICES].length;
+			if (mData[POSITION] != null) vertexCount = mData[POSITION].length / 3;
+			int indexStart = 0;
+			if (mData[INDICES] != null) indexStart = mData[INDICES].length;
 
 			// If this primitive lacks a slot, it takes p's buffer object itself, so the index
 			// shift below would also change p.
@@ -109,8 +109,8 @@ namespace ObdaTor {
 			ushort[] ind = (ushort[]) mData[bt].ary();
 			// Only the appended indices are shifted; the earlier ones already point at this
 			// primitive's vertices.
-			for (i = st; i < mCInd; i++) {
-				ind[i] = (ushort) (ind[i] + p3);
+			for (i = indexStart; i < mCInd; i++) {
+				ind[i] = (ushort) (ind[i] + vertexCount);
 			}
 
 			this.bufferData(bt);
