@@ -254,12 +254,10 @@ namespace ObdaTor {
 		public void createRectZ(float x, float y, float z, float width, float height, byte pnct, [MarshalAs(UnmanagedType.U1)] bool rev)
 		{
 			ushort[] ind = null;
-			ushort[] ind2 = null;
 			float v1;
 			float v2;
 			uint[] cl = null;
 			ind = null;
-			ind2 = null;
 			if ((pnct & 1) != 0) {
 				v2 = 0.0f;
 				v1 = 1.0f;
