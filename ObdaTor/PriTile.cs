@@ -26,7 +26,7 @@ namespace ObdaTor {
 						add(pri);
 					}
 				}
-				ind = (ushort[])mData[4].ary();
+				ind = (ushort[])mData[INDICES].ary();
 				for(i=0; i < 12 && i < ind.Length; i++) {
 					Console.Write(" "+ind[i]);
 				}
@@ -39,6 +39,6 @@ namespace ObdaTor {
 		/// pnct 9 sets bit 1 (texture coordinates) and bit 8.
 		/// </summary>
 		public PriTile(int clm, int row):
-			this(clm, row, (byte) 9) {}
+			this(clm, row, 9) {}
 	}
 }
