@@ -22,21 +22,21 @@ namespace IxtaDor
         {
             get
             {
-                var result = mPriTile.Row * mPriTile.Size; return result;
+                return mPriTile.Row * mPriTile.Size;
             }
         }
         public int AreaWidth
         {
             get
             {
-                var result = mPriTile.Column * mPriTile.Size; return result;
+                return mPriTile.Column * mPriTile.Size;
             }
         }
         public float BHeight
         {
             get
             {
-                var result = mF[3]; return result;
+                return mF[3];
             }
             set
             {
@@ -47,7 +47,7 @@ namespace IxtaDor
         {
             get
             {
-                var result = mF[2]; return result;
+                return mF[2];
             }
             set
             {
@@ -58,7 +58,7 @@ namespace IxtaDor
         {
             get
             {
-                var result = mF[0]; return result;
+                return mF[0];
             }
             set
             {
@@ -69,7 +69,7 @@ namespace IxtaDor
         {
             get
             {
-                var result = mF[1]; return result;
+                return mF[1];
             }
             set
             {

@@ -19,7 +19,7 @@ namespace IxtaDor
         }
         public string Text
         {
-            get { var result = mText; return result; }
+            get { return mText; }
             set { setText(value); }
         }
         public void setText(string value)

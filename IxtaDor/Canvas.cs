@@ -33,12 +33,12 @@ namespace IxtaDor
         }
         public Font Font
         {
-            get { var result = getFont(); return result; }
+            get { return getFont(); }
             set { setFont(value); }
         }
         public int Depth
         {
-            get { var result = mTURI.Depth; return result; }
+            get { return mTURI.Depth; }
         }
         /// <summary>
         /// Fills only the client area inside padding, border and margin. Alpha testing is turned
@@ -112,11 +112,11 @@ namespace IxtaDor
         }
         public float getClientX()
         {
-            var result = mX + getPBM(); return result;
+            return mX + getPBM();
         }
         public float getClientY()
         {
-            var result = mY + getPBM(); return result;
+            return mY + getPBM();
         }
         /// <summary>
         /// Total width minus padding, border and margin on both sides. For example, width 64 with
@@ -124,19 +124,19 @@ namespace IxtaDor
         /// </summary>
         public int getClientWidth()
         {
-            var result = (int)(mWidth - getPBM() * 2); return result;
+            return (int)(mWidth - getPBM() * 2);
         }
         public int getClientHeight()
         {
-            var result = (int)(mHeight - getPBM() * 2); return result;
+            return (int)(mHeight - getPBM() * 2);
         }
         public Font getFont()
         {
-            var result = mFont; return result;
+            return mFont;
         }
         public float getPBM()
         {
-            var result = mPadding + mBorderWidth + mMargin; return result;
+            return mPadding + mBorderWidth + mMargin;
         }
         /// <summary>
         /// Repaints the whole image: first the fore colour, then nested frames from the outside in.
@@ -234,11 +234,11 @@ namespace IxtaDor
         }
         public float toCX(float x)
         {
-            var result = x + getPBM(); return result;
+            return x + getPBM();
         }
         public float toCY(float y)
         {
-            var result = y + getPBM(); return result;
+            return y + getPBM();
         }
         private void checkRepaint()
         {

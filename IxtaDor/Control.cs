@@ -17,7 +17,7 @@ namespace IxtaDor
         {
             get
             {
-                var result = mBasePoint; return result;
+                return mBasePoint;
             }
             set
             {
@@ -57,7 +57,7 @@ namespace IxtaDor
         {
             get
             {
-                var result = mBackColor; return result;
+                return mBackColor;
             }
             set
             {
@@ -72,7 +72,7 @@ namespace IxtaDor
         {
             get
             {
-                var result = new Point((int)mX, (int)mY); return result;
+                return new Point((int)mX, (int)mY);
             }
             set
             {
@@ -126,23 +126,23 @@ namespace IxtaDor
         }
         public float getX()
         {
-            var result = mX; return result;
+            return mX;
         }
         public float getY()
         {
-            var result = mY; return result;
+            return mY;
         }
         public float getZ()
         {
-            var result = mZ; return result;
+            return mZ;
         }
         public float getWidth()
         {
-            var result = mWidth; return result;
+            return mWidth;
         }
         public float getHeight()
         {
-            var result = mHeight; return result;
+            return mHeight;
         }
         /// <summary>
         /// Half-open test: the left and top edges are inside, the right and bottom edges are not. A
@@ -151,13 +151,13 @@ namespace IxtaDor
         [return: MarshalAs(UnmanagedType.U1)]
         public bool isContains(float x, float y)
         {
-            var result = mX <= x && mY <= y &&
-                x < mX + mWidth && y < mY + mHeight ? 1 : 0; return result != 0;
+            return mX <= x && mY <= y &&
+                x < mX + mWidth && y < mY + mHeight;
         }
         [return: MarshalAs(UnmanagedType.U1)]
         public bool isRect()
         {
-            var result = mWidth > 0 && mHeight > 0 ? 1 : 0; return result != 0;
+            return mWidth > 0 && mHeight > 0;
         }
         public void setBackColor(uint value)
         {

@@ -15,12 +15,12 @@ namespace IxtaDor
         }
         public Font Font
         {
-            get { var result = mTUFont.Font; return result; }
+            get { return mTUFont.Font; }
             set { mTUFont.Font = value; }
         }
         public string Text
         {
-            get { var result = mText; return result; }
+            get { return mText; }
             // Lays the text out at the current position, then reads the size back from entries 6
             // and 7 of the position data. Moving the label afterwards does not re-lay out the
             // text.

@@ -25,7 +25,7 @@ namespace IxtaDor
         }
         public int getCIdx()
         {
-            var result = mCIdx; return result;
+            return mCIdx;
         }
         public void setCClm(int val)
         {

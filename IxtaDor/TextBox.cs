@@ -29,12 +29,12 @@ namespace IxtaDor
         }
         public Font Font
         {
-            get { var result = getFont(); return result; }
+            get { return getFont(); }
             set { setFont(value); }
         }
         public string Text
         {
-            get { var result = mText; return result; }
+            get { return mText; }
             set { setText(value); }
         }
         public virtual TURawImage getRawImage()
@@ -56,7 +56,7 @@ namespace IxtaDor
         }
         public Font getFont()
         {
-            var result = mFont; return result;
+            return mFont;
         }
         /// <summary>
         /// Allocates a new image each call. Setting both font and text repaints twice.

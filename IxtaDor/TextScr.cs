@@ -15,7 +15,7 @@ namespace IxtaDor
             mPri.setRect2(GU.BufType.TEXCOORD, 0, 0, 0, 1, 1);
             GU.TexParameterFilter(GU.NEAREST);
         }
-        public Texture Tex { get { var result = mPri.mTexture; return result; } }
+        public Texture Tex { get { return mPri.mTexture; } }
         public void setPosition(float x, float y, float z,
                                 float width, float height)
         {
