@@ -16,8 +16,7 @@ namespace IxtaDor
         {
             get
             {
-                System.Drawing.Font ret = (System.Drawing.Font)(mFont);
-                return ret;
+                return mFont;
             }
             set
             {
@@ -32,8 +31,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mFont.Name);
-                return ret;
+                return mFont.Name;
             }
             set
             {
@@ -46,8 +44,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mFont.Height);
-                return ret;
+                return mFont.Height;
             }
         }
 
@@ -55,8 +52,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mFont.Size);
-                return ret;
+                return mFont.Size;
             }
             set
             {
@@ -74,8 +70,7 @@ namespace IxtaDor
         {
             get
             {
-                var ret = (mFont.Style);
-                return ret;
+                return mFont.Style;
             }
             set
             {
@@ -124,8 +119,7 @@ namespace IxtaDor
                 }
                 i++;
             }
-            var ret = l.ToArray();
-            return ret;
+            return l.ToArray();
         }
 
         /// <summary>
@@ -156,18 +150,18 @@ namespace IxtaDor
 
         public Data2 getData(string c32)
         {
-            var ptr = ToInt32(c32);
+            var key = ToInt32(c32);
             Data2 ret = null;
-            if (!(mData.ContainsKey((int)(ptr))))
+            if (!(mData.ContainsKey(key)))
             {
                 System.Drawing.Color c = System.Drawing.Color.White;
                 // Glyphs are rendered in white, so the grayscale value acts as coverage.
-                mData[ptr] = Data2.CreateGrayScale(PF.GetBitmap(c32, mFont,
+                mData[key] = Data2.CreateGrayScale(PF.GetBitmap(c32, mFont,
                   c));
             }
             // The cached instance is shared between calls; joinRight and resize on a result can
             // adopt or change it.
-            ret = mData[ptr];
+            ret = mData[key];
             return ret;
         }
 
@@ -203,8 +197,7 @@ namespace IxtaDor
 
         public Data2 getGrayScale4(string s)
         {
-            var ret = getGrayScale4(ToChar32(s));
-            return ret;
+            return getGrayScale4(ToChar32(s));
         }
 
         /// <summary>
@@ -222,11 +215,10 @@ namespace IxtaDor
             i = 0;
             while (i < c32.Length)
             {
-                l[i] = (Data2)(getData(c32[i]));
+                l[i] = getData(c32[i]);
                 i = i + 1;
             }
-            var ret = (Data2)(Data2.JoinRight(l));
-            return ret;
+            return Data2.JoinRight(l);
         }
 
         /// <summary>
@@ -247,8 +239,7 @@ namespace IxtaDor
                 width += getData(c32[i]).Width;
                 i = i + 1;
             }
-            var ret = (width);
-            return ret;
+            return width;
         }
 
         /// <summary>
@@ -260,8 +251,7 @@ namespace IxtaDor
 
         public int measureWidth(string s)
         {
-            var ret = measureWidth(ToChar32(s));
-            return ret;
+            return measureWidth(ToChar32(s));
         }
     }
 }
