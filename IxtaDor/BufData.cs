@@ -161,15 +161,15 @@ namespace IxtaDor {
 		}
 
 		public void setData<T>(T[] value) {
-			int rowlen = 0;
+			int oldLength = 0;
 			if (mAB != null) {
-				rowlen = mAB.length;
+				oldLength = mAB.length;
 			}
 			mAB = TypedArray.From(value);
 			mIsSubData = false;
 			// Data longer than before no longer fits the buffer storage already on the GPU, so a
 			// full upload is forced. Data the same length or shorter keeps the flag.
-			if (rowlen < mAB.length) {
+			if (oldLength < mAB.length) {
 				mIsBufData = false;
 			}
 		}

@@ -545,11 +545,11 @@ namespace IxtaDor
 		{
 			// IsEnable and IsEnableClientState turn a capability on when they find it off. The
 			// saved flags let the code switch back off only what this call turned on.
-			bool texture, text1, text2;
+			bool texture, vertexArray, texCoordArray;
 
 			texture = IsEnable (TEXTURE_2D) != 0;
-			text1 = IsEnableClientState (VERTEX_ARRAY) != 0;
-			text2 = IsEnableClientState (TEXTURE_COORD_ARRAY) != 0;
+			vertexArray = IsEnableClientState (VERTEX_ARRAY) != 0;
+			texCoordArray = IsEnableClientState (TEXTURE_COORD_ARRAY) != 0;
 
 			DrawTexCoordMain (
 				x, y, z, width, height,
@@ -558,9 +558,9 @@ namespace IxtaDor
 
 			if(texture == false)
 				Module1.glDisable(TEXTURE_2D);
-			if(text1 == false)
+			if(vertexArray == false)
 				Module1.glDisableClientState(VERTEX_ARRAY);
-			if(text2 == false)
+			if(texCoordArray == false)
 				Module1.glDisableClientState(TEXTURE_COORD_ARRAY);
 		}
 		public static void DrawTexture (
@@ -621,10 +621,10 @@ namespace IxtaDor
 		public static void DrawInterleavedElements<T,U>(int kind, uint format, int stride,
 			T[] pointer, uint mode, int count, uint type, U[] indices)
 		{
-			byte normal = EnableClientState (kind);
+			byte turnedOn = EnableClientState (kind);
 			GL.InterleavedArrays<T> (format, stride, pointer);
 			GL.DrawElements (mode, count, type, indices);
-			DisableClientState (normal);
+			DisableClientState (turnedOn);
 		}
 		/// <summary>
 		/// Turns on every array chosen in the kind bitmask: bit 0 is vertex, 1 normal, 2 colour, 3
@@ -633,13 +633,13 @@ namespace IxtaDor
 		/// </summary>
 		public static byte EnableClientState (int kind)
 		{
-			byte normal = 0;
+			byte turnedOn = 0;
 
 			for (int n = 0; n < 5; n++) {
 				if ((kind & (1 << n)) != 0)
-					normal |= (byte)(((IsEnableClientState (ARY [n]) == 0) ?1:0) << n);
+					turnedOn |= (byte)(((IsEnableClientState (ARY [n]) == 0) ?1:0) << n);
 			}
-			return normal;
+			return turnedOn;
 		}
 		public static Program EnableProg(GU.Format f)
 		{
@@ -799,12 +799,12 @@ namespace IxtaDor
 		}
 		public static byte IsEnableClientState(uint ary)
 		{
-			byte normal;
+			byte enabled;
 
-			normal = IsEnabled (ary);
-			if (normal == 0)
+			enabled = IsEnabled (ary);
+			if (enabled == 0)
 				GL.EnableClientState (ary);
-			return normal;
+			return enabled;
 		}
 		public static bool IsColor(GU.Format fmt)
 		{

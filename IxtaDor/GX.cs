@@ -46,9 +46,9 @@ namespace IxtaDor
         /// </summary>
         public static IntPtr[] Init(System.Windows.Forms.Control control, int width, int height)
         {
-            var ary = System.Math.Min(width, height);
-            FontSize = ary / 15;
-            TexFont.sMagH = (float)ary / 180;
+            var side = System.Math.Min(width, height);
+            FontSize = side / 15;
+            TexFont.sMagH = (float)side / 180;
             TexFont.sMagW = TexFont.sMagH;
             control.ClientSize = new Size((int)Math.Ceiling(width * sMag),
                                           (int)Math.Ceiling(height * sMag));
@@ -116,12 +116,12 @@ namespace IxtaDor
         public static void DrawASCII(string s, float x, float y, float z,
                                      uint abgr)
         {
-            float[] ary = null;
-            ary = GetCurrentColor();
+            float[] color = null;
+            color = GetCurrentColor();
             U_ColorABGR(abgr);
             sFontASCII.draw(s, x, y, z, abgr, (float)(1 / sMag),
                         (float)(1 / sMag), 0);
-            sColor = ary;
+            sColor = color;
         }
         public static void DrawControls()
         {

@@ -110,8 +110,8 @@ namespace IxtaDor {
             this.setBackColor(off, UT.ChangeDepthRGBA(abgr2222, 2, 8));
         }
 
-        public void setForeColor(int off, uint bc) {
-            mFABGR[off] = bc;
+        public void setForeColor(int off, uint fc) {
+            mFABGR[off] = fc;
         }
         public void setForeColorABGR2222(ushort off, byte abgr2222) {
             this.setForeColor(off, UT.ChangeDepthRGBA(abgr2222, 2, 8));

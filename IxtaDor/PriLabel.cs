@@ -30,24 +30,24 @@ namespace IxtaDor {
                 return this.mText;
             }
             set {
-                var s1 = this.mText = value;
-                if (s1.Length == 0) {
+                var text = this.mText = value;
+                if (text.Length == 0) {
                     // An empty string only sets the width to 0 and keeps the old texture and
                     // height.
                     this.Width = 0;
                 } else {
-                    var s2 = PF.GetNImageLF(s1, mFont);
+                    var image = PF.GetNImageLF(text, mFont);
                     int wt, ht;
-                    this.mImageWidth = s2.Width;
-                    this.mImageHeight = s2.Height;
+                    this.mImageWidth = image.Width;
+                    this.mImageHeight = image.Height;
                     this.renewWH();
-                    wt = 1 << UT.Digit2(s2.Width);
-                    ht = 1 << UT.Digit2(s2.Height);
+                    wt = 1 << UT.Digit2(image.Width);
+                    ht = 1 << UT.Digit2(image.Height);
                     // A new power-of-two texture is made for every non-empty string, and only the
                     // top-left image area is filled.
                     this.renewTexture(wt, ht);
-                    mTexture.texSubImage2D<uint>(0, 0, s2.Width, s2.Height, PF.GetABGR8888FromGrayScale(PF.GetGrayScale(s2)));
-                    this.setTexCoord(0, 0, 0, (float)s2.Width / mTexture.Width, (float)s2.Height / mTexture.Height);
+                    mTexture.texSubImage2D<uint>(0, 0, image.Width, image.Height, PF.GetABGR8888FromGrayScale(PF.GetGrayScale(image)));
+                    this.setTexCoord(0, 0, 0, (float)image.Width / mTexture.Width, (float)image.Height / mTexture.Height);
                 }
             }
         }

@@ -51,12 +51,12 @@ namespace IxtaDor {
             set {
                 BufData bd;
                 // Keeps the current width while the quad moves to the new x.
-                float height = this.Width;
+                float width = this.Width;
                 bd = this.mBufData[3];
                 bd.set_FloatAB(0, value);
                 bd.set_FloatAB(3, value);
-                bd.set_FloatAB(6, (value + height));
-                bd.set_FloatAB(9, (value + height));
+                bd.set_FloatAB(6, (value + width));
+                bd.set_FloatAB(9, (value + width));
             }
         }
         public float Y {

@@ -15,7 +15,7 @@ namespace IxtaDor {
 
         private void renewBack() {
             // Background alpha 0 means no bar is created; an existing bar is not updated either.
-            if (mBABGR >> TexFont.FONTSIZE == 0) return;
+            if (mBABGR >> 24 == 0) return;
             if (mPriBack == null) {
                 mPriBack = Primitive.CreateRect(GU.Format.C4UB_V3F);
             }

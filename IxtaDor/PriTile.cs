@@ -120,8 +120,8 @@ namespace IxtaDor {
                     y = (y + 1);
                 }
                 for (; (y >= this.mRow); y = (y - this.Row)) ;
-                int r = ary[offset];
-                this.setTexCoord(r, x, y, layer);
+                int idx = ary[offset];
+                this.setTexCoord(idx, x, y, layer);
                 offset = (offset + 1);
                 x = (x + 1);
             }

@@ -124,7 +124,7 @@ namespace IxtaDor {
                     // Draws a shadow only when the top byte (alpha) of sabgr is non-zero, half a
                     // magnified pixel to the right and drawn before the glyph so the glyph covers
                     // it.
-                    if (sc >> FONTSIZE != 0) mHK.setRect(pri, cr++, rx + x + magw / 2f, ty, 0, w, h, sc, cp);
+                    if (sc >> 24 != 0) mHK.setRect(pri, cr++, rx + x + magw / 2f, ty, 0, w, h, sc, cp);
                     mHK.setRect(pri, cr++, rx + x, ty, 0, w, h, cc, cp);
                     rx += w;
                 } else {
@@ -138,7 +138,7 @@ namespace IxtaDor {
                     float w, h;  //   幅と高さ
                     w = mZWidth * magw;
                     h = mZHeight * magh;
-                    if (sc >> FONTSIZE != 0) mZK.setRect(pri, cr++, rx + x + magw / 2f, y, 0, w, h, sc, cz);
+                    if (sc >> 24 != 0) mZK.setRect(pri, cr++, rx + x + magw / 2f, y, 0, w, h, sc, cz);
                     mZK.setRect(pri, cr++, rx + x, y, 0, w, h, cc, cz);
                     // Advances by the used share of the tile. For example, a 12-pixel cell whose
                     // glyph is 6 of 24 tile pixels wide advances 3.
