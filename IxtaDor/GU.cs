@@ -144,11 +144,11 @@ namespace IxtaDor
 		
 		private static Stack<uint> sDelTexID = new Stack<uint>();
 		public static uint[] ARY =  {
-			32884/* 0x8078 */,	// VERTEX_ARRAY
-			32885/* 0x8079 */,	// NORMAL_ARRAY
-			32886/* 0x807A */,	// COLOR_ARRAY
-			32887/* 0x807B */,	// INDEX_ARRAY
-			32888/* 0x807C */	// TEXTURE_COORD_ARRAY
+			VERTEX_ARRAY,
+			NORMAL_ARRAY,
+			COLOR_ARRAY,
+			INDEX_ARRAY,
+			TEXTURE_COORD_ARRAY
 		};
 		/// <summary>
 		/// Matrix stack whose top is at sMatIdx. It holds boxed Matrix4x4 values, and every read

@@ -21,7 +21,7 @@ public class Primitive: Buffers{
 		mFormat = format;
 		mMode = mode;
 	}
-	public Primitive(GU.Format format):this(format,4){}
+	public Primitive(GU.Format format):this(format,GL.TRIANGLES){}
 	public Primitive():this(GU.Format.T2F_C4UB_V3F){}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y, float z, float aw, float ah, int rev){
 		Primitive pri=null;
@@ -52,7 +52,7 @@ public class Primitive: Buffers{
 		float[] dt_tx=null;
 		ushort[] dt_i=null;
 		pri = new Primitive(format);
-		pri.mMode = 4;
+		pri.mMode = GL.TRIANGLES;
 		pri.mTexture = tex;
 		int tw = (int)(clm*width);
 		int th = (int)(row*height);
@@ -132,7 +132,7 @@ public class Primitive: Buffers{
 		return pri;
 	}
 	public static Primitive CreateRect(GU.Format format, float x, float y, float z, float width, float height, uint abgr){
-		Primitive pri = CreateRect(format, 4, x, y, z, width, height, abgr);
+		Primitive pri = CreateRect(format, GL.TRIANGLES, x, y, z, width, height, abgr);
 		return pri;
 	}
 	public static Primitive CreateRect(GU.Format format, float x, float y, float z, float width, float height){
@@ -246,7 +246,7 @@ public class Primitive: Buffers{
 		dt_p[11] = z;
 		this.mBufData[3].setData(dt_p);
 		dt = null;
-		if(mMode == 5){
+		if(mMode == GL.TRIANGLE_STRIP){
 			dt2 = new ushort[4];
 			dt2[0] = 0;
 			dt2[1] = 1;
@@ -280,7 +280,7 @@ public class Primitive: Buffers{
 	}
 	public  void createTile(int count){
 		ushort[] dt_i = null;
-		this.mMode = 4;
+		this.mMode = GL.TRIANGLES;
 		if(GU.IsTexture(mFormat)){
 			this.mBufData[0] = new BufData(GL.ARRAY_BUFFER,GL.STATIC_DRAW,GL.FLOAT,2,1);
 			this.mBufData[0].setData(new float[count*4*2]) ;
