@@ -32,7 +32,7 @@ namespace IxtaDor {
 				// A slot created here is a static float array buffer with 3 components, even for
 				// TEXCOORD; INDICES gets a ushort element buffer, as drawElements reads it.
 				mBufData[(int)t] = t == Type.INDICES ? new BufData(GL.ELEMENT_ARRAY_BUFFER, GL.STATIC_DRAW, GL.UNSIGNED_SHORT)
-					: new BufData(GL.ARRAY_BUFFER, GL.STATIC_DRAW, GL.FLOAT, 3, (byte)0);
+					: new BufData(GL.ARRAY_BUFFER, GL.STATIC_DRAW, GL.FLOAT, 3, 0);
 			}
 			return mBufData[(int)t];
 		}

@@ -36,12 +36,12 @@ namespace IxtaDor
             if (mText == null) { return; }
             var bitmap = PF.GetBitmap(mText, Font);
             var gray = PF.GetGrayScale(bitmap);
-            var x = (float)(((float)mWidth - bitmap.Width) / 2.0f);
-            var y = (float)(((float)mHeight - bitmap.Height) / 2.0f);
+            var x = (mWidth - bitmap.Width) / 2.0f;
+            var y = (mHeight - bitmap.Height) / 2.0f;
             if (mIsDownColor)
             {
-                x = (float)(x + 1.0f);
-                y = (float)(y + 1.0f);
+                x = x + 1.0f;
+                y = y + 1.0f;
             }
             drawAlpha((int)x, (int)y, gray, bitmap.Width, 0xFF000000);
         }

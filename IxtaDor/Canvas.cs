@@ -206,7 +206,7 @@ namespace IxtaDor
         /// </summary>
         public void setClientXY(float x, float y)
         {
-            setXY((float)(x - getPBM()), (float)(y - getPBM()));
+            setXY(x - getPBM(), y - getPBM());
         }
         public void setFont(Font font)
         {

@@ -386,7 +386,7 @@ namespace IxtaDor {
 			Module1.glInterleavedArrays(format, stride, PF.Ptr(pointer));
 		}
 		unsafe public static void InterleavedArrays(uint format, int stride, void* pointer) {
-			Module1.glInterleavedArrays(format, stride, (void*)pointer);
+			Module1.glInterleavedArrays(format, stride, pointer);
 		}
 
 		/// <summary>
@@ -647,7 +647,7 @@ namespace IxtaDor {
 			// pixel.
 			bmd = PF.LockBits(bm);
 			var p = bmd.Scan0;
-			Module1.glTexImage2D(TEXTURE_2D, 0, (int)RGBA, bm.Width, bm.Height, 0, BGRA_EXT, UNSIGNED_BYTE, (void*)p);
+			Module1.glTexImage2D(TEXTURE_2D, 0, RGBA, bm.Width, bm.Height, 0, BGRA_EXT, UNSIGNED_BYTE, (void*)p);
 			// The unlock is not in a finally block, so an exception in the upload leaves the
 			// bitmap locked.
 			bm.UnlockBits(bmd);

@@ -894,7 +894,7 @@ namespace IxtaDor
 		public static void U_LoadIdentity()
 		{
 			Matrix4x4 c = Matrix4x4.Identity;
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_LookAt(
 
@@ -914,7 +914,7 @@ namespace IxtaDor
 				Matrix4x4.CreateLookAt (eye, center, up),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_Ortho(float left, float right,
 			float bottom, float top, float zNear, float zFar)
@@ -924,7 +924,7 @@ namespace IxtaDor
 					(left, right, bottom, top, zNear, zFar),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_Frustum(float left, float right,
 			float bottom, float top, float zNear, float zFar)
@@ -934,7 +934,7 @@ namespace IxtaDor
 					(left, right, bottom, top, zNear, zFar),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_PopMatrix()
 		{
@@ -963,7 +963,7 @@ namespace IxtaDor
 				Matrix4x4.CreateScale (x, y, z),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_Translate(float x, float y, float z)
 		{
@@ -971,7 +971,7 @@ namespace IxtaDor
 				Matrix4x4.CreateTranslation (x, y, z),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static Dictionary<uint, byte>	sTypeSize = null;
 		/// <summary>

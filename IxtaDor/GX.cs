@@ -83,8 +83,8 @@ namespace IxtaDor
             set
             {
                 sFontSize = value;
-                sFontData.FontSize = (float)((float)value * sMag);
-                sFontASCII.FontSize = (float)((float)value * sMag);
+                sFontData.FontSize = value * sMag;
+                sFontASCII.FontSize = value * sMag;
             }
         }
         /// <summary>
@@ -97,8 +97,8 @@ namespace IxtaDor
             set
             {
                 sMag = value;
-                sFontData.FontSize = (float)((float)sFontSize * sMag);
-                sFontASCII.FontSize = (float)((float)sFontSize * sMag);
+                sFontData.FontSize = sFontSize * sMag;
+                sFontASCII.FontSize = sFontSize * sMag;
             }
         }
         public static FontStyle FontStyle
@@ -119,8 +119,8 @@ namespace IxtaDor
             float[] color = null;
             color = GetCurrentColor();
             U_ColorABGR(abgr);
-            sFontASCII.draw(s, x, y, z, abgr, (float)(1 / sMag),
-                        (float)(1 / sMag), 0);
+            sFontASCII.draw(s, x, y, z, abgr, 1 / sMag,
+                        1 / sMag, 0);
             sColor = color;
         }
         public static void DrawControls()
@@ -145,8 +145,8 @@ namespace IxtaDor
                 sPriDrawString = Primitive.CreateRect(GU.Format.T2FA_V3F);
             }
             sPriDrawString.setBufData(s, sFontData, x, y, z,
-                                      (float)mx / sMag,
-                                      (float)my / sMag, 0);
+                                      mx / sMag,
+                                      my / sMag, 0);
             sPriDrawString.drawABGR(abgr);
         }
         public static void DrawString(string s, float x, float y, float z,
@@ -157,7 +157,7 @@ namespace IxtaDor
                 sPriDrawString = Primitive.CreateRect(GU.Format.T2FA_V3F);
             }
             sPriDrawString.setBufData(s, sFontData, x, y, z,
-                                        (float)(1 / sMag), (float)(1 / sMag), 0);
+                                        1 / sMag, 1 / sMag, 0);
             sPriDrawString.drawABGR(abgr);
         }
         public static void DrawString(string s, float x, float y, float z)
@@ -229,16 +229,16 @@ namespace IxtaDor
         {
             if (sResize > 0)
             {
-                sMag = (float)Math.Min((Single)(PF.ClientWidth / sWidth),
-                                 (Single)(PF.ClientHeight / sHeight));
+                sMag = Math.Min(PF.ClientWidth / sWidth,
+                                 PF.ClientHeight / sHeight);
                 // Reassigning FontSize rescales the font data to the new Mag.
-                sMag = (float)(int)((float)sMag * sResize) / sResize;
+                sMag = (float)(int)(sMag * sResize) / sResize;
                 FontSize = FontSize;
             }
             else if (sResize < 0)
             {
-                sWidth = (float)((Single)PF.ClientWidth / sMag);
-                sHeight = (float)((Single)PF.ClientHeight / sMag);
+                sWidth = PF.ClientWidth / sMag;
+                sHeight = PF.ClientHeight / sMag;
                 U_LoadIdentity();
                 U_Ortho(0, sWidth, sHeight, 0, -128, 127);
             }

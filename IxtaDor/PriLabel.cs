@@ -12,8 +12,8 @@ namespace IxtaDor {
         private int mImageWidth;
         private int mImageHeight;
         private void renewWH() {
-            this.Width = (float)(this.mImageWidth / this.mMag);
-            this.Height = (float)(this.mImageHeight / this.mMag);
+            this.Width = this.mImageWidth / this.mMag;
+            this.Height = this.mImageHeight / this.mMag;
         }
         public float Mag {
             get {

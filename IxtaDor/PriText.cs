@@ -21,8 +21,8 @@ namespace IxtaDor {
             mMag = mag;
 
             float cw, ch;
-            cw = (float)(fontsize / mag);
-            ch = (float)(fontsize / mag);
+            cw = fontsize / mag;
+            ch = fontsize / mag;
             this.mClm = (int)Math.Ceiling(width / cw);
             this.mRow = (int)Math.Ceiling(height / ch);
             this.mName = new PriLabel[this.mClm * this.mRow];
@@ -47,8 +47,8 @@ namespace IxtaDor {
             if (this.mName[rp] == null) {
                 this.mName[rp] = new PriLabel(this.mFont);
                 this.mName[rp].Mag = mMag;
-                this.mName[rp].X = (float)(clm * this.mFont.Size / mMag); //  座標を決定
-                this.mName[rp].Y = (float)(row * this.mFont.Size / mMag);
+                this.mName[rp].X = clm * this.mFont.Size / mMag; //  座標を決定
+                this.mName[rp].Y = row * this.mFont.Size / mMag;
             }
             return this.mName[rp];
         }

@@ -60,8 +60,8 @@ public class Primitive: Buffers{
 			pri.mBufData[0] = new BufData(GL.ARRAY_BUFFER, GL.STATIC_DRAW, GL.FLOAT, 2, 1);
 			dt_tx = new float[tw*th*(2*4)];
 			int pf = 0;
-			float pw = (float)(width/tex.Width);
-			float ph = (float)(height/tex.Height);
+			float pw = width/tex.Width;
+			float ph = height/tex.Height;
 			int tw2 = (int)(tex.Width/width);
 			int chr = 0;
 			for(int y=0 ; y<row ; y++){
@@ -70,8 +70,8 @@ public class Primitive: Buffers{
 					int cv = map[y,x];
 					int tx = cv%tw2;
 					int ty = cv/tw2;
-					float x1 = (float)(pw*tx);
-					float y1 = (float)(ph*ty);
+					float x1 = pw*tx;
+					float y1 = ph*ty;
 					dt_tx[pf++] = x1;
 					dt_tx[pf++] = ph*ty       ;
 					dt_tx[pf++] = x1;
@@ -88,10 +88,10 @@ public class Primitive: Buffers{
 		dt_p = new float[tw*th*(3*4)];
 		pf_p = 0;
 		for(int y=0 ; y<row ; y++){
-			float py = (float)(y*height);
+			float py = y*height;
 			for(int x=0 ; x<clm ; x++, pf_p++){
 				int pf = pf_p*(3*4);
-				float px = (float)(x*width);
+				float px = x*width;
 				dt_p[pf++] = px;
 				dt_p[pf++] = py;
 				dt_p[pf++] = 0;
@@ -176,11 +176,11 @@ public class Primitive: Buffers{
 		this.mBufData[idx].addUShort(add, length, bd.Length);
 	}
 	public void addBufData(int idx, BufData bd){
-		this.addBufData(idx, bd, (ushort)0);
+		this.addBufData(idx, bd, 0);
 	}
 	public void addPrimitive(Primitive pri){
 		ushort add = this.countVertex();
-		for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i=0 ; i < 5 ; i++){
 			if(i == 4){
 				this.addBufData(i, pri.mBufData[i], add);
 			}else{
@@ -350,7 +350,7 @@ public class Primitive: Buffers{
 			GL.BindVertexArray(mVAO);
 			prog.enableVertexAttribArray();
 			BufData bufd = null;
-			for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+			for(int i=0 ; i < 5 ; i++){
 				bufd = this.mBufData[i];
 				if(bufd == null){ continue;}
 				bufd.bindBuffer();
@@ -365,7 +365,7 @@ public class Primitive: Buffers{
 		}
 		GL.BindVertexArray(mVAO);
 		BufData subd=null;
-		for(int i = 0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i = 0 ; i < 5 ; i++){
 			subd = this.mBufData[i];
 			if(subd == null || subd.IsSubData){ continue;}
 			subd.bindBuffer();
@@ -401,7 +401,7 @@ public class Primitive: Buffers{
 	}
 	public bool isBufferData(){
 		bool ret = true;
-		for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i=0 ; i < 5 ; i++){
 			if(this.mBufData[i] != null){
 				ret = ret & this.mBufData[i].IsBufData;
 			}
@@ -414,7 +414,7 @@ public class Primitive: Buffers{
 	public void renewColor(uint abgr){
 		uint[] dt_c;
 		dt_c = (uint[])this.mBufData[1].getData();
-		for(int i = 0 ; i < dt_c.Length ; i=(int)(i + 1)){
+		for(int i = 0 ; i < dt_c.Length ; i++){
 			dt_c[i] = abgr;
 		}
 	}
@@ -464,14 +464,14 @@ public class Primitive: Buffers{
 		this.mBufData[bidx].addUShort(add, off, bd.Length);
 	}
 	public void setBufData(int bidx, int off, BufData bd){
-		this.setBufData(bidx, off, bd, (ushort)0);
+		this.setBufData(bidx, off, bd, 0);
 	}
 	public void setBufData(Data2 dt, float x, float y, float z, float aw, float ah, int rev){
 		this.renewTexture(GL.ALPHA, dt.Width2, dt.Height2, GL.ALPHA, GL.UNSIGNED_BYTE);
 		int w = dt.Width;
 		int h = dt.Height;
 		this.texSubImage2D(0, 0, w, h, (byte[])dt.Buf);
-		float th = (float)(h/(float)this.mTexture.Height);
+		float th = h/(float)this.mTexture.Height;
 		this.setRect2(GU.BufType.TEXCOORD, 0, 0, th*rev, w/(float)this.mTexture.Width, th*(1-(rev << 1)));
 		this.setRect3(GU.BufType.POSITION, 0, x, y, z, w*aw, h*ah);
 	}
@@ -502,17 +502,17 @@ public class Primitive: Buffers{
 			this.mTexture.renew(w2, h2);
 		}
 		dt = (float[])this.getDataTexCoord();
-		float th = (float)(turi.Height/(float)h2);
+		float th = turi.Height/(float)h2;
 		dt[5] = th;
 		dt[1] = th;
-		float tw = (float)(turi.Width/(float)w2);
+		float tw = turi.Width/(float)w2;
 		dt[6] = tw;
 		dt[4] = tw;
 		this.texSubImage2D(0, 0, turi.Width, turi.Height, (byte[])turi.Buffer);
 	}
 	public void setRect(int ridx, float x, float y, float z, float width, float height, uint abgr){
 		Primitive pri = CreateRect(this.mFormat, this.mMode, x, y, z, width, height, abgr);
-		for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i=0 ; i < 5 ; i++){
 			if(i == 4){
 				this.setBufData(i, ridx*6, pri.mBufData[i], (ushort)(ridx << 1 << 1));
 			}else{

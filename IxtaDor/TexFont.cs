@@ -103,8 +103,8 @@ namespace IxtaDor {
         /// entry for the rest of the characters, so a one-element array colours the whole string.
         /// </summary>
         public float setChars(Primitive pri, int[] ca, float x, float y, uint[] fabgr, uint[] sabgr, float magw, float magh) {
-            magw = (float)(magw * mMagW);
-            magh = (float)(magh * mMagH);
+            magw = magw * mMagW;
+            magh = magh * mMagH;
             // Counts rectangles, not vertices; the shadow and the glyph each use one slot, so the
             // slot index depends on how many shadows came before.
             int cr;  //   カレントの頂点数
@@ -120,7 +120,7 @@ namespace IxtaDor {
                     h = mHHeight * magh;
                     // Centres the single-width glyph vertically in the line; with line height 12
                     // and glyph height 12 the offset is 0.
-                    ty = (float)(y + (mLineHeight - mHHeight) * 0.5f * magh);
+                    ty = y + (mLineHeight - mHHeight) * 0.5f * magh;
                     // Draws a shadow only when the top byte (alpha) of sabgr is non-zero, half a
                     // magnified pixel to the right and drawn before the glyph so the glyph covers
                     // it.
@@ -142,7 +142,7 @@ namespace IxtaDor {
                     mZK.setRect(pri, cr++, rx + x, y, 0, w, h, cc, cz);
                     // Advances by the used share of the tile. For example, a 12-pixel cell whose
                     // glyph is 6 of 24 tile pixels wide advances 3.
-                    rx += (float)(w * mZTexWidth[ca[i]] / mZK.pTileWidth);
+                    rx += w * mZTexWidth[ca[i]] / mZK.pTileWidth;
                 }
             }
             return rx;  //   最後の幅を返す

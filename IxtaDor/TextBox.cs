@@ -80,8 +80,8 @@ namespace IxtaDor
             if (mText == null) { return; }
             var bitmap = PF.GetBitmap(mText, Font);
             var gray = PF.GetGrayScale(bitmap);
-            turi.drawAlpha((int)(((float)mWidth - bitmap.Width) / 2.0f),
-                           (int)(((float)mHeight - bitmap.Height) / 2.0f),
+            turi.drawAlpha((int)((mWidth - bitmap.Width) / 2.0f),
+                           (int)((mHeight - bitmap.Height) / 2.0f),
                            gray, bitmap.Width, 0xFF000000);
 
         }

@@ -96,8 +96,8 @@ namespace IxtaDor
 		{
 			Texture texture = null;
 			texture = Create(GL.RGBA,
-					(int)(1 << UT.Digit2(bm.Width)),
-					(int)(1 << UT.Digit2(bm.Height)),
+					1 << UT.Digit2(bm.Width),
+					1 << UT.Digit2(bm.Height),
 					GL.BGRA_EXT,
 					GL.UNSIGNED_BYTE);
 			bm.RotateFlip(RotateFlipType.RotateNoneFlipY);
@@ -202,7 +202,7 @@ namespace IxtaDor
 		public void texSubImage2Df(float x, float y, TURawImage turi)
 		{
 			this.texSubImage2D(
-				(int)((float)mWidth * x), (int)((float)mHeight * y),turi);
+				(int)(mWidth * x), (int)(mHeight * y),turi);
 		}
 
 		#region IDisposable メンバ
