@@ -769,10 +769,7 @@ namespace IxtaDor
 		/// </summary>
 		public static float[] GetCurrentColor()
 		{
-			float[] c = null;
-
-			c = (float[])sColor.Clone ();
-			return c;
+			return (float[])sColor.Clone ();
 		}
 		public static int GetSize(GU.Format f, GU.BufType bt)
 		{
@@ -848,8 +845,7 @@ namespace IxtaDor
 		}
 		public static uint LoadTexture(string filename)
 		{
-			uint bind = LoadTexture (new Bitmap (filename));
-			return bind;
+			return LoadTexture (new Bitmap (filename));
 		}
 		public static uint[] LoadTextureDiv(Bitmap bm, int width, int height)
 		{
@@ -871,8 +867,7 @@ namespace IxtaDor
 		}
 		public static uint[] LoadTextureDiv(string filename, int width, int height)
 		{
-			uint[] p = LoadTextureDiv (new Bitmap (filename), width, height);
-			return p;
+			return LoadTextureDiv (new Bitmap (filename), width, height);
 		}
 		public static void TexParameterFilter(int param)
 		{

@@ -181,7 +181,7 @@ namespace IxtaDor
         }
         public static int MeasureWidth(string s)
         {
-            var width = (int)(sFontData.measureWidth(s) / sMag); return width;
+            return (int)(sFontData.measureWidth(s) / sMag);
         }
         /// <summary>
         /// Alpha test GEQUAL 0 passes every fragment. Depth clearing is added to the clear mask.

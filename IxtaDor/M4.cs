@@ -114,8 +114,7 @@ namespace IxtaDor {
 		 * @return 複製した行列
 		 */
 		public static float[] Clone(float[] m) {
-			float[] d = Copy(m, Create());
-			return d;
+			return Copy(m, Create());
 		}
 
 		/**
@@ -178,8 +177,7 @@ namespace IxtaDor {
 			float centerx, float centery, float centerz, float upx, float upy, float upz, float[] m) {
 			// Mul writes into its second argument, so the matrix m passed in is changed and is
 			// also the one returned.
-			float[] r = Mul(CreateLookAt(eyex, eyey, eyez, centerx, centery, centerz, upx, upy, upz), m);
-			return r;
+			return Mul(CreateLookAt(eyex, eyey, eyez, centerx, centery, centerz, upx, upy, upz), m);
 		}
 
 		/**

@@ -30,20 +30,16 @@ public class Primitive: Buffers{
 		return pri;
 	}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y, float z, float aw, float ah){
-		Primitive pri = CreateString(s, fontdata, x, y, z, aw, ah, GU.Reverse);
-		return pri;
+		return CreateString(s, fontdata, x, y, z, aw, ah, GU.Reverse);
 	}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y, float z){
-		Primitive pri = CreateString(s, fontdata, x, y, z, 1, 1);
-		return pri;
+		return CreateString(s, fontdata, x, y, z, 1, 1);
 	}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y){
-		Primitive pri = CreateString(s, fontdata, x, y, 0);
-		return pri;
+		return CreateString(s, fontdata, x, y, 0);
 	}
 	public static Primitive CreateString(string s, FontData fontdata){
-		Primitive pri = CreateString(s, fontdata, 0, 0);
-		return pri;
+		return CreateString(s, fontdata, 0, 0);
 	}
 	public static Primitive CreateMap(GU.Format format, int clm, int row, float width, float height, Texture tex, byte[,] map){
 		Primitive pri=null;
@@ -132,16 +128,13 @@ public class Primitive: Buffers{
 		return pri;
 	}
 	public static Primitive CreateRect(GU.Format format, float x, float y, float z, float width, float height, uint abgr){
-		Primitive pri = CreateRect(format, GL.TRIANGLES, x, y, z, width, height, abgr);
-		return pri;
+		return CreateRect(format, GL.TRIANGLES, x, y, z, width, height, abgr);
 	}
 	public static Primitive CreateRect(GU.Format format, float x, float y, float z, float width, float height){
-		Primitive pri = CreateRect(format, x, y, z, width, height, uint.MaxValue);
-		return pri;
+		return CreateRect(format, x, y, z, width, height, uint.MaxValue);
 	}
 	public static Primitive CreateRect(GU.Format format){
-		Primitive pri = CreateRect(format, 0, 0, 0, 1, 1);
-		return pri;
+		return CreateRect(format, 0, 0, 0, 1, 1);
 	}
 	public static Primitive CreateTile(GU.Format format, int count){
 		Primitive pri = null;
@@ -392,12 +385,10 @@ public class Primitive: Buffers{
 		GU.sColor = cur;
 	}
 	public System.Array getDataPosition(){
-		System.Array dt = this.mBufData[3].getData();
-		return dt;
+		return this.mBufData[3].getData();
 	}
 	public System.Array getDataTexCoord(){
-		System.Array dt = this.mBufData[0].getData();
-		return dt;
+		return this.mBufData[0].getData();
 	}
 	public bool isBufferData(){
 		bool ret = true;

@@ -16,8 +16,7 @@ public class PtnGen{
 			mTable[idx] = value;
 		}
 		get{
-			Uint16Array dt = mTable[idx];
-			return dt;
+			return mTable[idx];
 		}
 	}
 	public PtnGen(byte width, byte height, string fontName){
@@ -38,9 +37,7 @@ public class PtnGen{
 		return ret;
 	}
 	public Uint16Array getPixels(string c32){
-		Uint16Array dt;
-		dt = new Uint16Array(PF.GetRGBA4444(c32, mFont, Color.White));
-		return dt;
+		return new Uint16Array(PF.GetRGBA4444(c32, mFont, Color.White));
 	}
 	public void putc(Texture tex, float x, float y, string c32){
 		tex.texSubImage2D((int)x,(int)y, mWidth,mHeight, getPixels(c32)) ;
@@ -76,8 +73,7 @@ public class ChrPtn: Texture{
 	}
 	public int Column{
 		get{
-			int column=(this.mWidth-mMarginWidth)/mChrWidth;
-			return column;
+			return (this.mWidth-mMarginWidth)/mChrWidth;
 		}
 	}
 	public int Row{
@@ -144,23 +140,17 @@ public class TexTile{
 	{}
 	public int Count{
 		get{
-			int count;
-			count = mColumn * mRow;
-			return count;
+			return mColumn * mRow;
 		}
 	}
 	public int Row{
 		get{
-			int row;
-			row = mRow;
-			return row;
+			return mRow;
 		}
 	}
 	public float pTileWidth{
 		get{
-			float pTileWidth;
-			pTileWidth = mWidth * (float)mTexture.Width;
-			return pTileWidth;
+			return mWidth * (float)mTexture.Width;
 		}
 	}
 	public void addRect(Primitive pri, float x, float y, float z, float width, float height, uint abgr, int tidx){
@@ -179,14 +169,10 @@ public class TexTile{
 		mPri.draw();
 	}
 	public float getTX(int idx){
-		float tx;
-		tx = (float)(mX + (idx % mColumn) * mWidth);
-		return tx;
+		return mX + (idx % mColumn) * mWidth;
 	}
 	public float getTY(int idx){
-		float ty;
-		ty = (float)(mY + (idx / mColumn) * mHeight);
-		return ty;
+		return mY + (idx / mColumn) * mHeight;
 	}
 	public void setRect(Primitive pri, int bidx, float x, float y, float z, float width, float height, uint abgr, int tidx){
 		pri.setRect(bidx, x, y, z, width, height, abgr);
@@ -202,8 +188,7 @@ public class TexTile{
 		TURawImage ti = null;
 		ti = TURawImage.GetChar32(c32, PF.GetFont((int)(this.mTexture.Height*this.mHeight)));
 		this.mTexture.texSubImage2Df(getTX(idx), getTY(idx), ti);
-		float width = ti.Width;
-		return width;
+		return ti.Width;
 	}
 }
 //# ################################################################
