@@ -144,11 +144,11 @@ namespace IxtaDor
 		
 		private static Stack<uint> sDelTexID = new Stack<uint>();
 		public static uint[] ARY =  {
-			32884/* 0x8078 */,	// VERTEX_ARRAY
-			32885/* 0x8079 */,	// NORMAL_ARRAY
-			32886/* 0x807A */,	// COLOR_ARRAY
-			32887/* 0x807B */,	// INDEX_ARRAY
-			32888/* 0x807C */	// TEXTURE_COORD_ARRAY
+			VERTEX_ARRAY,
+			NORMAL_ARRAY,
+			COLOR_ARRAY,
+			INDEX_ARRAY,
+			TEXTURE_COORD_ARRAY
 		};
 		/// <summary>
 		/// Matrix stack whose top is at sMatIdx. It holds boxed Matrix4x4 values, and every read
@@ -545,11 +545,11 @@ namespace IxtaDor
 		{
 			// IsEnable and IsEnableClientState turn a capability on when they find it off. The
 			// saved flags let the code switch back off only what this call turned on.
-			bool texture, text1, text2;
+			bool texture, vertexArray, texCoordArray;
 
 			texture = IsEnable (TEXTURE_2D) != 0;
-			text1 = IsEnableClientState (VERTEX_ARRAY) != 0;
-			text2 = IsEnableClientState (TEXTURE_COORD_ARRAY) != 0;
+			vertexArray = IsEnableClientState (VERTEX_ARRAY) != 0;
+			texCoordArray = IsEnableClientState (TEXTURE_COORD_ARRAY) != 0;
 
 			DrawTexCoordMain (
 				x, y, z, width, height,
@@ -558,9 +558,9 @@ namespace IxtaDor
 
 			if(texture == false)
 				Module1.glDisable(TEXTURE_2D);
-			if(text1 == false)
+			if(vertexArray == false)
 				Module1.glDisableClientState(VERTEX_ARRAY);
-			if(text2 == false)
+			if(texCoordArray == false)
 				Module1.glDisableClientState(TEXTURE_COORD_ARRAY);
 		}
 		public static void DrawTexture (
@@ -621,10 +621,10 @@ namespace IxtaDor
 		public static void DrawInterleavedElements<T,U>(int kind, uint format, int stride,
 			T[] pointer, uint mode, int count, uint type, U[] indices)
 		{
-			byte normal = EnableClientState (kind);
+			byte turnedOn = EnableClientState (kind);
 			GL.InterleavedArrays<T> (format, stride, pointer);
 			GL.DrawElements (mode, count, type, indices);
-			DisableClientState (normal);
+			DisableClientState (turnedOn);
 		}
 		/// <summary>
 		/// Turns on every array chosen in the kind bitmask: bit 0 is vertex, 1 normal, 2 colour, 3
@@ -633,13 +633,13 @@ namespace IxtaDor
 		/// </summary>
 		public static byte EnableClientState (int kind)
 		{
-			byte normal = 0;
+			byte turnedOn = 0;
 
 			for (int n = 0; n < 5; n++) {
 				if ((kind & (1 << n)) != 0)
-					normal |= (byte)(((IsEnableClientState (ARY [n]) == 0) ?1:0) << n);
+					turnedOn |= (byte)(((IsEnableClientState (ARY [n]) == 0) ?1:0) << n);
 			}
-			return normal;
+			return turnedOn;
 		}
 		public static Program EnableProg(GU.Format f)
 		{
@@ -769,10 +769,7 @@ namespace IxtaDor
 		/// </summary>
 		public static float[] GetCurrentColor()
 		{
-			float[] c = null;
-
-			c = (float[])sColor.Clone ();
-			return c;
+			return (float[])sColor.Clone ();
 		}
 		public static int GetSize(GU.Format f, GU.BufType bt)
 		{
@@ -799,12 +796,12 @@ namespace IxtaDor
 		}
 		public static byte IsEnableClientState(uint ary)
 		{
-			byte normal;
+			byte enabled;
 
-			normal = IsEnabled (ary);
-			if (normal == 0)
+			enabled = IsEnabled (ary);
+			if (enabled == 0)
 				GL.EnableClientState (ary);
-			return normal;
+			return enabled;
 		}
 		public static bool IsColor(GU.Format fmt)
 		{
@@ -848,8 +845,7 @@ namespace IxtaDor
 		}
 		public static uint LoadTexture(string filename)
 		{
-			uint bind = LoadTexture (new Bitmap (filename));
-			return bind;
+			return LoadTexture (new Bitmap (filename));
 		}
 		public static uint[] LoadTextureDiv(Bitmap bm, int width, int height)
 		{
@@ -871,8 +867,7 @@ namespace IxtaDor
 		}
 		public static uint[] LoadTextureDiv(string filename, int width, int height)
 		{
-			uint[] p = LoadTextureDiv (new Bitmap (filename), width, height);
-			return p;
+			return LoadTextureDiv (new Bitmap (filename), width, height);
 		}
 		public static void TexParameterFilter(int param)
 		{
@@ -894,7 +889,7 @@ namespace IxtaDor
 		public static void U_LoadIdentity()
 		{
 			Matrix4x4 c = Matrix4x4.Identity;
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_LookAt(
 
@@ -914,7 +909,7 @@ namespace IxtaDor
 				Matrix4x4.CreateLookAt (eye, center, up),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_Ortho(float left, float right,
 			float bottom, float top, float zNear, float zFar)
@@ -924,7 +919,7 @@ namespace IxtaDor
 					(left, right, bottom, top, zNear, zFar),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_Frustum(float left, float right,
 			float bottom, float top, float zNear, float zFar)
@@ -934,7 +929,7 @@ namespace IxtaDor
 					(left, right, bottom, top, zNear, zFar),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_PopMatrix()
 		{
@@ -963,7 +958,7 @@ namespace IxtaDor
 				Matrix4x4.CreateScale (x, y, z),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static void U_Translate(float x, float y, float z)
 		{
@@ -971,7 +966,7 @@ namespace IxtaDor
 				Matrix4x4.CreateTranslation (x, y, z),
 				(Matrix4x4)sMatList [sMatIdx]
 			);
-			sMatList [sMatIdx] = (ValueType)c;
+			sMatList [sMatIdx] = c;
 		}
 		public static Dictionary<uint, byte>	sTypeSize = null;
 		/// <summary>

@@ -46,9 +46,9 @@ namespace IxtaDor
         /// </summary>
         public static IntPtr[] Init(System.Windows.Forms.Control control, int width, int height)
         {
-            var ary = System.Math.Min(width, height);
-            FontSize = ary / 15;
-            TexFont.sMagH = (float)ary / 180;
+            var side = System.Math.Min(width, height);
+            FontSize = side / 15;
+            TexFont.sMagH = (float)side / 180;
             TexFont.sMagW = TexFont.sMagH;
             control.ClientSize = new Size((int)Math.Ceiling(width * sMag),
                                           (int)Math.Ceiling(height * sMag));
@@ -83,8 +83,8 @@ namespace IxtaDor
             set
             {
                 sFontSize = value;
-                sFontData.FontSize = (float)((float)value * sMag);
-                sFontASCII.FontSize = (float)((float)value * sMag);
+                sFontData.FontSize = value * sMag;
+                sFontASCII.FontSize = value * sMag;
             }
         }
         /// <summary>
@@ -97,8 +97,8 @@ namespace IxtaDor
             set
             {
                 sMag = value;
-                sFontData.FontSize = (float)((float)sFontSize * sMag);
-                sFontASCII.FontSize = (float)((float)sFontSize * sMag);
+                sFontData.FontSize = sFontSize * sMag;
+                sFontASCII.FontSize = sFontSize * sMag;
             }
         }
         public static FontStyle FontStyle
@@ -116,12 +116,12 @@ namespace IxtaDor
         public static void DrawASCII(string s, float x, float y, float z,
                                      uint abgr)
         {
-            float[] ary = null;
-            ary = GetCurrentColor();
+            float[] color = null;
+            color = GetCurrentColor();
             U_ColorABGR(abgr);
-            sFontASCII.draw(s, x, y, z, abgr, (float)(1 / sMag),
-                        (float)(1 / sMag), 0);
-            sColor = ary;
+            sFontASCII.draw(s, x, y, z, abgr, 1 / sMag,
+                        1 / sMag, 0);
+            sColor = color;
         }
         public static void DrawControls()
         {
@@ -145,8 +145,8 @@ namespace IxtaDor
                 sPriDrawString = Primitive.CreateRect(GU.Format.T2FA_V3F);
             }
             sPriDrawString.setBufData(s, sFontData, x, y, z,
-                                      (float)mx / sMag,
-                                      (float)my / sMag, 0);
+                                      mx / sMag,
+                                      my / sMag, 0);
             sPriDrawString.drawABGR(abgr);
         }
         public static void DrawString(string s, float x, float y, float z,
@@ -157,7 +157,7 @@ namespace IxtaDor
                 sPriDrawString = Primitive.CreateRect(GU.Format.T2FA_V3F);
             }
             sPriDrawString.setBufData(s, sFontData, x, y, z,
-                                        (float)(1 / sMag), (float)(1 / sMag), 0);
+                                        1 / sMag, 1 / sMag, 0);
             sPriDrawString.drawABGR(abgr);
         }
         public static void DrawString(string s, float x, float y, float z)
@@ -181,7 +181,7 @@ namespace IxtaDor
         }
         public static int MeasureWidth(string s)
         {
-            var width = (int)(sFontData.measureWidth(s) / sMag); return width;
+            return (int)(sFontData.measureWidth(s) / sMag);
         }
         /// <summary>
         /// Alpha test GEQUAL 0 passes every fragment. Depth clearing is added to the clear mask.
@@ -229,16 +229,16 @@ namespace IxtaDor
         {
             if (sResize > 0)
             {
-                sMag = (float)Math.Min((Single)(PF.ClientWidth / sWidth),
-                                 (Single)(PF.ClientHeight / sHeight));
+                sMag = Math.Min(PF.ClientWidth / sWidth,
+                                 PF.ClientHeight / sHeight);
                 // Reassigning FontSize rescales the font data to the new Mag.
-                sMag = (float)(int)((float)sMag * sResize) / sResize;
+                sMag = (float)(int)(sMag * sResize) / sResize;
                 FontSize = FontSize;
             }
             else if (sResize < 0)
             {
-                sWidth = (float)((Single)PF.ClientWidth / sMag);
-                sHeight = (float)((Single)PF.ClientHeight / sMag);
+                sWidth = PF.ClientWidth / sMag;
+                sHeight = PF.ClientHeight / sMag;
                 U_LoadIdentity();
                 U_Ortho(0, sWidth, sHeight, 0, -128, 127);
             }

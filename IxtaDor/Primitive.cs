@@ -21,7 +21,7 @@ public class Primitive: Buffers{
 		mFormat = format;
 		mMode = mode;
 	}
-	public Primitive(GU.Format format):this(format,4){}
+	public Primitive(GU.Format format):this(format,GL.TRIANGLES){}
 	public Primitive():this(GU.Format.T2F_C4UB_V3F){}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y, float z, float aw, float ah, int rev){
 		Primitive pri=null;
@@ -30,20 +30,16 @@ public class Primitive: Buffers{
 		return pri;
 	}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y, float z, float aw, float ah){
-		Primitive pri = CreateString(s, fontdata, x, y, z, aw, ah, GU.Reverse);
-		return pri;
+		return CreateString(s, fontdata, x, y, z, aw, ah, GU.Reverse);
 	}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y, float z){
-		Primitive pri = CreateString(s, fontdata, x, y, z, 1, 1);
-		return pri;
+		return CreateString(s, fontdata, x, y, z, 1, 1);
 	}
 	public static Primitive CreateString(string s, FontData fontdata, float x, float y){
-		Primitive pri = CreateString(s, fontdata, x, y, 0);
-		return pri;
+		return CreateString(s, fontdata, x, y, 0);
 	}
 	public static Primitive CreateString(string s, FontData fontdata){
-		Primitive pri = CreateString(s, fontdata, 0, 0);
-		return pri;
+		return CreateString(s, fontdata, 0, 0);
 	}
 	public static Primitive CreateMap(GU.Format format, int clm, int row, float width, float height, Texture tex, byte[,] map){
 		Primitive pri=null;
@@ -52,7 +48,7 @@ public class Primitive: Buffers{
 		float[] dt_tx=null;
 		ushort[] dt_i=null;
 		pri = new Primitive(format);
-		pri.mMode = 4;
+		pri.mMode = GL.TRIANGLES;
 		pri.mTexture = tex;
 		int tw = (int)(clm*width);
 		int th = (int)(row*height);
@@ -60,8 +56,8 @@ public class Primitive: Buffers{
 			pri.mBufData[0] = new BufData(GL.ARRAY_BUFFER, GL.STATIC_DRAW, GL.FLOAT, 2, 1);
 			dt_tx = new float[tw*th*(2*4)];
 			int pf = 0;
-			float pw = (float)(width/tex.Width);
-			float ph = (float)(height/tex.Height);
+			float pw = width/tex.Width;
+			float ph = height/tex.Height;
 			int tw2 = (int)(tex.Width/width);
 			int chr = 0;
 			for(int y=0 ; y<row ; y++){
@@ -70,8 +66,8 @@ public class Primitive: Buffers{
 					int cv = map[y,x];
 					int tx = cv%tw2;
 					int ty = cv/tw2;
-					float x1 = (float)(pw*tx);
-					float y1 = (float)(ph*ty);
+					float x1 = pw*tx;
+					float y1 = ph*ty;
 					dt_tx[pf++] = x1;
 					dt_tx[pf++] = ph*ty       ;
 					dt_tx[pf++] = x1;
@@ -88,10 +84,10 @@ public class Primitive: Buffers{
 		dt_p = new float[tw*th*(3*4)];
 		pf_p = 0;
 		for(int y=0 ; y<row ; y++){
-			float py = (float)(y*height);
+			float py = y*height;
 			for(int x=0 ; x<clm ; x++, pf_p++){
 				int pf = pf_p*(3*4);
-				float px = (float)(x*width);
+				float px = x*width;
 				dt_p[pf++] = px;
 				dt_p[pf++] = py;
 				dt_p[pf++] = 0;
@@ -132,16 +128,13 @@ public class Primitive: Buffers{
 		return pri;
 	}
 	public static Primitive CreateRect(GU.Format format, float x, float y, float z, float width, float height, uint abgr){
-		Primitive pri = CreateRect(format, 4, x, y, z, width, height, abgr);
-		return pri;
+		return CreateRect(format, GL.TRIANGLES, x, y, z, width, height, abgr);
 	}
 	public static Primitive CreateRect(GU.Format format, float x, float y, float z, float width, float height){
-		Primitive pri = CreateRect(format, x, y, z, width, height, uint.MaxValue);
-		return pri;
+		return CreateRect(format, x, y, z, width, height, uint.MaxValue);
 	}
 	public static Primitive CreateRect(GU.Format format){
-		Primitive pri = CreateRect(format, 0, 0, 0, 1, 1);
-		return pri;
+		return CreateRect(format, 0, 0, 0, 1, 1);
 	}
 	public static Primitive CreateTile(GU.Format format, int count){
 		Primitive pri = null;
@@ -176,11 +169,11 @@ public class Primitive: Buffers{
 		this.mBufData[idx].addUShort(add, length, bd.Length);
 	}
 	public void addBufData(int idx, BufData bd){
-		this.addBufData(idx, bd, (ushort)0);
+		this.addBufData(idx, bd, 0);
 	}
 	public void addPrimitive(Primitive pri){
 		ushort add = this.countVertex();
-		for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i=0 ; i < 5 ; i++){
 			if(i == 4){
 				this.addBufData(i, pri.mBufData[i], add);
 			}else{
@@ -246,7 +239,7 @@ public class Primitive: Buffers{
 		dt_p[11] = z;
 		this.mBufData[3].setData(dt_p);
 		dt = null;
-		if(mMode == 5){
+		if(mMode == GL.TRIANGLE_STRIP){
 			dt2 = new ushort[4];
 			dt2[0] = 0;
 			dt2[1] = 1;
@@ -280,7 +273,7 @@ public class Primitive: Buffers{
 	}
 	public  void createTile(int count){
 		ushort[] dt_i = null;
-		this.mMode = 4;
+		this.mMode = GL.TRIANGLES;
 		if(GU.IsTexture(mFormat)){
 			this.mBufData[0] = new BufData(GL.ARRAY_BUFFER,GL.STATIC_DRAW,GL.FLOAT,2,1);
 			this.mBufData[0].setData(new float[count*4*2]) ;
@@ -350,7 +343,7 @@ public class Primitive: Buffers{
 			GL.BindVertexArray(mVAO);
 			prog.enableVertexAttribArray();
 			BufData bufd = null;
-			for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+			for(int i=0 ; i < 5 ; i++){
 				bufd = this.mBufData[i];
 				if(bufd == null){ continue;}
 				bufd.bindBuffer();
@@ -365,7 +358,7 @@ public class Primitive: Buffers{
 		}
 		GL.BindVertexArray(mVAO);
 		BufData subd=null;
-		for(int i = 0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i = 0 ; i < 5 ; i++){
 			subd = this.mBufData[i];
 			if(subd == null || subd.IsSubData){ continue;}
 			subd.bindBuffer();
@@ -392,16 +385,14 @@ public class Primitive: Buffers{
 		GU.sColor = cur;
 	}
 	public System.Array getDataPosition(){
-		System.Array dt = this.mBufData[3].getData();
-		return dt;
+		return this.mBufData[3].getData();
 	}
 	public System.Array getDataTexCoord(){
-		System.Array dt = this.mBufData[0].getData();
-		return dt;
+		return this.mBufData[0].getData();
 	}
 	public bool isBufferData(){
 		bool ret = true;
-		for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i=0 ; i < 5 ; i++){
 			if(this.mBufData[i] != null){
 				ret = ret & this.mBufData[i].IsBufData;
 			}
@@ -414,7 +405,7 @@ public class Primitive: Buffers{
 	public void renewColor(uint abgr){
 		uint[] dt_c;
 		dt_c = (uint[])this.mBufData[1].getData();
-		for(int i = 0 ; i < dt_c.Length ; i=(int)(i + 1)){
+		for(int i = 0 ; i < dt_c.Length ; i++){
 			dt_c[i] = abgr;
 		}
 	}
@@ -464,14 +455,14 @@ public class Primitive: Buffers{
 		this.mBufData[bidx].addUShort(add, off, bd.Length);
 	}
 	public void setBufData(int bidx, int off, BufData bd){
-		this.setBufData(bidx, off, bd, (ushort)0);
+		this.setBufData(bidx, off, bd, 0);
 	}
 	public void setBufData(Data2 dt, float x, float y, float z, float aw, float ah, int rev){
 		this.renewTexture(GL.ALPHA, dt.Width2, dt.Height2, GL.ALPHA, GL.UNSIGNED_BYTE);
 		int w = dt.Width;
 		int h = dt.Height;
 		this.texSubImage2D(0, 0, w, h, (byte[])dt.Buf);
-		float th = (float)(h/(float)this.mTexture.Height);
+		float th = h/(float)this.mTexture.Height;
 		this.setRect2(GU.BufType.TEXCOORD, 0, 0, th*rev, w/(float)this.mTexture.Width, th*(1-(rev << 1)));
 		this.setRect3(GU.BufType.POSITION, 0, x, y, z, w*aw, h*ah);
 	}
@@ -502,17 +493,17 @@ public class Primitive: Buffers{
 			this.mTexture.renew(w2, h2);
 		}
 		dt = (float[])this.getDataTexCoord();
-		float th = (float)(turi.Height/(float)h2);
+		float th = turi.Height/(float)h2;
 		dt[5] = th;
 		dt[1] = th;
-		float tw = (float)(turi.Width/(float)w2);
+		float tw = turi.Width/(float)w2;
 		dt[6] = tw;
 		dt[4] = tw;
 		this.texSubImage2D(0, 0, turi.Width, turi.Height, (byte[])turi.Buffer);
 	}
 	public void setRect(int ridx, float x, float y, float z, float width, float height, uint abgr){
 		Primitive pri = CreateRect(this.mFormat, this.mMode, x, y, z, width, height, abgr);
-		for(int i=0 ; i < 5 ; i=(int)(i + 1)){
+		for(int i=0 ; i < 5 ; i++){
 			if(i == 4){
 				this.setBufData(i, ridx*6, pri.mBufData[i], (ushort)(ridx << 1 << 1));
 			}else{

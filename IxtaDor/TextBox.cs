@@ -29,12 +29,12 @@ namespace IxtaDor
         }
         public Font Font
         {
-            get { var result = getFont(); return result; }
+            get { return getFont(); }
             set { setFont(value); }
         }
         public string Text
         {
-            get { var result = mText; return result; }
+            get { return mText; }
             set { setText(value); }
         }
         public virtual TURawImage getRawImage()
@@ -56,7 +56,7 @@ namespace IxtaDor
         }
         public Font getFont()
         {
-            var result = mFont; return result;
+            return mFont;
         }
         /// <summary>
         /// Allocates a new image each call. Setting both font and text repaints twice.
@@ -80,8 +80,8 @@ namespace IxtaDor
             if (mText == null) { return; }
             var bitmap = PF.GetBitmap(mText, Font);
             var gray = PF.GetGrayScale(bitmap);
-            turi.drawAlpha((int)(((float)mWidth - bitmap.Width) / 2.0f),
-                           (int)(((float)mHeight - bitmap.Height) / 2.0f),
+            turi.drawAlpha((int)((mWidth - bitmap.Width) / 2.0f),
+                           (int)((mHeight - bitmap.Height) / 2.0f),
                            gray, bitmap.Width, 0xFF000000);
 
         }
