@@ -331,41 +331,38 @@ namespace MELVOTRO
 		/// </summary>
 		public static byte getColorFormat(uint argb)
 		{
-			byte num = getColorFormat_main((byte)argb);
+			byte format = getColorFormat_main((byte)argb);
 			argb = argb >> 8;
-			byte num2;
-			if ( (int)num > (int)getColorFormat_main((byte)argb) )
+			byte max;
+			if ( format > getColorFormat_main((byte)argb) )
 			{
-				num2 = num;
+				max = format;
 			}
 			else
 			{
-				num2 = getColorFormat_main((byte)argb);
+				max = getColorFormat_main((byte)argb);
 			}
-			byte b = num2;
+			format = max;
 			argb = argb >> 8;
-			byte num3;
-			if ( (int)b > (int)getColorFormat_main((byte)argb) )
+			if ( format > getColorFormat_main((byte)argb) )
 			{
-				num3 = b;
+				max = format;
 			}
 			else
 			{
-				num3 = getColorFormat_main((byte)argb);
+				max = getColorFormat_main((byte)argb);
 			}
-			byte b2 = num3;
+			format = max;
 			argb = argb >> 8;
-			byte num4;
-			if ( (int)b2 > (int)getColorFormat_main((byte)argb) )
+			if ( format > getColorFormat_main((byte)argb) )
 			{
-				num4 = b2;
+				max = format;
 			}
 			else
 			{
-				num4 = getColorFormat_main((byte)argb);
+				max = getColorFormat_main((byte)argb);
 			}
-			b2 = num4;
-			return b2;
+			return max;
 		}
 
 		public static unsafe List<uint> getColorList(uint* bp , int width , int height , int bx , int by , int bw , int bh)
@@ -435,46 +432,46 @@ namespace MELVOTRO
 		public static unsafe byte checkBitDepth(uint* bp , int width , int height)
 		{
 			int i, j;
-			int val_ = 0;
+			int depth4x4 = 0;
 			for ( j=0;j<height;j=j+4 )
 			{
 				for ( i=0;i<width;i=i+4 )
 				{
-					int num;
-					if ( val_ > (int)getBitDepth(bp , width , height , i , j , 4 , 4) )
+					int max;
+					if ( depth4x4 > getBitDepth(bp , width , height , i , j , 4 , 4) )
 					{
-						num = val_;
+						max = depth4x4;
 					}
 					else
 					{
-						num = (int)getBitDepth(bp , width , height , i , j , 4 , 4);
+						max = getBitDepth(bp , width , height , i , j , 4 , 4);
 					}
-					val_ = num;
+					depth4x4 = max;
 				}
 			}
-			int bitDepth = 0;
+			int depth8x2 = 0;
 			for ( j=0;j<height;j=j+2 )
 			{
 				for ( i=0;i<width;i=i+8 )
 				{
-					int num;
-					if ( bitDepth > (int)getBitDepth(bp , width , height , i , j , 8 , 2) )
+					int max;
+					if ( depth8x2 > getBitDepth(bp , width , height , i , j , 8 , 2) )
 					{
-						num = bitDepth;
+						max = depth8x2;
 					}
 					else
 					{
-						num = (int)getBitDepth(bp , width , height , i , j , 8 , 2);
+						max = getBitDepth(bp , width , height , i , j , 8 , 2);
 					}
-					bitDepth = num;
+					depth8x2 = max;
 				}
 			}
-			byte b = (byte)val_;
-			if ( bitDepth < val_ || (height & 3) != 0 )
+			byte depth = (byte)depth4x4;
+			if ( depth8x2 < depth4x4 || (height & 3) != 0 )
 			{
-				b = (byte)(bitDepth | 4);
+				depth = (byte)(depth8x2 | 4);
 			}
-			return b;
+			return depth;
 		}
 
 		/// <summary>
@@ -483,24 +480,24 @@ namespace MELVOTRO
 		/// </summary>
 		public static unsafe byte checkColorFormat(uint* bp , int width , int height)
 		{
-			byte b = 0;
+			byte format = 0;
 			int i = width * height;
 			while ( i > 0 )
 			{
-				byte b2;
-				if ( (int)b > (int)getColorFormat((uint)(*(Int32*)bp)) )
+				byte max;
+				if ( format > getColorFormat(*bp) )
 				{
-					b2 = b;
+					max = format;
 				}
 				else
 				{
-					b2 = getColorFormat((uint)(*(Int32*)bp));
+					max = getColorFormat(*bp);
 				}
-				b = b2;
+				format = max;
 				bp++;
 				i = i - 1;
 			}
-			return b;
+			return format;
 		}
 
 		/// <summary>
