@@ -372,19 +372,19 @@ namespace MELVOTRO
 			result = new List<uint>();
 			for ( i=0;i<bh;i++ )
 			{
-				int num = by + i;
-				if ( num >= height )
+				int y = by + i;
+				if ( y >= height )
 				{
 					break;
 				}
 				for ( j=0;j<bw;j++ )
 				{
-					int num2 = bx + j;
-					if ( num2 >= width )
+					int x = bx + j;
+					if ( x >= width )
 					{
 						break;
 					}
-					uint item = (uint)(*(Int32*)(bp + (num * width + num2)));
+					uint item = bp[y * width + x];
 					if ( !result.Contains(item) )
 					{
 						result.Add(item);
@@ -828,26 +828,26 @@ namespace MELVOTRO
 		public static unsafe void getBlockData(uint* dst , int width , int height , uint* argb , byte* src , int pa , int bx , int by , int bw , int bh , byte pd)
 		{
 			int i, j;
-			int num = by * bh;
-			int num2 = 0;
+			int y = by * bh;
+			int pixel = 0;
 			for ( j=0;j<bh;j++ )
 			{
-				if ( num >= height )
+				if ( y >= height )
 				{
 					break;
 				}
-				int num3 = bx * bw;
+				int x = bx * bw;
 				for ( i=0;i<bw;i++ )
 				{
-					if ( num3 < width )
+					if ( x < width )
 					{
-						*dst = argb[getValueBit(src , (pa << 3) + (int)pd * num2 , pd)];
+						*dst = argb[getValueBit(src , (pa << 3) + pd * pixel , pd)];
 					}
-					num3++;
-					num2++;
+					x++;
+					pixel++;
 					dst = dst + 1;
 				}
-				num++;
+				y++;
 				dst = dst + (width - bw);
 			}
 		}
@@ -855,12 +855,12 @@ namespace MELVOTRO
 		public static unsafe List<uint> listColor(uint* bp , int width , int height)
 		{
 			List<uint> list = new List<uint>();
-			int num = width * height;
-			while ( num-- != 0 )
+			int count = width * height;
+			while ( count-- != 0 )
 			{
-				if ( !list.Contains((uint)(*(Int32*)bp)) )
+				if ( !list.Contains(*bp) )
 				{
-					list.Add((uint)(*(Int32*)bp));
+					list.Add(*bp);
 				}
 				bp++;
 			}
@@ -1517,62 +1517,61 @@ namespace MELVOTRO
 			// A pixel's index is its position in this first-seen list of distinct colours. The
 			// list must not grow past 2^pd entries, or the index no longer fits in pd bits.
 			List<uint> colorList = getColorList(bp , width , height , bx * bw , by * bh , bw , bh);
-			int num = 1;
-			int num2 = pa << 3;
+			int col = 1;
+			int bit = pa << 3;
 			for ( int i = 0; i < bh; i++ )
 			{
-				int num3 = by * bh + i;
-				if ( num3 >= height )
+				int y = by * bh + i;
+				if ( y >= height )
 				{
 					break;
 				}
-				int num4 = bx * bw;
-				// Pixels right of the image edge write nothing, but num2 still advances. Every
+				int x = bx * bw;
+				// Pixels right of the image edge write nothing, but bit still advances. Every
 				// block therefore keeps a fixed bw*bh*pd-bit pattern record.
-				for ( num = 0; num < bw; num++ )
+				for ( col = 0; col < bw; col++ )
 				{
-					if ( num4 < width )
+					if ( x < width )
 					{
-						int value = colorList.IndexOf(bp[num3 * width + num4]);
-						setValueBit(dst , num2 , pd , (ulong)value);
+						setValueBit(dst , bit , pd , (ulong)colorList.IndexOf(bp[y * width + x]));
 					}
-					num4++;
-					num2 += (int)pd;
+					x++;
+					bit += pd;
 				}
 			}
 			for ( int i = 0; i < colorList.Count; i++ )
 			{
-				uint num5 = colorList[(i)];
+				uint color = colorList[(i)];
 				if ( (int)cd == 8 )
 				{
-					dst[(ca)] = (byte)(num5);
+					dst[(ca)] = (byte)(color);
 					ca++;
-					num5 = num5 >> 8;
-					dst[(ca)] = (byte)(num5);
+					color = color >> 8;
+					dst[(ca)] = (byte)(color);
 					ca++;
-					num5 = num5 >> 8;
-					dst[(ca)] = (byte)(num5);
+					color = color >> 8;
+					dst[(ca)] = (byte)(color);
 					ca++;
-					num5 = num5 >> 8;
-					dst[(ca)] = (byte)(num5);
+					color = color >> 8;
+					dst[(ca)] = (byte)(color);
 					ca++;
 				}
 				else
 				{
 					if ( (int)cd == 4 )
 					{
-						num5 = (uint)toARGB4444(num5);
-						dst[(ca)] = (byte)(num5);
+						color = toARGB4444(color);
+						dst[(ca)] = (byte)(color);
 						ca++;
-						num5 = num5 >> 8;
-						dst[(ca)] = (byte)(num5);
+						color = color >> 8;
+						dst[(ca)] = (byte)(color);
 						ca++;
 					}
 					else
 					{
 						if ( (int)cd == 2 )
 						{
-							dst[(ca)] = toARGB2222(num5);
+							dst[(ca)] = toARGB2222(color);
 							ca++;
 						}
 						else
@@ -1581,15 +1580,15 @@ namespace MELVOTRO
 							// overwrites the low nibble, an odd entry ORs into the high nibble and
 							// only then moves ca on. So the even entry must always be written
 							// first.
-							num5 = (uint)toARGB1111(num5);
+							color = toARGB1111(color);
 							if ( (i & 1) != 0 )
 							{
-								dst[(ca)] = (byte)((long)(dst[(ca)]) | (long)((ulong)(num5 << 4)));
+								dst[(ca)] = (byte)(dst[(ca)] | (color << 4));
 								ca++;
 							}
 							else
 							{
-								dst[(ca)] = (byte)(num5);
+								dst[(ca)] = (byte)(color);
 							}
 						}
 					}
