@@ -718,43 +718,43 @@ namespace MELVOTRO
 		public static unsafe void getBlockColor(uint* dst , byte* src , int ca , byte cnum , byte cd)
 		{
 			int i;
-			if ( (int)cd == 8 )
+			if ( cd == 8 )
 			{
 				i = 0;
-				while ( i < (int)cnum )
+				while ( i < cnum )
 				{
 					dst[i] = *(uint*)(src + ca + i * 4);
 					i++;
 				}
 			}
-			if ( (int)cd == 4 )
+			if ( cd == 4 )
 			{
-				for ( i=0;i<(int)cnum;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
 					dst[i] = toARGB8888from4(*(ushort*)(src + ca + i * 2));
 				}
 			}
-			if ( (int)cd == 2 )
+			if ( cd == 2 )
 			{
-				for ( i=0;i<(int)cnum;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
 					dst[i] = toARGB8888from2(src[ca + i]);
 				}
 			}
-			if ( (int)cd == 1 )
+			if ( cd == 1 )
 			{
-				for ( i=0;i<(int)cnum;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
-					byte b = src[ca + i / 2];
+					byte argb1111 = src[ca + i / 2];
 					if ( (i & 1) != 0 )
 					{
-						b = (byte)((uint)b >> 4);
+						argb1111 = (byte)(argb1111 >> 4);
 					}
 					else
 					{
-						b = (byte)(b & 15u);
+						argb1111 = (byte)(argb1111 & 15u);
 					}
-					dst[i] = toARGB8888from1(b);
+					dst[i] = toARGB8888from1(argb1111);
 				}
 			}
 		}
@@ -770,52 +770,51 @@ namespace MELVOTRO
 		public static unsafe void getBlockColorIndex(uint* dst , byte* src , int ca , byte pd , byte cd , int ia , byte cbs)
 		{
 			int i;
-			int num = 1 << (int)pd;
-			byte b;
-			byte b2;
-			if ( (int)cd == 8 )
+			int cnum = 1 << pd;
+			byte index;
+			if ( cd == 8 )
 			{
-				for ( i=0;i<num;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
-					byte b3 = (byte)getValueBit(src , ca , cbs);
-					dst[i] = *(uint*)(src + ia + b3 * 4);
-					ca += (int)cbs;
+					index = (byte)getValueBit(src , ca , cbs);
+					dst[i] = *(uint*)(src + ia + index * 4);
+					ca += cbs;
 				}
 			}
-			if ( (int)cd == 4 )
+			if ( cd == 4 )
 			{
-				for ( i=0;i<num;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
-					b2 = (byte)getValueBit(src , ca , cbs);
-					dst[i] = toARGB8888from4(*(ushort*)(src + ia + b2 * 2));
-					ca += (int)cbs;
+					index = (byte)getValueBit(src , ca , cbs);
+					dst[i] = toARGB8888from4(*(ushort*)(src + ia + index * 2));
+					ca += cbs;
 				}
 			}
-			if ( (int)cd == 2 )
+			if ( cd == 2 )
 			{
-				for ( i=0;i<num;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
-					b = (byte)getValueBit(src , ca , cbs);
-					dst[i] = toARGB8888from2(src[ia + b]);
-					ca += (int)cbs;
+					index = (byte)getValueBit(src , ca , cbs);
+					dst[i] = toARGB8888from2(src[ia + index]);
+					ca += cbs;
 				}
 			}
-			if ( (int)cd == 1 )
+			if ( cd == 1 )
 			{
-				for ( i=0;i<num;i++ )
+				for ( i=0;i<cnum;i++ )
 				{
-					byte b4 = (byte)getValueBit(src , ca , cbs);
-					b = src[ia + b4 / 2];
-					if ( (b4 & 1) != 0 )
+					index = (byte)getValueBit(src , ca , cbs);
+					byte argb1111 = src[ia + index / 2];
+					if ( (index & 1) != 0 )
 					{
-						b = (byte)((uint)b >> 4);
+						argb1111 = (byte)(argb1111 >> 4);
 					}
 					else
 					{
-						b = (byte)(b & 15u);
+						argb1111 = (byte)(argb1111 & 15u);
 					}
-					dst[i] = toARGB8888from1(b);
-					ca += (int)cbs;
+					dst[i] = toARGB8888from1(argb1111);
+					ca += cbs;
 				}
 			}
 		}
