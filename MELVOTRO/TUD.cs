@@ -1603,23 +1603,23 @@ namespace MELVOTRO
 		//--------
 		public static unsafe byte[] toType128(uint* bp , int width , int height , byte type)
 		{
-			byte pd;
-			byte cd;
+			byte bw;
+			byte bh;
 			// Bit 16 of type selects 8x2 blocks, otherwise 4x4. Both hold 16 pixels, so the
 			// pattern size depends only on paColDe.
 			if ( (type & 16) != 0 )
 			{
-				pd = 8;
-				cd = 2;
+				bw = 8;
+				bh = 2;
 			}
 			else
 			{
-				pd = 4;
-				cd = 4;
+				bw = 4;
+				bh = 4;
 			}
-			int bx = (width + (int)pd - 1) / (int)pd;
-			int num = (height + (int)cd - 1) / (int)cd;
-			int len = bx * num;
+			int blocksX = (width + bw - 1) / bw;
+			int blocksY = (height + bh - 1) / bh;
+			int len = blocksX * blocksY;
 			// paColDe is the bits per pixel index in a block, 1 to 4, taken from type bits 2-3.
 			byte paColDe = (byte)((type >> 2 & 3) + 1);
 			// cbitsize is the bits per channel of a stored colour: type&3 = 0,1,2,3 gives 1,2,4,8.
@@ -1640,16 +1640,16 @@ namespace MELVOTRO
 			// blocks that is 25*13 = 325 blocks.
 			byte[] array = new byte[len * (int)paColDe * 2 + 10 + len * idxStep];
 			setHeader(array , type , (ushort)width , (ushort)height);
-			int destinationOffset = 10;
-			int colorCounter = len * (int)paColDe * 2 + 10;
-			for ( int j = 0; j < num; j++ )
+			int patternOffset = 10;
+			int colorOffset = len * (int)paColDe * 2 + 10;
+			for ( int j = 0; j < blocksY; j++ )
 			{
-				for ( int i = 0; i < bx; i++ )
+				for ( int i = 0; i < blocksX; i++ )
 				{
 					// setBlockData receives paColDe as pd and cbitsize as cd.
-					setBlockData(array , destinationOffset , colorCounter , bp , width , height , i , j , (int)pd , (int)cd , paColDe , cbitsize);
-					destinationOffset += (int)paColDe * 2;
-					colorCounter += idxStep;
+					setBlockData(array , patternOffset , colorOffset , bp , width , height , i , j , bw , bh , paColDe , cbitsize);
+					patternOffset += (int)paColDe * 2;
+					colorOffset += idxStep;
 				}
 			}
 			return array;
