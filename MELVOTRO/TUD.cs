@@ -1664,141 +1664,140 @@ namespace MELVOTRO
 		//--------
 		public static unsafe byte[] toIndexColor(uint* bp, int width, int height , byte type , List<uint> clr)
 		{
-			byte b = 4;
-			byte b2 = 4;
+			byte bw = 4;
+			byte bh = 4;
 			if ((type & 16) != 0)
 			{
-				b = 8;
-				b2 = 2;
+				bw = 8;
+				bh = 2;
 			}
-			int num = (width + (int)b - 1) / (int)b;
-			int num2 = (height + (int)b2 - 1) / (int)b2;
-			int num3 = num * num2;
-			byte b3 = (byte)((type >> 2 & 3) + 1);
-			int num4 = 1 << (int) b3;
-			byte b4 = (byte)((1 << (int)(type & 3)) & 255);
-			int num5 = num3 * num4;
-			int num7 = num3 * (int)b3 * 2 + 10;
-			byte[] array = toType128(bp , width , height , type);
+			int blocksX = (width + bw - 1) / bw;
+			int blocksY = (height + bh - 1) / bh;
+			int len = blocksX * blocksY;
+			byte pd = (byte)((type >> 2 & 3) + 1);
+			int cnum = 1 << pd;
+			byte cd = (byte)((1 << (int)(type & 3)) & 255);
+			int entries = len * cnum;
+			int pos = len * pd * 2 + 10;
+			byte[] plain = toType128(bp , width , height , type);
 			// Bits per global palette index, ceil(log2(count)). Example: 5 colours need 3 bits. A
 			// single colour gives 0 bits, so every index is empty.
-			int num9 = (int)Math.Ceiling(Math.Log((double)(clr.Count) , 2.0));
-			// Packed palette size in bytes: count*b4 bits halved, rounded up for 1-bit colours.
+			int indexBits = (int)Math.Ceiling(Math.Log((double)(clr.Count) , 2.0));
+			// Packed palette size in bytes: count*cd bits halved, rounded up for 1-bit colours.
 			// Example: 3 colours at 1 bit give (3+1)/2 = 2 bytes.
-			int num10 = (clr.Count * (int)b4 + 1) / 2;
-			int num11 = (num5 * num9 + 7) / 8;
-			int num12 = num7 + 1 + num10 + num11;
-			byte[] array2 = new byte[num12];
-			Buffer.BlockCopy(array , 0 , array2 , 0 , num7);
-			array2[(num7)] = (byte)(clr.Count - 1);
-			num7++;
+			int paletteSize = (clr.Count * cd + 1) / 2;
+			int indexBytes = (entries * indexBits + 7) / 8;
+			byte[] indexed = new byte[pos + 1 + paletteSize + indexBytes];
+			Buffer.BlockCopy(plain , 0 , indexed , 0 , pos);
+			indexed[(pos)] = (byte)(clr.Count - 1);
+			pos++;
 			for ( int i = 0; i < clr.Count; i++ )
 			{
-				uint num15 = clr[(i)];
-				if ( (int)b4 == 8 )
+				uint color = clr[(i)];
+				if ( cd == 8 )
 				{
-					array2[(num7)] = (byte)(num15);
-					num7++;
-					num15 = num15 >> 8;
-					array2[(num7)] = (byte)(num15);
-					num7++;
-					num15 = num15 >> 8;
-					array2[(num7)] = (byte)(num15);
-					num7++;
-					num15 = num15 >> 8;
-					array2[(num7)] = (byte)(num15);
-					num7++;
+					indexed[(pos)] = (byte)(color);
+					pos++;
+					color = color >> 8;
+					indexed[(pos)] = (byte)(color);
+					pos++;
+					color = color >> 8;
+					indexed[(pos)] = (byte)(color);
+					pos++;
+					color = color >> 8;
+					indexed[(pos)] = (byte)(color);
+					pos++;
 				}
-				if ( (int)b4 == 4 )
+				if ( cd == 4 )
 				{
-					num15 = (uint)toARGB4444(num15);
-					array2[(num7)] = (byte)(num15);
-					num7++;
-					num15 = num15 >> 8;
-					array2[(num7)] = (byte)(num15);
-					num7++;
+					color = toARGB4444(color);
+					indexed[(pos)] = (byte)(color);
+					pos++;
+					color = color >> 8;
+					indexed[(pos)] = (byte)(color);
+					pos++;
 				}
-				if ( (int)b4 == 2 )
+				if ( cd == 2 )
 				{
-					num15 = (uint)toARGB2222(num15);
-					array2[(num7)] = (byte)(num15);
-					num7++;
+					color = toARGB2222(color);
+					indexed[(pos)] = (byte)(color);
+					pos++;
 				}
-				if ( (int)b4 == 1 )
+				if ( cd == 1 )
 				{
-					num15 = (uint)toARGB1111(num15);
-					array2[(num7)] = (byte)(num15);
+					color = toARGB1111(color);
+					indexed[(pos)] = (byte)(color);
 					if (i+1<clr.Count )
 					{
 						i++;
-						array2[(num7)] |= (byte)(toARGB1111(clr[(i)]) << 4);
+						indexed[(pos)] |= (byte)(toARGB1111(clr[(i)]) << 4);
 					}
-					num7++;
+					pos++;
 				}
 			}
 			// clr is converted in place to the same packed form as the per-block tables, so
 			// IndexOf below compares like with like. The caller's list is changed by this.
 			for ( int i = 0; i < clr.Count; i++ )
 			{
-				if ( (int)b4 == 4 )
+				if ( cd == 4 )
 				{
 					clr[(i)] = (uint)(toARGB4444(clr[(i)]));
 				}
-				if ( (int)b4 == 2 )
+				if ( cd == 2 )
 				{
 					clr[(i)] = (uint)(toARGB2222(clr[(i)]));
 				}
-				if ( (int)b4 == 1 )
+				if ( cd == 1 )
 				{
 					clr[(i)] = (uint)(toARGB1111(clr[(i)]));
 				}
 			}
-			num7 = num7 << 3;
-			int num13 = num3 * (int)b3 * 2 + 10;
+			pos = pos << 3;
+			int colorOffset = len * pd * 2 + 10;
 			uint val = 0;
 			// Each per-block colour entry is replaced by its index in clr. An entry absent from
 			// clr leaves its bits unwritten, but the position still advances.
-			for ( int i = 0; i < num5; i++ )
+			for ( int i = 0; i < entries; i++ )
 			{
-				if ( (int)b4 == 8 )
+				if ( cd == 8 )
 				{
-					val = (uint)array[(num13 + 0)];
-					val += ((uint)array[(num13 + 1)] << 8);
-					val += ((uint)array[(num13 + 2)] << 16);
-					val += ((uint)array[(num13 + 3)] << 24);
-					num13 += 4;
+					val = (uint)plain[(colorOffset + 0)];
+					val += ((uint)plain[(colorOffset + 1)] << 8);
+					val += ((uint)plain[(colorOffset + 2)] << 16);
+					val += ((uint)plain[(colorOffset + 3)] << 24);
+					colorOffset += 4;
 				}
-				if ( (int)b4 == 4 )
+				if ( cd == 4 )
 				{
-					val = (uint)array[(num13 + 0)];
-					val += ((uint)array[(num13 + 1)] << 8);
-					num13 += 2;
+					val = (uint)plain[(colorOffset + 0)];
+					val += ((uint)plain[(colorOffset + 1)] << 8);
+					colorOffset += 2;
 				}
-				if ( (int)b4 == 2 )
+				if ( cd == 2 )
 				{
-					val = (uint)array[(num13 + 0)];
-					num13++;
+					val = (uint)plain[(colorOffset + 0)];
+					colorOffset++;
 				}
-				if ( (int)b4 == 1 )
+				if ( cd == 1 )
 				{
 					if ((i & 1) != 0)
 					{
-						val = (uint)array[(num13)] >> 4;
-						num13++;
+						val = (uint)plain[(colorOffset)] >> 4;
+						colorOffset++;
 					}
 					else
 					{
-						val = (uint)array[(num13)] & 15u;
+						val = (uint)plain[(colorOffset)] & 15u;
 					}
 				}
-				int val_ = clr.IndexOf(val);
-				if (val_ >= 0)
+				int index = clr.IndexOf(val);
+				if (index >= 0)
 				{
-					setValueBit(array2 , num7 , (byte)num9 , (ulong)val_);
+					setValueBit(indexed , pos , (byte)indexBits , (ulong)index);
 				}
-				num7 += num9;
+				pos += indexBits;
 			}
-			return array2;
+			return indexed;
 		}
 
 		//--------
