@@ -1836,28 +1836,28 @@ namespace MELVOTRO
 		public static unsafe List<ulong> getPatternList(byte[] src)
 		{
 			List<ulong> list = new List<ulong>();
-			byte b = src[(5)];
-			byte b2;
-			byte b3;
-			if ( (b & 16) != 0 )
+			byte type = src[(5)];
+			byte bw;
+			byte bh;
+			if ( (type & 16) != 0 )
 			{
-				b2 = 8;
-				b3 = 2;
+				bw = 8;
+				bh = 2;
 			}
 			else
 			{
-				b2 = 4;
-				b3 = 4;
+				bw = 4;
+				bh = 4;
 			}
-			int num = ((int)(src[(6)] | src[(7)] << 8) + (int)b2 - 1) / (int)b2;
-			int num2 = ((int)(src[(8)] | src[(9)] << 8) + (int)b3 - 1) / (int)b3;
-			int num3 = num * num2;
-			byte b4 = (byte)((b >> 2 & 3) + 1);
-			int num5 = 10;
-			for ( int j = 0; j < num3; j++ )
+			int blocksX = ((src[(6)] | src[(7)] << 8) + bw - 1) / bw;
+			int blocksY = ((src[(8)] | src[(9)] << 8) + bh - 1) / bh;
+			int len = blocksX * blocksY;
+			byte pd = (byte)((type >> 2 & 3) + 1);
+			int pos = 10;
+			for ( int j = 0; j < len; j++ )
 			{
-				ulong pattern = getUint64(src , num5 , (int)b4 * 2);
-				num5 += (int)b4 * 2;
+				ulong pattern = getUint64(src , pos , pd * 2);
+				pos += pd * 2;
 				if ( list.Contains(pattern) == false )
 				{
 					list.Add(pattern);
@@ -1873,37 +1873,37 @@ namespace MELVOTRO
 		{
 			byte depthColorData = src[(5)];
 			List<ulong> list = new List<ulong>();
-			byte b;
-			byte b2;
+			byte bw;
+			byte bh;
 			if ( (depthColorData & 16) != 0 )
 			{
-				b = 8;
-				b2 = 2;
+				bw = 8;
+				bh = 2;
 			}
 			else
 			{
-				b = 4;
-				b2 = 4;
+				bw = 4;
+				bh = 4;
 			}
-			int num3 = ((int)(src[(6)] | src[(7)] << 8) + (int)b - 1) / (int)b;
-			int num4 = ((int)(src[(8)] | src[(9)] << 8) + (int)b2 - 1) / (int)b2;
-			int num5 = num3 * num4;
-			byte b3 = (byte)((depthColorData >> 2 & 3) + 1);
-			int num6 = 1 << (int)b3;
-			byte b4 = (byte)((1 << (int)(depthColorData & 3)) & 255);
-			int num9 = num5 * (int)b3 * 2 + 10;
-			int num10 = (int)src[(num9)] + 1;
-			int num11 = (num10 * (int) b4 + 1) / 2;
-			// Bits per index into the global palette. Each block's colour table is num6 of these
+			int blocksX = ((src[(6)] | src[(7)] << 8) + bw - 1) / bw;
+			int blocksY = ((src[(8)] | src[(9)] << 8) + bh - 1) / bh;
+			int len = blocksX * blocksY;
+			byte pd = (byte)((depthColorData >> 2 & 3) + 1);
+			int cnum = 1 << pd;
+			byte cd = (byte)((1 << (int)(depthColorData & 3)) & 255);
+			int paletteAt = len * pd * 2 + 10;
+			int paletteCount = src[(paletteAt)] + 1;
+			int paletteSize = (paletteCount * cd + 1) / 2;
+			// Bits per index into the global palette. Each block's colour table is cnum of these
 			// indices read as one value.
-			int num12 = (int)Math.Ceiling(Math.Log((double)num10 , 2.0));
+			int indexBits = (int)Math.Ceiling(Math.Log((double)paletteCount , 2.0));
 			// Bit offset of the first block's index table: after the patterns, the palette count
 			// byte and the packed palette.
-			int num13 = num9 + 1 + num11 << 3;
-			for ( int j = 0; j < num5; j++ )
+			int pos = paletteAt + 1 + paletteSize << 3;
+			for ( int j = 0; j < len; j++ )
 			{
-				ulong val = getValueBit(src , num13 , (byte)(num12 * num6));
-				num13 += num12 * num6;
+				ulong val = getValueBit(src , pos , (byte)(indexBits * cnum));
+				pos += indexBits * cnum;
 				if ( list.Contains(val) == false )
 				{
 					list.Add(val);
