@@ -1970,106 +1970,102 @@ namespace MELVOTRO
 		//----
 		public static byte[] toFugouAll(byte[] src)
 		{
-			byte[] array = null;
-			int num = src[6] | src[7] << 8;
-			int num2 = src[8] | src[9] << 8;
-			byte b;
-			byte b2;
+			byte[] coded = null;
+			int width = src[6] | src[7] << 8;
+			int height = src[8] | src[9] << 8;
+			byte bw;
+			byte bh;
 			if ( (src[5] & 16) != 0 )
 			{
-				b = 8;
-				b2 = 2;
+				bw = 8;
+				bh = 2;
 			}
 			else
 			{
-				b = 4;
-				b2 = 4;
+				bw = 4;
+				bh = 4;
 			}
-			int num3 = (num + (int)b - 1) / (int)b;
-			int num4 = (num2 + (int)b2 - 1) / (int)b2;
-			int num5 = num3 * num4;
-			byte b3 = (byte)((src[5] >> 2 & 3) + 1);
-			int num6 = 1 << (int)b3;
-			byte b4 = (byte)((1 << (int)(src[5] & 3)) & 255);
-			int num9 = num5 * (int)b3 * 2 + 10;
-			int num10 = num9;
-			int num11 = (int)src[num9] + 1;
-			int num12 = (num11 * (int)b4 + 1) / 2;
-			int num13 = (int)Math.Ceiling(Math.Log((double)num11 , 2.0));
+			int blocksX = (width + bw - 1) / bw;
+			int blocksY = (height + bh - 1) / bh;
+			int len = blocksX * blocksY;
+			byte pd = (byte)((src[5] >> 2 & 3) + 1);
+			int cnum = 1 << pd;
+			byte cd = (byte)((1 << (int)(src[5] & 3)) & 255);
+			int paletteAt = len * pd * 2 + 10;
+			int srcPos = paletteAt;
+			int paletteCount = src[paletteAt] + 1;
+			int paletteSize = (paletteCount * cd + 1) / 2;
+			int indexBits = (int)Math.Ceiling(Math.Log((double)paletteCount , 2.0));
 			List<ulong> patternList = getPatternList(src);
-			int num15 = patternList.Count * (int)b3 * 2;
-			int num16 = (int)Math.Ceiling(Math.Log((double)(patternList.Count) , 2.0));
-			int num17 = (num5 * num16 + 7) / 8;
+			int patternBytes = patternList.Count * pd * 2;
+			int patternIndexBits = (int)Math.Ceiling(Math.Log((double)(patternList.Count) , 2.0));
+			int patternIndexBytes = (len * patternIndexBits + 7) / 8;
 			List<ulong> colorNameList = getColorNameList(src);
-			int num18 = (colorNameList.Count * num13 * num6 + 7) / 8;
-			int num19 = (int)Math.Ceiling(Math.Log((double)(colorNameList.Count) , 2.0));
-			int num20 = (num5 * num19 + 7) / 8;
-			byte[] result;
+			int tableBytes = (colorNameList.Count * indexBits * cnum + 7) / 8;
+			int tableIndexBits = (int)Math.Ceiling(Math.Log((double)(colorNameList.Count) , 2.0));
+			int tableIndexBytes = (len * tableIndexBits + 7) / 8;
 			// Counts are stored minus one in a single byte, so more than 256 distinct patterns or
 			// tables cannot be written and null is returned.
 			if ( patternList.Count > 256 || colorNameList.Count > 256 )
 			{
-				array = null;
-				result = array;
+				coded = null;
 			}
 			else
 			{
 				// Output is header, pattern count-1, the distinct patterns, pattern indices
 				// rounded to a byte, the palette with its count byte, the colour-table count-1,
 				// the distinct colour tables, and colour-table indices.
-				int num21 = num15 + 11 + num17 + 1 + num12 + 1 + num18 + num20;
-				array = new byte[num21];
-				Buffer.BlockCopy(src , 0 , array , 0 , 10);
+				coded = new byte[patternBytes + 11 + patternIndexBytes + 1 + paletteSize + 1 + tableBytes + tableIndexBytes];
+				Buffer.BlockCopy(src , 0 , coded , 0 , 10);
 				// Clears bits 32 and 64 of the type byte, then sets both to mark that patterns and
 				// colour tables are both index-coded.
-				array[(5)] &= 159;
-				array[(5)] |= 96;
-				int num22 = 10;
-				array[(num22)] = (byte)(patternList.Count - 1);
-				num22++;
+				coded[(5)] &= 159;
+				coded[(5)] |= 96;
+				int pos = 10;
+				coded[(pos)] = (byte)(patternList.Count - 1);
+				pos++;
 				for ( int i = 0; i < patternList.Count; i++ )
 				{
-					setUint64(array , num22 , (int)b3 * 2 , patternList[(i)]);
-					num22 += (int)b3 * 2;
+					setUint64(coded , pos , pd * 2 , patternList[(i)]);
+					pos += pd * 2;
 				}
-				num22 = num22 << 3;
-				num10 = 10;
-				for ( int i = 0; i < num5; i++ )
+				pos = pos << 3;
+				srcPos = 10;
+				for ( int i = 0; i < len; i++ )
 				{
-					ulong pattern = getUint64(src , num10 , (int)b3 * 2);
-					num10 += (int)b3 * 2;
-					setValueBit(array , num22 , (byte)num16 , (ulong)patternList.IndexOf(pattern));
-					num22 += num16;
+					ulong pattern = getUint64(src , srcPos , pd * 2);
+					srcPos += pd * 2;
+					setValueBit(coded , pos , (byte)patternIndexBits , (ulong)patternList.IndexOf(pattern));
+					pos += patternIndexBits;
 				}
 				// Rounds the bit position up to the next whole byte. Example: bit 83 becomes byte
 				// 11.
-				num22 = num22 + 7 >> 3;
-				Buffer.BlockCopy(src , num9 , array , num22 , num12 + 1);
-				num22 += num12 + 1;
-				array[(num22)] = (byte)(colorNameList.Count - 1);
-				num22++;
-				num22 = num22 << 3;
+				pos = pos + 7 >> 3;
+				Buffer.BlockCopy(src , paletteAt , coded , pos , paletteSize + 1);
+				pos += paletteSize + 1;
+				coded[(pos)] = (byte)(colorNameList.Count - 1);
+				pos++;
+				pos = pos << 3;
 				for ( int i = 0; i < colorNameList.Count; i++ )
 				{
-					setValueBit(array , num22 , (byte)(num13 * num6) , colorNameList[(i)]);
-					num22 += num13 * num6;
+					setValueBit(coded , pos , (byte)(indexBits * cnum) , colorNameList[(i)]);
+					pos += indexBits * cnum;
 				}
-				num22 = num22 + 7 >> 3;
-				num22 = num22 << 3;
-				// The source colour-table area starts after the palette count byte and num12
+				pos = pos + 7 >> 3;
+				pos = pos << 3;
+				// The source colour-table area starts after the palette count byte and paletteSize
 				// palette bytes, as a bit offset.
-				num10 = num9 + 1 + num12 << 3;
-				for ( int i = 0; i < num5; i++ )
+				srcPos = paletteAt + 1 + paletteSize << 3;
+				for ( int i = 0; i < len; i++ )
 				{
-					ulong val = getValueBit(src , num10 , (byte)(num13 * num6));
-					num10 += num13 * num6;
-					setValueBit(array , num22 , (byte)num19 , (ulong)colorNameList.IndexOf(val));
-					num22 += num19;
+					ulong val = getValueBit(src , srcPos , (byte)(indexBits * cnum));
+					srcPos += indexBits * cnum;
+					setValueBit(coded , pos , (byte)tableIndexBits , (ulong)colorNameList.IndexOf(val));
+					pos += tableIndexBits;
 				}
-				num22 = num22 + 7 >> 3;
-				result = array;
+				pos = pos + 7 >> 3;
 			}
-			return result;
+			return coded;
 		}
 
 		//----
@@ -2079,78 +2075,74 @@ namespace MELVOTRO
 		//----
 		public static byte[] toFugouColor(byte[] src)
 		{
-			byte[] array = null;
-			int num = src[6] | src[7] << 8;
-			int num2 = src[8] | src[9] << 8;
-			byte b;
-			byte b2;
+			byte[] coded = null;
+			int width = src[6] | src[7] << 8;
+			int height = src[8] | src[9] << 8;
+			byte bw;
+			byte bh;
 			if ( (src[5] & 16) != 0 )
 			{
-				b = 8;
-				b2 = 2;
+				bw = 8;
+				bh = 2;
 			}
 			else
 			{
-				b = 4;
-				b2 = 4;
+				bw = 4;
+				bh = 4;
 			}
-			int num3 = (num + (int)b - 1) / (int)b;
-			int num4 = (num2 + (int)b2 - 1) / (int)b2;
-			int num5 = num3 * num4;
-			byte b3 = (byte)((src[5] >> 2 & 3) + 1);
-			int num6 = 1 << (int)b3;
-			byte b4 = (byte)((1 << (int)(src[5] & 3)) & 255);
-			int num9 = num5 * (int)b3 * 2 + 10;
-			int num10 = num9;
-			int num11 = (int)src[num9] + 1;
-			int num12 = (num11 * (int)b4 + 1) / 2;
-			int num13 = (int)Math.Ceiling(Math.Log((double)num11 , 2.0));
+			int blocksX = (width + bw - 1) / bw;
+			int blocksY = (height + bh - 1) / bh;
+			int len = blocksX * blocksY;
+			byte pd = (byte)((src[5] >> 2 & 3) + 1);
+			int cnum = 1 << pd;
+			byte cd = (byte)((1 << (int)(src[5] & 3)) & 255);
+			int paletteAt = len * pd * 2 + 10;
+			int srcPos = paletteAt;
+			int paletteCount = src[paletteAt] + 1;
+			int paletteSize = (paletteCount * cd + 1) / 2;
+			int indexBits = (int)Math.Ceiling(Math.Log((double)paletteCount , 2.0));
 			List<ulong> colorNameList = getColorNameList(src);
-			int num15 = (colorNameList.Count * num13 * num6 + 7) / 8;
-			int num16 = (int)Math.Ceiling(Math.Log((double)(colorNameList.Count) , 2.0));
-			int num17 = (num5 * num16 + 7) / 8;
-			byte[] result;
+			int tableBytes = (colorNameList.Count * indexBits * cnum + 7) / 8;
+			int tableIndexBits = (int)Math.Ceiling(Math.Log((double)(colorNameList.Count) , 2.0));
+			int tableIndexBytes = (len * tableIndexBits + 7) / 8;
 			// The table count is stored minus one in one byte, so more than 256 distinct colour
 			// tables returns null.
 			if ( colorNameList.Count > 256 )
 			{
-				array = null;
-				result = array;
+				coded = null;
 			}
 			else
 			{
-				int num18 = num9 + 1 + num12 + 1 + num15 + num17;
-				array = new byte[num18];
-				Buffer.BlockCopy(src , 0 , array , 0 , num9);
-				array[(5)] &= 159;
+				coded = new byte[paletteAt + 1 + paletteSize + 1 + tableBytes + tableIndexBytes];
+				Buffer.BlockCopy(src , 0 , coded , 0 , paletteAt);
+				coded[(5)] &= 159;
 				// Only bit 64 is set here: patterns stay as written and only colour tables are
 				// index-coded.
-				array[(5)] |= 64;
-				int num19 = num9;
-				Buffer.BlockCopy(src , num9 , array , num19 , num12 + 1);
-				num19 += num12 + 1;
-				array[(num19)] = (byte)(colorNameList.Count - 1);
-				num19++;
-				num19 = num19 << 3;
+				coded[(5)] |= 64;
+				int pos = paletteAt;
+				Buffer.BlockCopy(src , paletteAt , coded , pos , paletteSize + 1);
+				pos += paletteSize + 1;
+				coded[(pos)] = (byte)(colorNameList.Count - 1);
+				pos++;
+				pos = pos << 3;
 				for ( int i = 0; i < colorNameList.Count; i++ )
 				{
-					setValueBit(array , num19 , (byte)(num13 * num6) , colorNameList[(i)]);
-					num19 += num13 * num6;
+					setValueBit(coded , pos , (byte)(indexBits * cnum) , colorNameList[(i)]);
+					pos += indexBits * cnum;
 				}
-				num19 = num19 + 7 >> 3;
-				num19 = num19 << 3;
-				num10 = num9 + 1 + num12 << 3;
-				for ( int i = 0; i < num5; i++ )
+				pos = pos + 7 >> 3;
+				pos = pos << 3;
+				srcPos = paletteAt + 1 + paletteSize << 3;
+				for ( int i = 0; i < len; i++ )
 				{
-					ulong val = getValueBit(src , num10 , (byte)(num13 * num6));
-					num10 += num13 * num6;
-					setValueBit(array , num19 , (byte)num16 , (ulong)colorNameList.IndexOf(val));
-					num19 += num16;
+					ulong val = getValueBit(src , srcPos , (byte)(indexBits * cnum));
+					srcPos += indexBits * cnum;
+					setValueBit(coded , pos , (byte)tableIndexBits , (ulong)colorNameList.IndexOf(val));
+					pos += tableIndexBits;
 				}
-				num19 = num19 + 7 >> 3;
-				result = array;
+				pos = pos + 7 >> 3;
 			}
-			return result;
+			return coded;
 		}
 	}
 }
