@@ -869,14 +869,13 @@ namespace MELVOTRO
 		public static unsafe byte[] getTUDot(Bitmap bm , int type , int cmplv , bool noinfo)
 		{
 			BitmapData bitmapData = null;
-			byte[] array = null;
+			byte[] tud = null;
 			// This sets a static flag, so concurrent calls share it.
 			sNoInfo = noinfo;
 			bitmapData = bm.LockBits(new Rectangle(0 , 0 , bm.Width , bm.Height) , ImageLockMode.ReadOnly , PixelFormat.Format32bppArgb);
-			uint* ptr = (uint*)bitmapData.Scan0;
-			array = getTUDot_main(ptr , type , bm.Width , bm.Height , cmplv);
+			tud = getTUDot_main((uint*)bitmapData.Scan0 , type , bm.Width , bm.Height , cmplv);
 			bm.UnlockBits(bitmapData);
-			return array;
+			return tud;
 		}
 
 		//--------
