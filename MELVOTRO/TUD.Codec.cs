@@ -118,32 +118,32 @@ namespace MELVOTRO
 		private static unsafe byte[] getTUDotRetro(uint* bp , int type , int width , int height)
 		{
 			int i, j, k;
-			byte[] array = null;
+			byte[] tud = null;
 			byte[] clr = new byte[8];
 			byte[] bit = new byte[8];
-			int num;
+			int cells;
 			if ( type == 1 )
 			{
 				Info("サイズ:" + width + "x" + height + " MSX1 16色");
-				array = new byte[10 + (width * height + 1) / 2];
-				setHeader(array , 1 , (ushort)width , (ushort)height);
+				tud = new byte[10 + (width * height + 1) / 2];
+				setHeader(tud , 1 , (ushort)width , (ushort)height);
 				for ( i=0;i<width*height;i++ )
 				{
 					byte c = toMSX1(bp[i]);
 					if ( (i & 1) != 0 )
-						array[(10 + i / 2)] |= (byte)(c << 4);
+						tud[(10 + i / 2)] |= (byte)(c << 4);
 					else
-						array[(10 + i / 2)] = c;
+						tud[(10 + i / 2)] = c;
 				}
-				return array;
+				return tud;
 			}
 			if ( type == 2 )
 			{
 				Info("サイズ:" + width + "x" + height + " MSX1 横8ドット2色");
 				int sw = (width + 7) / 8;
-				num = sw * height;
-				array = new byte[10 + num * 2];
-				setHeader(array , 2 , (ushort)width , (ushort)height);
+				cells = sw * height;
+				tud = new byte[10 + cells * 2];
+				setHeader(tud , 2 , (ushort)width , (ushort)height);
 				for ( j=0;j<height;j++ )
 				{
 					for ( i=0;i<sw;i++ )
@@ -162,18 +162,18 @@ namespace MELVOTRO
 							if ( clr[(k)] != (col & 15) )
 								ptn |= (byte)(1 << bit[(k)]);
 						}
-						array[(10 + j * sw + i)] = ptn;
-						array[(10 + num + j * sw + i)] = col;
+						tud[(10 + j * sw + i)] = ptn;
+						tud[(10 + cells + j * sw + i)] = col;
 					}
 				}
-				return array;
+				return tud;
 			}
 			Info("サイズ:" + width + "x" + height + " MZ-700 デジタル8色 2x2ドット");
 			int cw = (width + 1) / 2;
 			int ch = (height + 1) / 2;
-			num = cw * ch;
-			array = new byte[10 + num * 2];
-			setHeader(array , 0 , (ushort)width , (ushort)height);
+			cells = cw * ch;
+			tud = new byte[10 + cells * 2];
+			setHeader(tud , 0 , (ushort)width , (ushort)height);
 			for ( j=0;j<ch;j++ )
 			{
 				for ( i=0;i<cw;i++ )
@@ -197,17 +197,17 @@ namespace MELVOTRO
 						if ( clr[(k)] != (col & 15) )
 							ptn |= (byte)(1 << bit[(k)]);
 					}
-					array[(10 + j * cw + i)] = ptn;
-					array[(10 + num + j * cw + i)] = col;
+					tud[(10 + j * cw + i)] = ptn;
+					tud[(10 + cells + j * cw + i)] = col;
 				}
 			}
 			if ( type >= 3 )
-				array = toMZ7BG1(array);
+				tud = toMZ7BG1(tud);
 			if ( type >= 4 )
-				array = toMZ7BG2(array);
+				tud = toMZ7BG2(tud);
 			if ( type >= 5 )
-				array = toMZ7BG4(array);
-			return array;
+				tud = toMZ7BG4(tud);
+			return tud;
 		}
 
 		//--------
@@ -303,14 +303,14 @@ namespace MELVOTRO
 				int ca = 0;			// 色(byte:無圧縮・bit:他)
 				int tia = 0;		// 色テーブル番号(bit)
 				byte tib = 0;		// 色テーブル番号のbit数
-				int num = 10 + nb * pd * 2;
+				int pos = 10 + nb * pd * 2;
 				if ( mode == 0x60 )
 				{
 					int q = src[10] + 1;
 					pa = 11;
 					pib = (byte)Math.Ceiling(Math.Log((double)q , 2.0));
 					pia = (11 + q * pd * 2) << 3;
-					num = 11 + q * pd * 2 + (nb * pib + 7) / 8;
+					pos = 11 + q * pd * 2 + (nb * pib + 7) / 8;
 				}
 				if ( mode == 0 )
 				{
@@ -318,15 +318,15 @@ namespace MELVOTRO
 				}
 				else
 				{
-					int k = src[num] + 1;
-					ia = num + 1;
+					int k = src[pos] + 1;
+					ia = pos + 1;
 					kb = (byte)Math.Ceiling(Math.Log((double)k , 2.0));
-					num = ia + (k * cd + 1) / 2;
-					ca = num << 3;
+					pos = ia + (k * cd + 1) / 2;
+					ca = pos << 3;
 					if ( mode != 0x20 )
 					{
-						int t = src[num] + 1;
-						ca = (num + 1) << 3;
+						int t = src[pos] + 1;
+						ca = (pos + 1) << 3;
 						tib = (byte)Math.Ceiling(Math.Log((double)t , 2.0));
 						tia = ((ca + t * kb * cnum + 7) >> 3) << 3;
 					}
@@ -335,24 +335,24 @@ namespace MELVOTRO
 				{
 					for ( i=0;i<nx;i++ )
 					{
-						int b = j * nx + i;
+						int block = j * nx + i;
 						if ( mode == 0 )
 						{
-							getBlockColor(argb , src , ca + b * (cnum * cd / 2) , cnum , cd);
+							getBlockColor(argb , src , ca + block * (cnum * cd / 2) , cnum , cd);
 						}
 						else if ( mode == 0x20 )
 						{
-							getBlockColorIndex(argb , src , ca + b * kb * cnum , pd , cd , ia , kb);
+							getBlockColorIndex(argb , src , ca + block * kb * cnum , pd , cd , ia , kb);
 						}
 						else
 						{
-							int ti = (int)getValueBit(src , tia + b * tib , tib);
+							int ti = (int)getValueBit(src , tia + block * tib , tib);
 							getBlockColorIndex(argb , src , ca + ti * kb * cnum , pd , cd , ia , kb);
 						}
-						int p = pa + b * pds * 2;
+						int p = pa + block * pds * 2;
 						if ( mode == 0x60 )
 						{
-							p = pa + (int)getValueBit(src , pia + b * pib , pib) * pd * 2;
+							p = pa + (int)getValueBit(src , pia + block * pib , pib) * pd * 2;
 						}
 						getBlockData(dst + (j * bh * width + i * bw) , width , height , argb , src , p , i , j , bw , bh , pds);
 					}
@@ -371,13 +371,13 @@ namespace MELVOTRO
 			else if ( type == 2 )
 			{
 				int sw = (width + 7) / 8;
-				int num = sw * height;
+				int cells = sw * height;
 				for ( j=0;j<height;j++ )
 				{
 					for ( i=0;i<width;i++ )
 					{
 						byte ptn = src[10 + j * sw + i / 8];
-						byte col = src[10 + num + j * sw + i / 8];
+						byte col = src[10 + cells + j * sw + i / 8];
 						if ( (ptn >> (7 - (i & 7)) & 1) != 0 )
 							col = (byte)(col >> 4);
 						dst[j * width + i] = sMSX1COLOR[col & 15];
