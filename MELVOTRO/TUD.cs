@@ -696,19 +696,17 @@ namespace MELVOTRO
 		/// </summary>
 		public static unsafe ulong getValueBit(byte* src , int bitidx , byte bitsize)
 		{
-			ulong num = 0uL;
-			bitidx += (int)bitsize;
-			ulong result;
+			ulong value = 0uL;
+			bitidx += bitsize;
 			while ( bitsize-- != 0 )
 			{
 				bitidx--;
-				num = num << 1;
-				int b = bitidx >> 3;
-				byte b2 = (byte)(bitidx & 7);
-				num += (ulong)((src[b] >> b2) & 1);
+				value = value << 1;
+				int index = bitidx >> 3;
+				byte bit = (byte)(bitidx & 7);
+				value += (ulong)((src[index] >> bit) & 1);
 			}
-			result = num;
-			return result;
+			return value;
 		}
 		
 		/// <summary>
@@ -1164,8 +1162,7 @@ namespace MELVOTRO
 		//----
 		public static unsafe byte toMSX(short* argb)
 		{
-			uint num = (uint)toMSX(argb , 255);
-			return (byte)num;
+			return toMSX(argb , 255);
 		}
 
 		/// <summary>
@@ -1429,10 +1426,10 @@ namespace MELVOTRO
 			// Other bits are kept.
 			while ( bitsize-- != 0 )
 			{
-				int num = bitidx >> 3;
-				byte b = (byte)(bitidx & 7);
-				dst[(num)] = (byte)(dst[(num)] & 255 - (1 << (int)b));
-				dst[(num)] = (byte)((long)(dst[(num)]) | (long)((ulong)((val & 1uL) << (int)b)));
+				int index = bitidx >> 3;
+				byte bit = (byte)(bitidx & 7);
+				dst[(index)] = (byte)(dst[(index)] & 255 - (1 << bit));
+				dst[(index)] = (byte)(dst[(index)] | ((val & 1uL) << bit));
 				val = val >> 1;
 				bitidx++;
 			}
